@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ContinentData : BitmaskData
+{
+    public string title;
+    public string flag;
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+
+namespace HutongGames.PlayMaker.Actions
+{
+	/// <summary>
+	/// Moves the camera to the target's current position over 1.5 seconds; bars appear unless
+	/// noBars is set.
+	/// </summary>
+	[ActionCategory("Monsters/Cinematic")]
+	public class FocusTarget : FsmStateAction
+	{
+		public FsmGameObject targetObject;
+
+		public FsmBool noBars;
+		
+		public override void Reset()
+		{
+			base.Reset();
+		}
+
+		public override void OnEnter()
+		{
+			Messenger.Broadcast<Vector3, float>("SetTargetPosition", targetObject.Value.transform.position, 1.5f);
+
+			if(!noBars.Value)
+				Messenger.Broadcast("ActivateCinematicCamera");
+			
+			Finish();
+		}
+
+	}
+}
