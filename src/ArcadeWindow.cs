@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Plinko;
-using AdsManager;
 
 /// <summary>
 /// Arcade popup for the daily peg-board minigame; the same component also runs inside the arcade
@@ -247,7 +246,7 @@ public class ArcadeWindow : MonoBehaviour
         // The failed-ad alert is turned on only while the arcade is open; OnClose turns it off
         // again.
         Messenger.Broadcast("SetFailedToPlayAdAlert", true);
-        Messenger.Broadcast("SetAdType", AdType.ArcadeWindow);
+        Messenger.Broadcast("SetAdType", AdsManager.AdType.ArcadeWindow);
     }
 
     void OnClose()

@@ -317,7 +317,7 @@ public class ConcertRoom : ServiceRoom {
 			if (!string.IsNullOrEmpty(timeStamp)) {
 				int timeTotal = Messenger.Request<int, string>("GetIntProperty", string.Format("Cooldown_{0}", caseData.key));
 				RealTimer timer = gameObject.AddComponent<RealTimer>();
-				timer.Initialize(TimeSpan.FromSeconds(timeTotal), timeStamp: timeStamp);
+				timer.Initialize(TimeSpan.FromSeconds(timeTotal), timestamp: timeStamp);
 				// Only a cooldown that is still running counts toward multiplecooldowns and the
 				// sleepiest-monster pick. The temporary timer is used only to measure the
 				// remaining time.
@@ -486,7 +486,7 @@ public class ConcertRoom : ServiceRoom {
 		Messenger.Broadcast("DeselectCurrentRoom");
 		Messenger.Broadcast("OpenCinematicBars");
 		// Uses the first playlist controller. The same controller is resumed in OnConcertEnd.
-		MasterAudio.PlaylistController.Instances[0].PausePlaylist();
+		PlaylistController.Instances[0].PausePlaylist();
 		Messenger.Broadcast("SetCameraTarget", gameObject, Vector3.zero, 2f, true);
 		Messenger.Broadcast("SetCameraZoom", 0.53f, 2f);
 		Game.DisableInput(this, true);
@@ -494,7 +494,7 @@ public class ConcertRoom : ServiceRoom {
 
 	void OnConcertEnd() {
 		Game.EnableInput(this);
-		MasterAudio.PlaylistController.Instances[0].ResumePlaylist();
+		PlaylistController.Instances[0].ResumePlaylist();
 		Messenger.Broadcast("StopCameraFollow");
 		UIElement.PopToBase();
 

@@ -91,7 +91,7 @@ public class Credits : MonoBehaviour
 		string file;
 		// Under Cram loading the text comes from packed data looked up by the asset's name, not
 		// from the asset's own text.
-		if (GameInitialization.Instance.loadType == LoadType.Cram)
+		if (GameInitialization.Instance.loadType == GameInitialization.LoadType.Server)
 			file = GameInitialization.GetData(csv.name);
 		else
 			file = csv.text;

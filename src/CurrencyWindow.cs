@@ -2,7 +2,6 @@ using NORBERIO;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using com.ootii.Actors.AnimationControllers;
 
 public class CurrencyWindow : CardBuyingWindow
 {
@@ -47,7 +46,7 @@ public class CurrencyWindow : CardBuyingWindow
 
         // Purchases are not ready in these states. The alert is deferred 0.1 s and the tabs are
         // not set up.
-        if (LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Error ||
+        if (LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Unsupported ||
             LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Uninitialized ||
             LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Initializing)
         {

@@ -134,7 +134,7 @@ public abstract class DatabaseAsset<T> : MonoBehaviour where T : BaseData
 		{
 			switch (GameInitialization.Instance.loadType)
 			{
-				case GameInitialization.LoadType.MetaTelrano:
+				case GameInitialization.LoadType.Server:
 					ParseServer(GameInitialization.GetData(csv.name));
 					break;
 				case GameInitialization.LoadType.Local:

@@ -2,7 +2,6 @@ using UnityEngine;
 using DarkTonic.MasterAudio;
 using System.IO;
 using NORBERIO;
-using Hotel.State;
 
 /// <summary>
 /// Developer cheat panel. Hotel-only buttons are added while the panel is enabled in the Hotel

@@ -17,14 +17,14 @@ public class DockRoom : BuildableServiceRoom {
 	public override void Save(bool toDisk = false) {
 		// Resource states are stored offset by 3 so they share one integer field with build
 		// states.
-		int shiftedState = resourceState == ResourceState.Normal ? (int)buildState : (int)resourceState + 3;
+		int shiftedState = resourceState == ResourceState.None ? (int)buildState : (int)resourceState + 3;
 		// The same builder is reused across saves, so it is emptied before writing.
 		saveData.Length = 0; // clear the string builder first
 		saveData.AppendFormat("{0},{1}", buildingLevel, shiftedState);
 		
 		// "_" stands for no timestamp when nothing is building.
 		string stamp = "_";
-		if (buildState == BuildState.Building || resourceState == ResourceState.Building) {
+		if (buildState == BuildState.BUILDING || resourceState == ResourceState.Building) {
 			stamp = realTimer.TimeStamp;
 		}
 		

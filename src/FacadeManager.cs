@@ -1,5 +1,4 @@
 using UnityEngine;
-using DatabaseTool;
 using System.Collections.Generic;
 using System;
 using System.Linq;

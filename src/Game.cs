@@ -385,7 +385,7 @@ public class Game : MonoBehaviour
     {
         // && binds tighter than ||, so ForceDevelopment passes this check even in non-debug
         // builds.
-        if (Debug.isDebugBuild && LGServerCommunication.Instance.ServerType == LGServerCommunication.LGServerType.Development ||
+        if (Debug.isDebugBuild && LGServerCommunication.Instance.ServerType == LGServerCommunication.LGServerType.Default ||
                                      LGServerCommunication.Instance.ServerType == LGServerCommunication.LGServerType.ForceDevelopment)
         {
             LGServerCommunication.Instance.CancelInvoke();
@@ -531,7 +531,7 @@ public class Game : MonoBehaviour
     /// Only the most recent caller owns the lock. EnableInput and EnableUIInputOnly do nothing for
     /// any other owner. With disableUI false, the two UI-layer cameras keep their original masks.
     /// </summary>
-    public static void DisableInput(MonoBehaviour owner, bool disableUI)
+    public static void DisableInput(MonoBehaviour owner, bool disableUI = false)
     {
         if (uiCameras != null && owner != null)
         {

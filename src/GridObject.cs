@@ -54,7 +54,7 @@ public class GridObject : DragAndPan
     public int BaseSortingOrder { get { return baseSortingOrder; } }
     public int InnerSortingOrder { get { return innerSortingOrder; } }
 
-    protected IEnumerable<Renderer> SortableRenderers
+    protected List<Renderer> SortableRenderers
     {
         get { return sortableRenderers; }
     }

@@ -422,7 +422,7 @@ public class Guestbook : MonoBehaviour
 
     public void FloaterCallback(FloatToUI.Event e, FloatToUI _floater, string metaData)
     {
-        if (e == FloatToUI.Event.ContactTarget)
+        if (e == FloatToUI.Event.ReachedTarget)
         {
             string monster;
             int index;

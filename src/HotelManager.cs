@@ -1855,7 +1855,7 @@ public class HotelManager : MonoBehaviour
 	{
 		this.cloudRoot.gameObject.SetActive(true);
 		List<List<string>> lines;
-		if (GameInitialization.Instance.loadType == GameInitialization.LoadType.Assets)
+		if (GameInitialization.Instance.loadType == GameInitialization.LoadType.Server)
 		{
 			string text = GameInitialization.GetData(this.lockedSpacesCSV.name);
 			lines = CSVParser.Parse(text);

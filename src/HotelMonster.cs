@@ -331,7 +331,7 @@ public class HotelMonster : RoomWalker
 
 		// Any other time of day leaves quotePool as it was, which is null if no quote has been set
 		// before.
-		if(DayCycle.State == DayCycle.TimeOfDay.MIDDAY || DayCycle.State == DayCycle.TimeOfDay.DAY)
+		if(DayCycle.State == DayCycle.TimeOfDay.MIDDAY || DayCycle.State == DayCycle.TimeOfDay.SUNRISE)
 		{
 			quotePool = personality.dayStrings;
 		}

@@ -220,13 +220,13 @@ public class KitchenWindow : UpgradableRoomWindow
     public override void Close()
     {
         Messenger.Broadcast("DeselectCurrentRoom");
-        PopToBase();
+        UIElement.PopToBase();
     }
 
     private void PopupClose()
     {
         Messenger.Broadcast("DeselectCurrentRoom");
-        PopToBase();
+        UIElement.PopToBase();
     }
 
     /// <summary>

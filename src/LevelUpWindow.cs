@@ -130,10 +130,10 @@ public class LevelUpWindow : MonoBehaviour
         {
             // Takes the first data entry unlocked at the same level, not necessarily u itself, so
             // names can repeat.
-            BaseData data = DatabaseAsset<BaseData>.Where(d => d.LevelUnlocked == u.LevelUnlocked).First();
+            UnlockableData data = unlockables.OfType<UnlockableData>().Where(d => d.LevelUnlocked == u.LevelUnlocked).First();
             if (data != null)
             {
-                string name = data.displayName;
+                string name = data.Title;
                 sb.Append("<b>" + name + "</b>,");
             }
         }
@@ -234,7 +234,7 @@ public class LevelUpWindow : MonoBehaviour
         {
             int iCheat = currentLevel + 1;
 
-            SaveManager.Instance.Set<int>("Level", iCheat, false);
+            SaveManager.Instance.Set<int>("Level", iCheat);
             SaveManager.Instance.Set<int>("XP", 0);
             Messenger.Broadcast<int>("LevelUp", iCheat);
             Messenger.Broadcast("SaveData");

@@ -155,9 +155,9 @@ public class MapMonster : MonoBehaviour
             Int32.TryParse(split[idx], out locationIndex);
             // Indices outside the location table are ignored and leave the monster without a
             // location.
-            if (locationIndex > -1 && locationIndex < LocationData.Size)
+            if (locationIndex > -1 && locationIndex < DatabaseAsset<LocationData>.Size)
             {
-                currentLocation = MapLocation.Get(LocationData.Get(locationIndex));
+                currentLocation = MapLocation.Get(DatabaseAsset<LocationData>.Get(locationIndex));
             }
             if (currentLocation)
             {
@@ -210,8 +210,8 @@ public class MapMonster : MonoBehaviour
                     // nothing.
                     for (int k = 1; k < visited.Count; k++)
                     {
-                        var start  = MapLocation.Get(LocationData.Get(visited[k - 1])).transform;
-                        var end = MapLocation.Get(LocationData.Get(visited[k])).transform;
+                        var start  = MapLocation.Get(DatabaseAsset<LocationData>.Get(visited[k - 1])).transform;
+                        var end = MapLocation.Get(DatabaseAsset<LocationData>.Get(visited[k])).transform;
 
                         DrawTravelPath(start, end);
                     }

@@ -1215,7 +1215,7 @@ public class MonsterSpawner : MonoBehaviour
         string quote = null;
 
         // Other times of day leave the key null.
-        if (DayCycle.State == DayCycle.TimeOfDay.MIDDAY || DayCycle.State == DayCycle.TimeOfDay.UNDEFINED)
+        if (DayCycle.State == DayCycle.TimeOfDay.MIDDAY || DayCycle.State == DayCycle.TimeOfDay.SUNRISE)
         {
             quote = "StreetThoughtDay" + UnityEngine.Random.Range(0, maxStreetThoughtsDay);
         }

@@ -69,7 +69,7 @@ public class OccupiedUI : MonoBehaviour
         {
             // A kitchen still on its first build offers a paid speed-up instead of opening the
             // feed menu.
-            if(this.kitchen.buildState == BuildableRoom.BuildState.Building && this.kitchen.Level == 0)
+            if(this.kitchen.buildState == BuildState.BUILDING && this.kitchen.Level == 0)
             {
                 int cost = this.kitchen.GetComponent<RealTimer>().SpeedUpCost;
                 string desc = string.Format(Utils.Localize("AccelerateServiceRoom"), Utils.Localize(this.kitchen.roomData.title), cost);

@@ -102,7 +102,7 @@ public class RealTimer : MonoBehaviour
     /// An empty or null timestamp starts the timer now; an unparsable one is logged and also starts
     /// now rather than throwing.
     /// </summary>
-    public RealTimer Initialize(TimeSpan _duration, RealTimerDelegate cb, string timestamp = null, bool listen = true)
+    public RealTimer Initialize(TimeSpan _duration, RealTimerDelegate cb = null, string timestamp = null, bool listen = true)
     {
         Init(_duration, cb);
         try

@@ -84,7 +84,7 @@ public class RoomMenuItem : UIDragDropItem {
 
 		if(newRoom) {
 			newRoom.roomData = roomData;
-			newRoom.buildState = isBoxed ? BuildState.Boxed : BuildState.New;
+			newRoom.buildState = isBoxed ? BuildState.COMPLETE : BuildState.BUILDING;
 			newRoom.gameObject.layer = room.layer;
 			newRoom.cost = cost;
 			newRoom.ShowBorder("red");

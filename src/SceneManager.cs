@@ -1,4 +1,3 @@
-using Reporting;
 using DG.Tweening;
 using UnityEngine;
 using System;

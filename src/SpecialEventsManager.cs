@@ -64,7 +64,7 @@ public class SpecialEventsManager : MonoSingleton<SpecialEventsManager>
                 // again as in progress.
                 if (currentEvent != se.key && se.endTime < now)
                 {
-                    bitmask.Set(i);
+                    bitmask.Set(i, true);
                 }
                 else
                 {
@@ -73,7 +73,7 @@ public class SpecialEventsManager : MonoSingleton<SpecialEventsManager>
                     {
                         // For a future event, the timer waits until startTime and then hands
                         // itself to Begin.
-                        rt.Initialize(se.startTime - now, se.Begin);
+                        rt.Initialize(se.startTime - now, t => se.Begin(t));
                     }
                     else
                     {

@@ -240,7 +240,7 @@ public class StoreWindow : CardBuyingWindow
 		{
 			// Currency packs need the purchase manager ready; while it is uninitialised,
 			// initialising or failed, the layer is popped and an alert is shown.
-			if(LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.FailedInitialize ||
+			if(LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Unsupported ||
 			   LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Uninitialized ||
 			   LGSingleton<PurchaseManager>.Instance.CurrentState == PurchaseManager.State.Initializing)
 			{

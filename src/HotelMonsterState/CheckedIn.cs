@@ -35,7 +35,7 @@ namespace HotelMonsterState
     private bool hasCallout;
     private Coroutine calloutRoutine;
 
-    public CheckedIn (HungerState state)
+    public CheckedIn (HungerState state = null)
     {
       if (state != null)
       {
@@ -197,7 +197,7 @@ namespace HotelMonsterState
           me.Comment(comment);
           yield return new WaitForSeconds(3f);
         }
-        ShowCallout(me, category.icon, hasRequestedMeal ? Base.IconType.Regular : Base.IconType.Special);
+        ShowCallout(me, category.icon, hasRequestedMeal ? Base.IconType.Regular : Base.IconType.Bubble);
         // The request is saved again because the three-second comment wait may have let other code
         // change it.
         SetRequest(me, Request.Food);

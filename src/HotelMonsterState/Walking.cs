@@ -39,7 +39,7 @@ namespace HotelMonsterState
 			horizontalFirst = _horizontalFirst;
 		}
 
-		public override void ShowCallout(HotelMonster monster, string icon, IconType type, string colour = "")
+		public override void ShowCallout(HotelMonster monster, string icon, IconType type = IconType.Regular, string colour = "")
 		{
 			base.ShowCallout(monster, icon, type, colour);
 			hasCallout = true;

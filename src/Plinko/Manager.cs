@@ -881,7 +881,7 @@ namespace Plinko {
             {
                 if(p.orange && p.InState(Peg.State.Normal))
                 {
-                    p.Hit(i => { HitOrange(i); });
+                    p.Hit(i => { HitOrange(i); }, i => { }, hitAnimationPrefab);
                     yield return new WaitForSeconds(0.1f);
                 }
             }

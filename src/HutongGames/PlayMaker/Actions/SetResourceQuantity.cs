@@ -18,11 +18,11 @@ namespace HutongGames.PlayMaker.Actions
 			// it.
 			if(delta.Value)
 			{
-				AmenityResourceData.Get(key).ModifyQuantity(value.Value);
+				DatabaseAsset<AmenityResourceData>.Get(key).ModifyQuantity(value.Value);
 			}
 			else
 			{
-				AmenityResourceData.Get(key).Quantity = value.Value;
+				DatabaseAsset<AmenityResourceData>.Get(key).Quantity = value.Value;
 			}
 			Finish();
 		}

@@ -49,12 +49,12 @@ namespace HutongGames.PlayMaker.Actions
 			}
 			else
 			{
-				var monsterData = MonsterData.Get(info.monster);
+				var monsterData = DatabaseAsset<MonsterData>.Get(info.monster);
 				// Special monsters and "buddy" take requirements from the VIP entry; others use
 				// their guestbook progress.
 				if(monsterData.special || monster.Value == "buddy")
 				{
-					var vipData = VipData.Get(vipKey);
+					var vipData = DatabaseAsset<VipData>.Get(vipKey);
 					info.requirements = vipData.requirements;
 				}
 				else

@@ -13,7 +13,7 @@ namespace HutongGames.PlayMaker.Actions
 		
 		public override void OnEnter()
 		{
-			var caseData = CaseData.Get(caseToUnlock.Value);
+			var caseData = DatabaseAsset<CaseData>.Get(caseToUnlock.Value);
 			// Marks the case's first lead as unlocked, then alerts the detective so it can react.
 			caseData.UnlockedFirstLead = true;
 			

@@ -12,7 +12,7 @@ namespace HutongGames.PlayMaker.Actions
 		
 		public override void OnEnter()
 		{
-			var clueData = ClueData.Get(clue.Value);
+			var clueData = DatabaseAsset<ClueData>.Get(clue.Value);
 			// Marks the clue as found.
 			clueData.Set(true);	
 			Finish();

@@ -1,0 +1,5 @@
+public enum ArtifactType
+{
+	None,
+	Duration
+}

@@ -1,0 +1,1 @@
+public delegate void BitmaskSet(BitmaskData data, bool on);

@@ -1,0 +1,6 @@
+public enum ConditionType
+{
+	EQUALS,
+	GREATER_OR_EQUAL,
+	LESS_THAN
+}

@@ -1,0 +1,7 @@
+public enum CookState
+{
+	EMPTY,
+	COOKING,
+	QUEUED,
+	COOKED
+}

@@ -1,0 +1,6 @@
+public enum DGMControl
+{
+	None,
+	Locked,
+	Released
+}

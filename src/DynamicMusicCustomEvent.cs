@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// An inspector entry of DynamicMusicController's custom events.
+/// </summary>
+[Serializable]
+public class DynamicMusicCustomEvent
+{
+}

@@ -1,0 +1,6 @@
+public enum FloaterType
+{
+	UI,
+	FlopCollect,
+	FadeAway
+}

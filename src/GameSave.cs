@@ -1,0 +1,7 @@
+public static class GameSave
+{
+	public static SaveManager GetSaveManager()
+	{
+		return MonoSingleton<SaveManager>.Instance;
+	}
+}

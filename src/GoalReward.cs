@@ -1,0 +1,8 @@
+public enum GoalReward
+{
+	Queue,
+	Soft,
+	Doonie,
+	Soap,
+	Hard
+}

@@ -1,0 +1,7 @@
+public enum HandleDirection
+{
+	Up,
+	Down,
+	Right,
+	Left
+}

@@ -1,0 +1,7 @@
+public enum HappinessType
+{
+	RoomService,
+	Amenity,
+	Clean,
+	Total
+}

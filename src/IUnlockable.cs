@@ -1,0 +1,4 @@
+public interface IUnlockable
+{
+	int LevelUnlocked { get; }
+}

@@ -1,0 +1,6 @@
+public enum NotificationSetting
+{
+	All,
+	Some,
+	Default
+}

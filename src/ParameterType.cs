@@ -1,0 +1,9 @@
+public enum ParameterType
+{
+	NONE,
+	INT,
+	FLOAT,
+	STRING,
+	TWO_STRINGS,
+	SUM_INT
+}

@@ -1,0 +1,4 @@
+namespace Plinko
+{
+	public delegate void OrangeHit(Peg peg);
+}

@@ -1,0 +1,6 @@
+public enum PropertyType
+{
+	INT,
+	FLOAT,
+	STRING
+}

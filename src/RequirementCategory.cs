@@ -1,0 +1,7 @@
+public enum RequirementCategory
+{
+	THING,
+	ROOM,
+	ANIMAL,
+	THEME
+}

@@ -1,0 +1,19 @@
+public enum RewardType
+{
+	Premium,
+	ThirdCurrency,
+	SoftCurrency,
+	Furniture,
+	Xp,
+	Resource,
+	Vip,
+	Paint,
+	Meal,
+	Checkin,
+	Permit,
+	GiftBox,
+	Facade,
+	Clue,
+	BurnCard,
+	Artifact
+}

@@ -1,0 +1,5 @@
+public enum RoomWalkerSpace
+{
+	Local,
+	World
+}

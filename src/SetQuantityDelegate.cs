@@ -1,0 +1,1 @@
+public delegate void SetQuantityDelegate(int index, int amount);

@@ -1,0 +1,8 @@
+public enum StreetType
+{
+	RANDOM,
+	LURE,
+	CHECK_IN,
+	LOBBY,
+	TERMINAL
+}

@@ -1,0 +1,7 @@
+namespace TELVOZO.ExpressionParser
+{
+    public interface IValue
+    {
+        double Value { get; }
+    }
+}

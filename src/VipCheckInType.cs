@@ -1,0 +1,5 @@
+public enum VipCheckInType
+{
+	Normal,
+	Timed
+}
