@@ -11,8 +11,6 @@ public class StartScene : IDisposable
 {
 	public const float FrameSeconds = 1f / 30f;
 
-	static readonly string[] tables = { "General", "RewardScaling", "Products", "LevelUp", "Lobby", "RoomLimits", "RoomPrices", "SpecialEvents", "VipLevels", "DropTables", "HappinessGroups", "HappinessEvents", "RequestWeights", "PlinkoBoards" };
-
 	public readonly LocalGameServer server = new LocalGameServer();
 	public GameObject global;
 	public Game game;
@@ -27,9 +25,10 @@ public class StartScene : IDisposable
 		Engine.persistentDataPath = Path.Combine(dataFolder, "device");
 		Directory.CreateDirectory(Engine.persistentDataPath);
 
+		// The server hands out every shipped table; the client looks each up by its TextAsset's name.
 		Dictionary<string, string> data = new Dictionary<string, string>();
-		foreach (string table in tables)
-			data[table] = Resources.Load<TextAsset>("Tables/" + table).text;
+		foreach (TextAsset table in Resources.LoadAll<TextAsset>("Tables"))
+			data[table.name] = table.text;
 		server.SetGameData(data);
 		server.Start(port, Path.Combine(dataFolder, "server"));
 

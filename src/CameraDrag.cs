@@ -571,7 +571,7 @@ public class CameraDrag : MonoBehaviour
 		{
 			float e = followTween.Elapsed();
 			followTween.ChangeEndValue(followTransform.position + followOffset);
-			followTween.Goto(e);
+			followTween.Goto(e, true);
 			yield return new WaitForEndOfFrame();
 		}
 	}

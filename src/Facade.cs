@@ -185,7 +185,7 @@ public class Facade : GridObject
 		if (currentState != HotelState.BuildingFacades) {
 			base.Pressed(currentRoom, currentState);
 		}
-		else if (Messenger.Request<Facade>("GetCurrentFacae") == this && gridX >= 0) {
+		else if (Messenger.Request<Facade>("GetCurrentFacade") == this && gridX >= 0) {
 			Messenger.Broadcast("RemoveFacade", this);
 
 			RemoveFromGrid();

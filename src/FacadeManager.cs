@@ -85,7 +85,7 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 		Messenger.AddListener<Facade>("ShowFacadeHandles", ActivateHandles);
 		Messenger.AddListener<HandleDirection>("HandleDragged", OnHandleDrag);
 		Messenger.AddListener<int>("GetFacadeGhostCount", GetGhostCount);
-		Messenger.AddListener<Facade>("GetCurrentFacae", GetCurrentFacade);
+		Messenger.AddListener<Facade>("GetCurrentFacade", GetCurrentFacade);
 		Messenger.AddListener<int>("GetFacadeCost", GetFacadeCost);
 		Messenger.AddListener("SaveFacades", SaveFacades);
 		Messenger.AddListener("OpenFacade", OnOpen);

@@ -612,7 +612,7 @@ public class HotelMonster : RoomWalker
 
 	public virtual void ReachedDestination()
 	{
-		if(streetType == StreetType.LURE)
+		if(streetType == StreetType.CHECK_IN)
 		{
 			SetState(new HotelMonsterState.InQueue());
 		}

@@ -108,6 +108,13 @@ public class LevelUpWindow : MonoBehaviour
 
         gameObject.SetActive(true);
 
+        // The table's row for the level reached (row key = level) holds its soft and hard reward.
+        LevelUpData reward = levelUpAsset.list[level - 1];
+        softCurrencyLabel.text = reward.softCurrency.ToString();
+        hardCurrencyLabel.text = reward.hardCurrency.ToString();
+        Messenger.Broadcast<int>("Mod_SoftCurrency", reward.softCurrency);
+        Messenger.Broadcast<int>("Mod_HardCurrency", reward.hardCurrency);
+
         StartCoroutine(Popup(level));
     }
 

@@ -28,9 +28,7 @@ public class LocalNotificationManager : MonoBehaviour
         Messenger.AddListener<string>("Set_NotificationSetting", new Callback<string>(ChangeSetting));
         Messenger.MarkAsPermanent("ScheduleLocalNotification");
         Messenger.MarkAsPermanent("UnscheduleLocalNotification");
-        // This marks "ChangeNotificationSetting", while the listener above is registered on
-        // "Set_NotificationSetting".
-        Messenger.MarkAsPermanent("ChangeNotificationSetting");
+        Messenger.MarkAsPermanent("Set_NotificationSetting");
         notifications = new Dictionary<int, LocalNotification>();
         sb = new StringBuilder();
         emailBody = new StringBuilder();

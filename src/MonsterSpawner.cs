@@ -883,7 +883,7 @@ public class MonsterSpawner : MonoBehaviour
             UnscheduleLocalNotification();
 
             int qLength = Messenger.Request<int>("Get_LobbyQueueSize");
-            int qLenVip = Messenger.Request<int>("Get_LobbyVipQueueVip");
+            int qLenVip = Messenger.Request<int>("Get_LobbyVipQueueSize");
             int spacesLeft = qLength - LobbyQueueCount;
             int vipSpacesLeft = qLenVip - VipQueueCount;
             float maxTimeToFullQueue = TimeToFullQueue();
@@ -926,7 +926,7 @@ public class MonsterSpawner : MonoBehaviour
     float TimeToFullQueue()
     {
         int qLength = Messenger.Request<int>("Get_LobbyQueueSize");
-        int qLenVip = Messenger.Request<int>("Get_LobbyVipQueueVip");
+        int qLenVip = Messenger.Request<int>("Get_LobbyVipQueueSize");
         int spacesLeft = qLength - LobbyQueueCount;
         int vipSpacesLeft = qLenVip - VipQueueCount;
         float initialQueueTime = (float)queueTimer.Remaining.TotalSeconds + (spacesLeft - 1) * timeToNextCheckin;

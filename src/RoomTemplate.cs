@@ -199,7 +199,7 @@ public class RoomTemplate : GridObject {
 		if (fusing) return;
 		Messenger.Broadcast("HideTemplateHighlights");
 		Messenger.Broadcast("RefreshBuildMenu");
-		Messenger.Broadcast("UnFocus");
+		Messenger.Broadcast("Unfocus");
 		UIElement.PopToBase();
 		Messenger.Broadcast("OpenBuild");
 

@@ -215,7 +215,7 @@ namespace HotelMonsterState
                 }
                 else
                 {
-                    getQueueRequest = "Get_LobbyVIPQueueSize";
+                    getQueueRequest = "Get_LobbyVipQueueSize";
                 }
 
                 int       queueSize     = Messenger.Request<int>( getQueueRequest );

@@ -113,7 +113,7 @@ namespace Plinko
 			{
 				fillRoutine = StartCoroutine(FillShit());
 			}
-			Messenger.Broadcast("SetFailedToPlayAlert", true);
+			Messenger.Broadcast("SetFailedToPlayAdAlert", true);
 		}
 
 		private void EnableFreePlay()
@@ -173,7 +173,7 @@ namespace Plinko
 		private void OnDisable()
 		{
 			fillOnEnable = false;
-			Messenger.Broadcast("SetFailedToPlayAlert", false);
+			Messenger.Broadcast("SetFailedToPlayAdAlert", false);
 		}
 
 		private RewardCard CreateCard(string type, string key)

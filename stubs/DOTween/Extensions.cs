@@ -140,6 +140,13 @@ namespace DG.Tweening
 
 	public static class TweenExtensions
 	{
+		// As DOTween's, a null tween is ignored.
+		public static void Kill(this Tween t, bool complete = false)
+		{
+			if (t != null)
+				t.KillTween(complete);
+		}
+
 		public static T Pause<T>(this T t) where T : Tween
 		{
 			if (t != null && t.active && !t.isSequenced)

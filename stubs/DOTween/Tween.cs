@@ -70,7 +70,7 @@ namespace DG.Tweening
 				return;
 			GotoFull(fullPosition + dt);
 			if (active && isComplete && autoKill)
-				Kill(false);
+				KillTween(false);
 		}
 
 		// Captures the start values and raises OnStart the first time; false if the tween was killed meanwhile.
@@ -152,7 +152,7 @@ namespace DG.Tweening
 			return EaseCurves.Evaluate(ease, time, duration);
 		}
 
-		public void Kill(bool complete = false)
+		internal void KillTween(bool complete)
 		{
 			if (!active || isSequenced)
 				return;
@@ -182,7 +182,7 @@ namespace DG.Tweening
 				return;
 			GotoFull(TotalDuration());
 			if (active && autoKill)
-				Kill(false);
+				KillTween(false);
 		}
 
 		public void Goto(float to, bool andPlay = false)
@@ -196,7 +196,7 @@ namespace DG.Tweening
 			isComplete = false;
 			GotoFull(to);
 			if (active && isComplete && autoKill)
-				Kill(false);
+				KillTween(false);
 		}
 
 		public float Duration(bool includeLoops = true)

@@ -169,6 +169,14 @@ namespace GameServer
 			string raw = context.Request.RawUrl;
 			int question = raw.IndexOf('?');
 			string path = question < 0 ? raw : raw.Substring(0, question);
+			// The assets_url it hands out: every bundle (and the manifest) answers as an empty file, so bundles load as placeholders.
+			if (path.StartsWith("/assets/"))
+			{
+				context.Response.StatusCode = 200;
+				context.Response.ContentLength64 = 0;
+				context.Response.Close();
+				return;
+			}
 			Hashtable data = null;
 			using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
 			{

@@ -32,11 +32,12 @@ namespace GooglePlayGames
 			get { return user; }
 		}
 
-		// Test entry only: the account that sign-in answers with; null (the default) makes sign-in fail.
+		// Test entry only: the account that sign-in answers with; null (the default) makes sign-in fail. The next Activate starts signed out.
 		public static void SetTestAccount(string id, string userName)
 		{
 			testId = id;
 			testUserName = userName;
+			instance = null;
 		}
 
 		public static void InitializeInstance(PlayGamesClientConfiguration configuration)
@@ -58,9 +59,9 @@ namespace GooglePlayGames
 
 			public void Authenticate(Action<bool> callback)
 			{
-				if (testId != null)
+				authenticated = testId != null;
+				if (authenticated)
 				{
-					authenticated = true;
 					id = testId;
 					userName = testUserName ?? "";
 				}

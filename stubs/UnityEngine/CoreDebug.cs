@@ -5,10 +5,8 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild
-		{
-			get { return true; }
-		}
+		// A development build unless a test says it runs a release build.
+		public static bool isDebugBuild { get; set; } = true;
 
 		static void Write(LogType type, object message)
 		{

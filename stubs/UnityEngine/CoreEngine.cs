@@ -484,7 +484,7 @@ namespace UnityEngine
 			foreach (GameObject go in SceneObjects())
 			{
 				if (go.activeInHierarchy)
-					Messages.Send(go, methodName, value, false);
+					Messages.Send(go, methodName, value, value != null);
 			}
 		}
 	}

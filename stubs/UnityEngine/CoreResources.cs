@@ -26,8 +26,22 @@ namespace UnityEngine
 		static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".gif", ".bmp", ".exr" };
 		static readonly string[] s_AudioExtensions = { ".wav", ".mp3", ".ogg", ".aif", ".aiff" };
 
+		// Engine.Reset starts a new run: the assets loaded in the last one are gone, as they are when a player restarts.
 		internal static void ClearCache()
 		{
+			foreach (Object o in s_Cache.Values)
+			{
+				GameObject go = o as GameObject;
+				if ((object)go != null)
+				{
+					foreach (Component c in go.GetComponentsInChildren<Component>(true))
+						c.m_Destroyed = true;
+					foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+						t.gameObject.m_Destroyed = true;
+				}
+				else if ((object)o != null)
+					o.m_Destroyed = true;
+			}
 			s_Cache.Clear();
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's colliders, Rigidbody2D and Physics2D queries: shapes from the transform, queries against the enabled colliders, bodies moved by velocity, drag and gravity after each frame (no collisions).
+// Stand-in for Unity's colliders, Rigidbody2D and Physics2D queries: shapes from the transform, queries against the enabled colliders, bodies moved by velocity, drag and gravity after each frame, then plain contacts (trigger and collision enter/exit messages; a dynamic body is pushed out and loses the speed into the other shape, without bounce or friction).
 using System;
 using System.Collections.Generic;
 
@@ -192,6 +192,103 @@ namespace UnityEngine
 				if (rb.angularVelocity != 0f)
 					rb.transform.rotation = Quaternion.Euler(0f, 0f, rb.angularVelocity * dt) * rb.transform.rotation;
 			}
+			Contacts();
+		}
+
+		// Pairs (body's collider, other collider) that touched after the last frame, lower instance id first.
+		static HashSet<KeyValuePair<Collider2D, Collider2D>> touching = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+
+		static void Contacts()
+		{
+			HashSet<KeyValuePair<Collider2D, Collider2D>> now = new HashSet<KeyValuePair<Collider2D, Collider2D>>();
+			Collider2D[] all = FindObjectsOfType<Collider2D>();
+			foreach (Rigidbody2D rb in FindObjectsOfType<Rigidbody2D>())
+			{
+				if (!rb.gameObject.activeInHierarchy)
+					continue;
+				foreach (Collider2D a in rb.GetComponentsInChildren<Collider2D>())
+				{
+					if (!a.isActiveAndEnabled || a.attachedRigidbody != rb)
+						continue;
+					foreach (Collider2D b in all)
+					{
+						Vector2 normal;
+						float depth;
+						if (!b.isActiveAndEnabled || b.attachedRigidbody == rb || !Overlap(a, b, out normal, out depth))
+							continue;
+						KeyValuePair<Collider2D, Collider2D> key = a.GetInstanceID() < b.GetInstanceID() ? new KeyValuePair<Collider2D, Collider2D>(a, b) : new KeyValuePair<Collider2D, Collider2D>(b, a);
+						if (!now.Add(key))
+							continue;
+						bool trigger = a.isTrigger || b.isTrigger;
+						Vector2 relative = rb.velocity - (b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector2.zero);
+						if (!trigger && !rb.isKinematic)
+						{
+							rb.position = rb.position + normal * depth;
+							float vn = Vector2.Dot(rb.velocity, normal);
+							if (vn < 0f)
+								rb.velocity = rb.velocity - normal * vn;
+						}
+						if (touching.Contains(key))
+							continue;
+						if (trigger)
+						{
+							Messages.Send(a.gameObject, "OnTriggerEnter2D", b, true);
+							Messages.Send(b.gameObject, "OnTriggerEnter2D", a, true);
+						}
+						else
+						{
+							Messages.Send(a.gameObject, "OnCollisionEnter2D", new Collision2D { collider = b, rigidbody = b.attachedRigidbody, relativeVelocity = relative }, true);
+							Messages.Send(b.gameObject, "OnCollisionEnter2D", new Collision2D { collider = a, rigidbody = rb, relativeVelocity = -relative }, true);
+						}
+					}
+				}
+			}
+			foreach (KeyValuePair<Collider2D, Collider2D> pair in touching)
+			{
+				if (now.Contains(pair) || !pair.Key || !pair.Value)
+					continue;
+				bool trigger = pair.Key.isTrigger || pair.Value.isTrigger;
+				Messages.Send(pair.Key.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Value : new Collision2D { collider = pair.Value, rigidbody = pair.Value.attachedRigidbody }, true);
+				Messages.Send(pair.Value.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Key : new Collision2D { collider = pair.Key, rigidbody = pair.Key.attachedRigidbody }, true);
+			}
+			touching = now;
+		}
+
+		// Whether a and b overlap, with the normal (from b towards a) and depth that push a out of b; non-circles by their bounds.
+		static bool Overlap(Collider2D a, Collider2D b, out Vector2 normal, out float depth)
+		{
+			CircleCollider2D ca = a as CircleCollider2D, cb = b as CircleCollider2D;
+			Vector2 pa = a.bounds.center, pb = b.bounds.center;
+			normal = Vector2.up;
+			depth = 0f;
+			if (ca != null && cb != null)
+			{
+				Vector2 d = pa - pb;
+				depth = ca.WorldRadius + cb.WorldRadius - d.magnitude;
+				if (d != Vector2.zero)
+					normal = d.normalized;
+				return depth > 0f;
+			}
+			if (ca != null || cb != null)
+			{
+				CircleCollider2D circle = ca ?? cb;
+				Bounds box = (ca != null ? b : a).bounds;
+				Vector2 c = circle.bounds.center;
+				Vector2 q = new Vector2(Mathf.Clamp(c.x, box.min.x, box.max.x), Mathf.Clamp(c.y, box.min.y, box.max.y));
+				Vector2 d = c - q;
+				depth = circle.WorldRadius - d.magnitude;
+				if (d != Vector2.zero)
+					normal = ca != null ? d.normalized : -d.normalized;
+				return depth > 0f;
+			}
+			Bounds ba = a.bounds, bb = b.bounds;
+			float dx = Math.Min(ba.max.x, bb.max.x) - Math.Max(ba.min.x, bb.min.x);
+			float dy = Math.Min(ba.max.y, bb.max.y) - Math.Max(ba.min.y, bb.min.y);
+			if (dx < 0f || dy < 0f)
+				return false;
+			depth = Math.Min(dx, dy);
+			normal = dx < dy ? new Vector2(pa.x < pb.x ? -1f : 1f, 0f) : new Vector2(0f, pa.y < pb.y ? -1f : 1f);
+			return true;
 		}
 	}
 

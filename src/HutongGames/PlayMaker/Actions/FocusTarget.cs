@@ -21,7 +21,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
-			Messenger.Broadcast<Vector3, float>("SetTargetPosition", targetObject.Value.transform.position, 1.5f);
+			Messenger.Broadcast<GameObject, Vector3, float, bool>("SetCameraTarget", targetObject.Value, Vector3.zero, 1.5f, false);
 
 			if(!noBars.Value)
 				Messenger.Broadcast("ActivateCinematicCamera");

@@ -24,8 +24,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
-			Messenger.Broadcast<GameObject, bool>("SetTargetGameObject", targetObject.Value, true);
-			Messenger.Broadcast<float, float>("SetTargetZoom", zoom.Value, 1f);
+			Messenger.Broadcast<GameObject, Vector3, float, bool>("SetCameraTarget", targetObject.Value, Vector3.zero, 1f, true);
+			Messenger.Broadcast<float, float>("SetCameraZoom", zoom.Value, 1f);
 			Messenger.Broadcast("ActivateCinematicCamera");
 			
 			Finish();

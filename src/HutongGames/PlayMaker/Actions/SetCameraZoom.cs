@@ -11,7 +11,7 @@ namespace HutongGames.PlayMaker.Actions
         public override void OnEnter()
         {
             // Broadcasts the zoom and finishes at once, without waiting for the zoom to end.
-            Messenger.Broadcast("SetTargetZoom", zoom.Value, time.Value);
+            Messenger.Broadcast("SetCameraZoom", zoom.Value, time.Value);
             Finish();
         }
     }

@@ -21,7 +21,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
-			Messenger.Broadcast<float, float>("SetTargetZoom", zoom.Value, time.Value);
+			Messenger.Broadcast<float, float>("SetCameraZoom", zoom.Value, time.Value);
 
 			Finish();
 		}		
