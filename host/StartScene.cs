@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using GameServer;
 using NORBERIO.Network;
 using UnityEngine;
@@ -43,6 +44,7 @@ public class StartScene : IDisposable
 
 		GameObject uiRoot = Child(global, "UI Root");
 		Child(uiRoot, "Camera").AddComponent<UICamera>();
+		BaseLayer(uiRoot);
 
 		SceneManager sceneManager = global.AddComponent<SceneManager>();
 		sceneManager.overlay = Child(uiRoot, "Overlay").AddComponent<UITexture>();
@@ -98,6 +100,23 @@ public class StartScene : IDisposable
 		game.rewardScalingCsv = Resources.Load<TextAsset>("Tables/RewardScaling");
 
 		global.SetActive(true);
+	}
+
+	/// <summary>
+	/// The UI root's base layer, under which the game's UI layers stack. UIElement keeps the stack in
+	/// static fields, which a new run starts without.
+	/// </summary>
+	public static UIElement BaseLayer(GameObject uiRoot)
+	{
+		typeof(UIElement).GetField("stack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		UnityEngine.Object.DontDestroyOnLoad(uiRoot.transform.root.gameObject);
+		GameObject go = Child(uiRoot, "Base");
+		go.SetActive(false);
+		UIElement layer = go.AddComponent<UIElement>();
+		layer.mainLayer = "Base";
+		layer.otherLayers = new List<string>();
+		go.SetActive(true);
+		return layer;
 	}
 
 	static GameObject Child(GameObject parent, string name)

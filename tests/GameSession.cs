@@ -17,6 +17,7 @@ public static class GameSession
 		PlayerPrefs.DeleteAll();
 		UILocalize.localize = Localization.Get;
 		Game.SaveLoaded = true;
+		StartScene.BaseLayer(new GameObject("Base UI"));
 		SaveManager save = SaveManager.Instance;
 		Application.LoadLevel(level);
 		Engine.Step(0.02f);
