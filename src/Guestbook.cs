@@ -205,7 +205,7 @@ public class Guestbook : MonoBehaviour
 
     public VipLevel GetVipLevel(string key)
     {
-        Progress p = progress[key];
+        Progress p = ProgressDict[key];
         VipLevel level = vipLevels.GetLevelForCheckins(p.checkIns);
         // While a level-up is pending and unpaid, the previous level is reported, so the guest
         // stays at the old level until paying.
@@ -422,7 +422,7 @@ public class Guestbook : MonoBehaviour
 
     public void FloaterCallback(FloatToUI.Event e, FloatToUI _floater, string metaData)
     {
-        if (e == FloatToUI.Event.ReachedTarget)
+        if (e == FloatToUI.Event.Clicked)
         {
             string monster;
             int index;

@@ -1,0 +1,233 @@
+using System.Collections.Generic;
+using System.Globalization;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class DetectiveRoomJobTests : System.IDisposable
+{
+	// HotelManager turns the screen to landscape; the next test starts from the default portrait screen.
+	public void Dispose()
+	{
+		Screen.orientation = ScreenOrientation.Portrait;
+		Screen.autorotateToPortrait = true;
+		Screen.autorotateToPortraitUpsideDown = true;
+	}
+
+	static GameObject Obj(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	static T Add<T>(string name, Transform parent = null) where T : Component
+	{
+		return Obj(name, parent).AddComponent<T>();
+	}
+
+	static RoomWalker Walker(string name, Transform parent)
+	{
+		RoomWalker w = Add<RoomWalker>(name, parent);
+		w.anim = Add<Spine.Unity.SkeletonAnimation>("Anim", w.transform);
+		w.moveTimer = w.gameObject.AddComponent<RealTimer>();
+		return w;
+	}
+
+	// The Hotel scene with its grid, camera, base UI layer and hotel manager, the boot scene's
+	// save manager, properties and case/clue databases kept through the load, and the detective room
+	// built and opened, with what saved adds to the save.
+	static DetectiveRoom Build(System.Action saved = null)
+	{
+		GameSession.Fresh();
+		Messenger.eventTable.Clear();
+		Messenger.permanentMessages.Clear();
+		Object.DontDestroyOnLoad(SaveManager.Instance.gameObject);
+		foreach (string db in new[] { "Cases", "Clues", "Locations", "Furniture", "Themes" })
+			Object.DontDestroyOnLoad(Object.Instantiate(Resources.Load<GameObject>("Databases/" + db)));
+		Application.LoadLevel("Hotel");
+		Engine.Step(0.02f);
+		SaveManager.Instance.Set("Detective", 1);
+		if (saved != null)
+			saved();
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		foreach (List<string> row in CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text))
+		{
+			if (row.Count > 2)
+				values[row[0]] = row[1];
+		}
+		Messenger.AddListener<int, string>("GetIntProperty", k => values.ContainsKey(k) ? int.Parse(values[k]) : 0);
+		Messenger.AddListener<float, string>("GetFloatProperty", k => values.ContainsKey(k) ? float.Parse(values[k], CultureInfo.InvariantCulture) : 0f);
+		Messenger.AddListener<string, string>("GetStringProperty", k => values.ContainsKey(k) ? values[k] : null);
+		Messenger.AddListener<bool, string>("IsTutorialNameComplete", name => true);
+		typeof(LockedGridSpace).GetField("maskString").SetValue(null, null);
+		GameObject top = Obj("TopBound", Obj("CameraBounds").transform);
+		top.transform.position = new Vector3(89f, 60f, 0f);
+		top.AddComponent<BoxCollider2D>();
+		GameObject global = Obj("Global");
+		global.AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
+
+		GameObject uiRoot = Obj("UI Root", global.transform);
+		uiRoot.AddComponent<UIRoot>();
+		GameObject uiCam = Obj("Camera", uiRoot.transform);
+		uiCam.layer = LayerMask.NameToLayer("UI");
+		uiCam.AddComponent<Camera>().cullingMask = 1 << LayerMask.NameToLayer("UI");
+		uiCam.AddComponent<UICamera>();
+		typeof(UIElement).GetField("stack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		GameObject hud = Obj("HUD", uiRoot.transform);
+		hud.SetActive(false);
+		hud.AddComponent<UIPanel>();
+		UIElement element = hud.AddComponent<UIElement>();
+		element.mainLayer = "Base";
+		element.otherLayers = new List<string>();
+		element.allowHotelInput = true;
+		hud.SetActive(true);
+
+		GameObject loading = Obj("Loading", uiRoot.transform);
+		loading.SetActive(false);
+		SceneManager scenes = loading.AddComponent<SceneManager>();
+		scenes.overlay = Add<UITexture>("Overlay", loading.transform);
+		scenes.overlay.gameObject.SetActive(false);
+		scenes.label = Add<UILabel>("Label", loading.transform);
+		scenes.tipLabel = Add<UILabel>("Tip", loading.transform);
+		scenes.loadingBar = Add<UIProgressBar>("Bar", loading.transform);
+		loading.SetActive(true);
+
+		GameObject cam = Obj("Main Camera");
+		cam.tag = "MainCamera";
+		cam.transform.position = new Vector3(89f, 21f, -10f);
+		Camera main = cam.AddComponent<Camera>();
+		main.cullingMask = ~(1 << LayerMask.NameToLayer("UI"));
+		cam.AddComponent<BoxCollider2D>();
+		cam.AddComponent<Rigidbody2D>().isKinematic = true;
+		tk2dCamera tkCam = cam.AddComponent<tk2dCamera>();
+		cam.AddComponent<UICamera>();
+		cam.SetActive(false);
+		CameraDrag drag = cam.AddComponent<CameraDrag>();
+		drag.mainCamera = tkCam;
+		cam.SetActive(true);
+
+		GameObject gridObject = Obj("HotelGrid");
+		gridObject.tag = "HotelGrid";
+		HotelGrid grid = gridObject.AddComponent<HotelGrid>();
+		grid.nodeSize = 1f;
+		GameObject root = Obj("HotelRoot");
+		Obj("Rooms", root.transform);
+		Obj("Facades", root.transform);
+
+		GameObject facades = Obj("FacadeManager");
+		facades.SetActive(false);
+		FacadeManager facadeManager = facades.AddComponent<FacadeManager>();
+		facadeManager.mainCamera = main;
+		facadeManager.hotelGrid = grid;
+		facadeManager.handlesRoot = Obj("Handles", facades.transform);
+		facadeManager.rowBorder = Add<tk2dSlicedSprite>("RowBorder", facades.transform);
+		facadeManager.costLabel = Add<UILabel>("Cost", facades.transform);
+		facadeManager.basicFacade = Resources.Load<Facade>("BasicFacade");
+		facadeManager.dynamicFacade = Resources.Load<Facade>("DynamicFacade");
+		facades.SetActive(true);
+
+		GameObject lobby = Obj("Lobby");
+		Obj("Queue", lobby.transform);
+		Obj("VipQueue", lobby.transform);
+		MonsterSpawner spawner = Add<MonsterSpawner>("MonsterSpawner");
+		spawner.csv = Resources.Load<TextAsset>("Tables/MonsterSpawner");
+		spawner.monsterPrefab = Resources.Load<HotelMonster>("Guests/HotelMonster");
+		spawner.spawnLevelAsset = Resources.Load<SpawnLevelAsset>("Data/SpawnLevels");
+		spawner.lureCostWeights = new float[3];
+
+		GameObject go = Obj("Detective");
+		go.SetActive(false);
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<MeshRenderer>();
+		DetectiveRoom room = go.AddComponent<DetectiveRoom>();
+		room.roomKey = "detective";
+		room.saveKey = "Detective";
+		room.clickMessage = "TryOpenDetective";
+		room.gridX = room.gridY = -1;
+		room.width = 3;
+		room.height = 1;
+		room.lockedRoot = Obj("Locked", go.transform);
+		room.border = Add<tk2dSlicedSprite>("Border", go.transform);
+		room.progressBar = Add<tk2dUIProgressBar>("Progress", go.transform);
+		room.waypoints = new List<Transform> { Obj("Waypoint", go.transform).transform };
+		room.bottomWaypoints = new List<Transform> { Obj("Bottom", go.transform).transform };
+		room.timeLabel = Add<TextMeshPro>("Time", go.transform);
+		room.hudButton = Obj("HudButton", go.transform);
+		room.monsters = Obj("Monsters", go.transform);
+		room.buttonAlert = Obj("Alert", go.transform);
+		room.travelButtons = new GameObject[0];
+		room.douglas = Walker("Douglas", go.transform);
+		room.pax = Walker("Pax", go.transform);
+		room.kyle = Walker("Kyle", go.transform);
+
+		GameObject managerObject = Obj("HotelManager");
+		managerObject.SetActive(false);
+		HotelManager manager = managerObject.AddComponent<HotelManager>();
+		manager.mainCamera = drag;
+		manager.hotelGrid = grid;
+		manager.monsterSpawner = spawner;
+		manager.facadeManager = facadeManager;
+		manager.travelTrackers = new RealTimer[0];
+		manager.actualServiceRooms = new ServiceRoom[] { room };
+		manager.cloudRoot = Obj("Clouds", Obj("Sky").transform).transform;
+		manager.lockedSpacesCSV = Resources.Load<TextAsset>("Tables/LockedSpaces");
+		manager.lockedSpacePrefab = Resources.Load<LockedGridSpace>("LockedSpace");
+		managerObject.SetActive(true);
+		go.SetActive(true);
+		GameSession.Step(0.5f);
+		return room;
+	}
+
+	// Taps the room as a player does and records the scene switches and dialogues that follow.
+	static List<string> Tap(DetectiveRoom room)
+	{
+		List<string> said = new List<string>();
+		Messenger.AddListener<string>("SwitchScene", s => said.Add("scene " + s));
+		Messenger.AddListener<string, string>("Dialogue", (who, line) => said.Add(who + " " + line));
+		UICamera.Click(room.gameObject);
+		GameSession.Step(0.1f);
+		return said;
+	}
+
+	[Fact]
+	public void TappingTheDetectiveRoomOpensTheDetectiveScene()
+	{
+		DetectiveRoom room = Build();
+		DatabaseAsset<ClueData>.Get("YetiClue1").Set(true);
+
+		Assert.Equal(new[] { "scene Detective" }, Tap(room));
+		GameSession.Step(2f);
+		Assert.Equal("Detective", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void WithNoClueFoundTheRoomOnlySaysSo()
+	{
+		DetectiveRoom room = Build();
+
+		Assert.Equal(new[] { "doyle " + Utils.Localize("DetectiveNoClue") }, Tap(room));
+	}
+
+	[Fact]
+	public void AcceptingTheInvestigationOfADeliveredClueOpensTheDetectiveScene()
+	{
+		Build(() =>
+		{
+			SaveManager.Instance.Set("CurrentCase", "Yeti");
+			SaveManager.Instance.Set("CurrentClue", "YetiClue1");
+			SaveManager.Instance.Set("MapDetective", DatabaseAsset<LocationData>.Get("canada").index + ",,");
+		});
+		DatabaseAsset<ClueData>.Get("YetiClue1").Set(true);
+
+		// The delivery truck's box is tapped, the found clue plays out, and its reward window's button accepts.
+		Messenger.Broadcast("BoxClick");
+		GameSession.Step(5f);
+		Messenger.Broadcast("AcceptInvestigate");
+		GameSession.Step(2f);
+
+		Assert.Equal("Detective", Application.loadedLevelName);
+		Assert.True(DatabaseAsset<ClueData>.Get("YetiClue2").IsSet);
+	}
+}

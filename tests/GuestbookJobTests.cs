@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class GuestbookJobTests
+{
+	static GameObject Obj(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.SetParent(parent);
+		return go;
+	}
+
+	static T Add<T>(string name, Transform parent) where T : Component
+	{
+		return Obj(name, parent).AddComponent<T>();
+	}
+
+	// As GuestJobsTests: a SaveManager on a kept Global object, as the boot scene holds it, then the Hotel level.
+	static SaveManager Fresh()
+	{
+		GameSession.Fresh();
+		Messenger.eventTable.Clear();
+		Messenger.permanentMessages.Clear();
+		GameObject global = new GameObject("Global");
+		UnityEngine.Object.DontDestroyOnLoad(global);
+		SaveManager save = global.AddComponent<SaveManager>();
+		Dictionary<string, string> general = CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text).Where(r => r.Count > 1).ToDictionary(r => r[0], r => r[1]);
+		Messenger.AddListener<int, string>("GetIntProperty", k => general.ContainsKey(k) ? int.Parse(general[k]) : 0);
+		Messenger.MarkAsPermanent("GetIntProperty");
+		Application.LoadLevel("Hotel");
+		Engine.Step(0.02f);
+		return save;
+	}
+
+	// A UI layer's window; it starts shown and UIElement.Start hides it until its layer opens.
+	static GameObject Window(string layer, Transform parent = null)
+	{
+		GameObject window = Obj(layer + "Window", parent);
+		window.SetActive(false);
+		window.AddComponent<UIPanel>();
+		UIElement element = window.AddComponent<UIElement>();
+		element.mainLayer = layer;
+		element.otherLayers = new List<string>();
+		element.hideWhenClosed = layer != "Base";
+		return window;
+	}
+
+	// The camera, the base UI layer, the UI root with the HUD counters and the scene's FloaterManager.
+	static Transform Scene()
+	{
+		GameObject cam = Obj("Main Camera");
+		cam.tag = "MainCamera";
+		Camera camera = cam.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 20f;
+		cam.transform.position = new Vector3(0f, 0f, -10f);
+		cam.AddComponent<UICamera>();
+		UICamera.currentCamera = camera;
+		Window("Base").SetActive(true);
+		Transform root = Obj("UI Root").transform;
+		root.gameObject.AddComponent<UIRoot>();
+		GameObject go = Obj("Floaters");
+		go.SetActive(false);
+		FloaterManager manager = go.AddComponent<FloaterManager>();
+		manager.floatToUI = Resources.Load<FloatToUI>("Floaters/FloatToUI");
+		manager.floatFlopCollect = Resources.Load<FloatFlopCollect>("Floaters/FloatFlopCollect");
+		manager.followerPrefab = Resources.Load<FloaterFollower>("Floaters/FloaterFollower");
+		go.SetActive(true);
+		return root;
+	}
+
+	// A guestbook card: one layout per token count, each slot a GuestbookToken whose first child is its cover.
+	static GuestbookCard Card(Transform parent)
+	{
+		GameObject go = Obj("GuestbookCard", parent);
+		go.SetActive(false);
+		Transform t = go.transform;
+		go.AddComponent<TweenPosition>();
+		GuestbookCard card = go.AddComponent<GuestbookCard>();
+		card.titleLabel = Add<UILabel>("Title", t);
+		card.tabLabel = Add<UILabel>("Tab", t);
+		card.checkinsLabel = Add<UILabel>("Checkins", t);
+		card.progressBar = Add<UIProgressBar>("Bar", t);
+		card.monsterAnim = Add<Spine.Unity.SkeletonAnimation>("Monster", t);
+		card.monsterSprite = Add<UITexture>("Portrait", t);
+		card.barSparkles = Add<ParticleSystem>("Sparkles", t);
+		card.barIcon = Add<UISprite>("BarIcon", t);
+		card.barFill = Add<UISprite>("BarFill", t);
+		card.barGlow = Add<UISprite>("BarGlow", t);
+		card.highlightStar = Add<UISprite>("Star", t);
+		card.glow = Add<UISprite>("Glow", t);
+		card.whiteFill = Add<UISprite>("White", t);
+		card.iconGlow = Add<UISprite>("IconGlow", t);
+		card.arrowGlow = Add<UISprite>("ArrowGlow", t);
+		CardColorizer colorizer = go.AddComponent<CardColorizer>();
+		colorizer.gradientSprites = colorizer.borders = colorizer.outerTabFills = colorizer.innerTabFills = new UISprite[0];
+		colorizer.backgroundBottom = colorizer.backgroundTops = colorizer.stars = new UISprite[0];
+		colorizer.title = card.titleLabel;
+		colorizer.backgroundTop = Add<UISprite>("Top", t);
+		card.colorizer = colorizer;
+		Transform layout = Obj("Layout1", t).transform;
+		Transform slot = Obj("Token0", layout).transform;
+		Obj("Cover", slot);
+		GuestbookToken token = slot.gameObject.AddComponent<GuestbookToken>();
+		Add<UISprite>("Glow1", slot);
+		Add<UISprite>("Glow2", slot);
+		token.questionMark = Add<UILabel>("Question", slot);
+		token.normal = Obj("Normal", slot);
+		card.layouts = new[] { layout };
+		return card;
+	}
+
+	// The Hotel scene's guestbook under the UI root: its card, the splash with its own card, and the floaters.
+	static Guestbook Book(Transform root)
+	{
+		GameObject splashGo = Window("GuestbookSplash", root);
+		GuestbookSplash splash = splashGo.AddComponent<GuestbookSplash>();
+		splash.box = Add<Spine.Unity.SkeletonAnimation>("Box", splashGo.transform);
+		splash.box.gameObject.AddComponent<MeshRenderer>();
+		splash.nextButton = Add<BoxCollider>("Next", splashGo.transform);
+		splash.favoriteThings = Add<UIGrid>("Favourites", splashGo.transform);
+		Add<UISprite>("Thing", splash.favoriteThings.transform);
+		splash.cardBone = Obj("CardBone", splashGo.transform).transform;
+		splash.card = Card(splash.cardBone);
+		splash.header = Add<UILabel>("Header", splashGo.transform);
+		splash.favouriteLabel = Add<UILabel>("Favourite", splashGo.transform);
+		splash.tipAmount = Add<UILabel>("Tip", Obj("TipRow", splashGo.transform).transform);
+		splash.tipAdded = Add<UILabel>("TipAdded", splashGo.transform);
+		splashGo.SetActive(true);
+
+		GameObject go = Obj("Guestbook", root);
+		go.SetActive(false);
+		Guestbook book = go.AddComponent<Guestbook>();
+		book.card = Card(go.transform);
+		book.center = Obj("Center", go.transform).transform;
+		book.offscreen = Obj("Offscreen", go.transform).transform;
+		book.splash = splash;
+		book.vipLevels = Resources.Load<VipLevelsAsset>("Data/VipLevels");
+		book.vipLevels.ParseServer(book.vipLevels.csv.text);
+		go.SetActive(true);
+		return book;
+	}
+
+	// The guestbook window with its scroll grid of guest cards and the item template the grid copies.
+	static GuestbookWindow BookWindow(Transform root)
+	{
+		GameObject item = Obj("GuestbookItem", root);
+		item.SetActive(false);
+		item.AddComponent<BoxCollider>();
+		item.AddComponent<BloopOnPress>();
+		GuestbookItem guestbookItem = item.AddComponent<GuestbookItem>();
+		guestbookItem.cardPrefab = Card(item.transform);
+		guestbookItem.cardParent = Obj("CardParent", item.transform).transform;
+		guestbookItem.infoButton = Obj("Info", item.transform);
+		guestbookItem.levelUpButton = Obj("LevelUp", item.transform);
+		guestbookItem.currencyIcon = Add<UISprite>("Currency", item.transform);
+		guestbookItem.amountLabel = Add<UILabel>("Amount", item.transform);
+
+		GameObject go = Window("Guestbook", root);
+		GuestbookWindow window = go.AddComponent<GuestbookWindow>();
+		window.guestbookItemPrefab = item.transform;
+		window.scrollView = Add<UIScrollView>("Scroll", go.transform);
+		window.itemGrid = Add<UIGrid>("Grid", window.scrollView.transform);
+		window.vipInfo = Add<VipInfo>("VipInfo", go.transform);
+		window.tabs = new RadioButton[0];
+		go.SetActive(true);
+		return window;
+	}
+
+	[Fact]
+	public void CheckoutTokenFillsGuestbookAndShowsCard()
+	{
+		SaveManager save = Fresh();
+		Transform root = Scene();
+		Messenger.AddListener<int>("Get_Level", () => 3);
+		Guestbook book = Book(root);
+		GuestbookWindow window = BookWindow(root);
+		GameObject guest = Obj("Guest");
+		GameSession.Step(0.1f);
+
+		Messenger.Broadcast("SpawnGuestbookTokenForMonster", "buddy", guest);
+		GameSession.Step(1f);
+		FloaterManager.dropped.Last().Clicked();
+		GameSession.Step(5f);
+		Assert.Equal("GuestbookSplash", UIElement.CurrentLayer);
+		book.splash.Next();
+		GameSession.Step(1f);
+		Messenger.Broadcast("OpenGuestbook");
+		GameSession.Step(1f);
+		Messenger.Broadcast("OpenGuestbookTab", "deluxe");
+		GameSession.Step(0.5f);
+
+		Assert.StartsWith("buddy|1|", save.Get<string>("Guestbook"));
+		Assert.True(window.gameObject.activeInHierarchy);
+		GuestbookCard card = window.itemGrid.GetComponentsInChildren<GuestbookCard>().Single();
+		Assert.Equal("Buddy", card.titleLabel.text);
+	}
+
+	// A guest whose saved tokens are all collected is complete, and the checkout's token message spawns nothing for it.
+	[Fact]
+	public void CompleteGuestGetsNoMoreTokens()
+	{
+		SaveManager save = Fresh();
+		save.Set("Guestbook", "buddy|1|0|0|Y|Room-room1x1||N");
+		Guestbook book = Book(Scene());
+		int spawned = 0;
+		Messenger.AddListener("SpawnVipToken", () => spawned++);
+		GameSession.Step(0.1f);
+
+		Messenger.Broadcast("SpawnGuestbookTokenForMonster", "buddy", Obj("Guest"));
+		GameSession.Step(1f);
+
+		Assert.True(book.GetProgress("buddy").IsComplete);
+		Assert.Equal(0, spawned);
+	}
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class VipJobsTests
+{
+	static GameObject Obj(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.SetParent(parent);
+		return go;
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+			Engine.Step(0.1f);
+	}
+
+	// As tests/GuestJobsTests.cs: the boot scene's Global keeps the SaveManager through the level load.
+	static SaveManager Fresh()
+	{
+		GameSession.Fresh();
+		Messenger.eventTable.Clear();
+		Messenger.permanentMessages.Clear();
+		GameObject global = new GameObject("Global");
+		UnityEngine.Object.DontDestroyOnLoad(global);
+		SaveManager save = global.AddComponent<SaveManager>();
+		Dictionary<string, string> general = CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text).Where(r => r.Count > 1).ToDictionary(r => r[0], r => r[1]);
+		Messenger.AddListener<int, string>("GetIntProperty", k => general.ContainsKey(k) ? int.Parse(general[k]) : 0);
+		Messenger.MarkAsPermanent("GetIntProperty");
+		Application.LoadLevel("Hotel");
+		Engine.Step(0.1f);
+		HotelManager.hotelRooms = new List<HotelRoom>();
+		return save;
+	}
+
+	// The Hotel scene's guestbook with its check-in card and the VIP levels parsed as GameInitialization does.
+	static Guestbook Guestbook()
+	{
+		GameObject go = Obj("Guestbook");
+		go.SetActive(false);
+		Guestbook book = go.AddComponent<Guestbook>();
+		GameObject card = Obj("Card", go.transform);
+		card.AddComponent<TweenPosition>();
+		book.card = card.AddComponent<GuestbookCard>();
+		book.center = Obj("Center", go.transform).transform;
+		book.offscreen = Obj("Offscreen", go.transform).transform;
+		book.vipLevels = Resources.Load<VipLevelsAsset>("Data/VipLevels");
+		book.vipLevels.ParseServer(book.vipLevels.csv.text);
+		go.SetActive(true);
+		return book;
+	}
+
+	// A finished room1x1 placed as HotelManager.LoadRooms places it.
+	static HotelRoom Room(int x, int y)
+	{
+		HotelRoom room = UnityEngine.Object.Instantiate(DatabaseAsset<RoomData>.Get("room1x1").Prefab).GetComponent<HotelRoom>();
+		room.roomData = DatabaseAsset<RoomData>.Get("room1x1");
+		room.paintColour = "grey";
+		room.SnapToGrid(x, y);
+		room.buildState = BuildState.COMPLETE;
+		room.Refresh(false);
+		HotelManager.hotelRooms.Add(room);
+		return room;
+	}
+
+	// A VIP checked into a room, as DragDropMonster leaves it, and the elevator's luggage card beside it.
+	static DragDropLuggage Luggage(out HotelMonster vip, out HotelRoom room)
+	{
+		Messenger.AddListener<bool>("IsHome", () => true);
+		Obj("GameInitialization").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
+		GameObject grid = Obj("HotelGrid");
+		grid.tag = "HotelGrid";
+		grid.AddComponent<HotelGrid>().nodeSize = 0.25f;
+		GameObject cam = Obj("Main Camera");
+		cam.tag = "MainCamera";
+		Camera camera = cam.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 20f;
+		cam.transform.position = new Vector3(0f, 0f, -10f);
+		cam.AddComponent<UICamera>();
+		UICamera.currentCamera = camera;
+		room = Room(86, 12);
+		vip = UnityEngine.Object.Instantiate(Resources.Load<HotelMonster>("Guests/HotelMonster"));
+		vip.data = DatabaseAsset<MonsterData>.Get("buddy");
+		GameObject card = Obj("Luggage");
+		card.SetActive(false);
+		card.AddComponent<Spine.Unity.SkeletonAnimation>();
+		card.AddComponent<MeshRenderer>();
+		card.AddComponent<BoxCollider>();
+		DragDropLuggage luggage = card.AddComponent<DragDropLuggage>();
+		card.SetActive(true);
+		Frames(5);
+		Messenger.Broadcast<HotelMonster, IEnumerable<OccupiableRoom>, int>("Elevator", vip, new OccupiableRoom[] { room }, 1);
+		vip.buildableRoom = room;
+		Messenger.Broadcast("LuggageOwnerCheckIn", vip);
+		return luggage;
+	}
+
+	[Fact]
+	public void LuggageDroppedOnTheVipsRoomTipsFromItsLevelAndTheVipTipTable()
+	{
+		SaveManager save = Fresh();
+		// Three check-ins reach level 1 but it is unpaid, so GetVipLevel gives level 0: its tip, not level 1's.
+		save.Set("Level", 2);
+		save.Set("Guestbook", "buddy|0|3|0|N|Room-room1x1||N");
+		Guestbook();
+		DragDropLuggage luggage = Luggage(out HotelMonster vip, out HotelRoom room);
+		List<string> floats = new List<string>();
+		Messenger.AddListener<FloatToUI.Type, int, string, GameObject>("SpawnFloatToUI", (t, n, icon, origin) => floats.Add(t + " " + n));
+		HotelMonster tipped = null;
+		Messenger.AddListener<HotelMonster>("VipLuggageCheckedIn", m => tipped = m);
+
+		Input.mousePosition = Camera.main.WorldToScreenPoint(room.transform.position);
+		UICamera.Press(luggage.gameObject, true);
+		Frames(2);
+		UICamera.Press(luggage.gameObject, false);
+		Frames(2);
+
+		Assert.Same(vip, tipped);
+		// Level 0 tips 25 coins at player level 2; the VipTipBasic table gives 5 xp times (index + 1).
+		Assert.Equal(new[] { "SoftCurrency 25", "XP 5" }, floats);
+	}
+
+	[Fact]
+	public void LuggageDroppedOnAnotherRoomIsAnErrorAndPaysNoTip()
+	{
+		SaveManager save = Fresh();
+		save.Set("Guestbook", "buddy|0|3|0|N|Room-room1x1||N");
+		Guestbook();
+		DragDropLuggage luggage = Luggage(out HotelMonster vip, out HotelRoom room);
+		HotelRoom other = Room(94, 12);
+		Frames(2);
+		int errors = 0;
+		Messenger.AddListener("Error", () => { errors++; });
+		bool tipped = false;
+		Messenger.AddListener<HotelMonster>("VipLuggageCheckedIn", m => tipped = true);
+
+		Input.mousePosition = Camera.main.WorldToScreenPoint(other.GetComponent<BoxCollider2D>().bounds.center);
+		UICamera.Press(luggage.gameObject, true);
+		Frames(2);
+		UICamera.Press(luggage.gameObject, false);
+		Frames(2);
+
+		Assert.Equal(1, errors);
+		Assert.False(tipped);
+	}
+}
