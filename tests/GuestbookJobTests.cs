@@ -19,21 +19,9 @@ public class GuestbookJobTests
 		return Obj(name, parent).AddComponent<T>();
 	}
 
-	// As GuestJobsTests: a SaveManager on a kept Global object, as the boot scene holds it, then the Hotel level.
 	static SaveManager Fresh()
 	{
-		GameSession.Fresh();
-		Messenger.eventTable.Clear();
-		Messenger.permanentMessages.Clear();
-		GameObject global = new GameObject("Global");
-		UnityEngine.Object.DontDestroyOnLoad(global);
-		SaveManager save = global.AddComponent<SaveManager>();
-		Dictionary<string, string> general = CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text).Where(r => r.Count > 1).ToDictionary(r => r[0], r => r[1]);
-		Messenger.AddListener<int, string>("GetIntProperty", k => general.ContainsKey(k) ? int.Parse(general[k]) : 0);
-		Messenger.MarkAsPermanent("GetIntProperty");
-		Application.LoadLevel("Hotel");
-		Engine.Step(0.02f);
-		return save;
+		return GuestJobsTests.Fresh();
 	}
 
 	// A UI layer's window; it starts shown and UIElement.Start hides it until its layer opens.

@@ -20,22 +20,9 @@ public class VipJobsTests
 			Engine.Step(0.1f);
 	}
 
-	// As tests/GuestJobsTests.cs: the boot scene's Global keeps the SaveManager through the level load.
 	static SaveManager Fresh()
 	{
-		GameSession.Fresh();
-		Messenger.eventTable.Clear();
-		Messenger.permanentMessages.Clear();
-		GameObject global = new GameObject("Global");
-		UnityEngine.Object.DontDestroyOnLoad(global);
-		SaveManager save = global.AddComponent<SaveManager>();
-		Dictionary<string, string> general = CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text).Where(r => r.Count > 1).ToDictionary(r => r[0], r => r[1]);
-		Messenger.AddListener<int, string>("GetIntProperty", k => general.ContainsKey(k) ? int.Parse(general[k]) : 0);
-		Messenger.MarkAsPermanent("GetIntProperty");
-		Application.LoadLevel("Hotel");
-		Engine.Step(0.1f);
-		HotelManager.hotelRooms = new List<HotelRoom>();
-		return save;
+		return GuestJobsTests.Fresh();
 	}
 
 	// The Hotel scene's guestbook with its check-in card and the VIP levels parsed as GameInitialization does.
