@@ -37,7 +37,7 @@ public class FeedingJobTests : IDisposable
 	}
 
 	// The Hotel scene's built kitchen at "Rooms/Kitchen", with its callout and construction parts.
-	static BuildableServiceRoom Kitchen()
+	internal static BuildableServiceRoom Kitchen()
 	{
 		Add<ParticleSystem>("Collect Sparkle", Obj("HotelRoot", null).transform);
 		GameObject go = new GameObject("Kitchen");

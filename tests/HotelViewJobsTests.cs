@@ -897,4 +897,21 @@ public class HotelViewJobsTests
 		colour = (Color)typeof(HUDFPS).GetField("color", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
 		Assert.Equal(Color.green, colour);
 	}
+
+	[Fact]
+	public void ReviewsTestAddsAGeneratedReviewOfTheChosenStarsOnGenerateAndClearsOnClear()
+	{
+		GameSession.Fresh();
+		GameObject go = new GameObject("Reviews Test");
+		go.AddComponent<ReviewGenerator>();
+		go.AddComponent<ReviewsTest>();
+		Engine.Step(0.02f);
+		GUILayout.Press("Generate");
+		Engine.Step(0.02f);
+		Assert.Equal(2, GUILayout.labels.Count);
+		Assert.Matches("(the best place!|the greatest hotel!) It was pretty awesome, and I", GUILayout.labels[1]);
+		GUILayout.Press("Clear");
+		Engine.Step(0.02f);
+		Assert.Equal(new[] { "Stars: " }, GUILayout.labels);
+	}
 }

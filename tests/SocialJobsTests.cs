@@ -512,4 +512,37 @@ public class SocialJobsTests
 		Assert.Equal(Localization.Get("NoWebcam"), popups.Single().title);
 		Assert.False(System.IO.File.Exists(Gallery.GetPhotoPath(0)));
 	}
+
+	[Fact]
+	public void AnAlbumPhotoChosenFromTheGalleryIsCopiedIntoTheFirstFreeSlotAndOpenedForEditing()
+	{
+		GameSession.Fresh();
+		Hud();
+		List<string> set = new List<string>();
+		Messenger.AddListener<string>("SetPhoto", path => set.Add(path));
+		byte[] png = new Texture2D(4, 4).EncodeToPNG();
+		System.IO.File.WriteAllBytes(Gallery.GetPhotoPath(0), png);
+		string chosen = System.IO.Path.GetTempFileName();
+		System.IO.File.WriteAllBytes(chosen, png);
+		GameObject go = new GameObject("Gallery");
+		go.SetActive(false);
+		Gallery gallery = go.AddComponent<Gallery>();
+		gallery.grid = new GameObject("Grid").AddComponent<UIGrid>();
+		gallery.webcamUITexture = new GameObject("Webcam").AddComponent<UITexture>();
+		gallery.webcamConfirmDeny = new GameObject("Confirm Deny");
+		gallery.takephotoButton = new GameObject("Take Photo");
+		gallery.switchCameraButton = new GameObject("Switch Camera");
+		go.SetActive(true);
+		Engine.Step(0.02f);
+
+		Prime31.EtceteraAndroid.SetAlbumFile(chosen);
+		Messenger.Broadcast("TakePhoto");
+		Prime31.EtceteraAndroid.PressAlertButton("Use Existing");
+		GameSession.Step(0.2f);
+
+		Assert.Equal(new[] { Gallery.GetPhotoPath(1) }, set);
+		Assert.Equal(png, System.IO.File.ReadAllBytes(Gallery.GetPhotoPath(1)));
+		Assert.True(System.IO.File.Exists(Gallery.GetPhotoPath(1, "_thumb.png")));
+		Assert.False(System.IO.File.Exists(chosen));
+	}
 }

@@ -26,7 +26,7 @@ public class VipJobsTests
 	}
 
 	// The Hotel scene's guestbook with its check-in card and the VIP levels parsed as GameInitialization does.
-	static Guestbook Guestbook()
+	internal static Guestbook Guestbook()
 	{
 		GameObject go = Obj("Guestbook");
 		go.SetActive(false);
@@ -56,7 +56,7 @@ public class VipJobsTests
 	}
 
 	// A VIP checked into a room, as DragDropMonster leaves it, and the elevator's luggage card beside it.
-	static DragDropLuggage Luggage(out HotelMonster vip, out HotelRoom room)
+	internal static DragDropLuggage Luggage(out HotelMonster vip, out HotelRoom room)
 	{
 		Messenger.AddListener<bool>("IsHome", () => true);
 		Obj("GameInitialization").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
@@ -135,5 +135,69 @@ public class VipJobsTests
 
 		Assert.Equal(1, errors);
 		Assert.False(tipped);
+	}
+
+	// The occupied room's buttons, each with its icon and collider, the gallery button taking the selfie.
+	static RoomUI RoomButtons()
+	{
+		GameObject kitchen = FeedingJobTests.Kitchen().gameObject;
+		Messenger.AddListener<GameObject, string>("GetRoomByKey", key => kitchen);
+		GameObject go = Obj("RoomUI");
+		go.SetActive(false);
+		RoomUI ui = go.AddComponent<RoomUI>();
+		ui.rightGrid = Obj("Grid", go.transform).AddComponent<UIGrid>();
+		UIButton[] buttons = new UIButton[6];
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			GameObject b = Obj("Button" + i, ui.rightGrid.transform);
+			b.AddComponent<BoxCollider>();
+			Obj("Icon", b.transform).AddComponent<UISprite>();
+			buttons[i] = b.AddComponent<UIButton>();
+		}
+		ui.decorate = buttons[0];
+		ui.feed = buttons[1];
+		ui.clean = buttons[2];
+		ui.paint = buttons[3];
+		ui.story = buttons[4];
+		ui.gallery = buttons[5];
+		ui.gallery.onClick.Add(new EventDelegate(ui.TakeSelfie));
+		go.SetActive(true);
+		Frames(2);
+		return ui;
+	}
+
+	[Fact]
+	public void AVipAskingForASelfieIsPhotographedFromItsRoomAndPaysTheSelfieReward()
+	{
+		SaveManager save = Fresh();
+		save.Set("Level", 3);
+		save.Set("Guestbook", "buddy|0|3|0|N|Room-room1x1||N");
+		Localization.LoadSceneCSV("Hotel");
+		Guestbook();
+		DragDropLuggage luggage = Luggage(out HotelMonster vip, out HotelRoom room);
+		// What DragDropMonster's accept does with the guest dropped on the room.
+		vip.CheckInto(room, true, null);
+		Input.mousePosition = Camera.main.WorldToScreenPoint(room.transform.position);
+		UICamera.Press(luggage.gameObject, true);
+		Frames(2);
+		UICamera.Press(luggage.gameObject, false);
+		Frames(10);
+		RoomUI ui = RoomButtons();
+		Messenger.AddListener<HotelRoom>("GetCurrentHotelRoom", () => room);
+		string photographed = null;
+		Messenger.AddListener<string>("TakeSelfie", key => photographed = key);
+		List<string> floats = new List<string>();
+		Messenger.AddListener<FloatToUI.Type, int, string, GameObject>("SpawnFloatToUI", (t, n, icon, origin) => floats.Add(t + " " + n));
+
+		Assert.True(vip.State.ForceRequest(vip, HotelMonsterState.CheckedIn.Request.Selfie));
+		Messenger.Broadcast("SelectRoom");
+		Assert.True(ui.gallery.isEnabled);
+		UICamera.Click(ui.gallery.gameObject);
+		Assert.Equal("buddy", photographed);
+		Messenger.Broadcast("FlattenedMonsterIntoPhoto");
+		Frames(10);
+
+		Assert.Equal(HotelMonsterState.CheckedIn.Request.None, vip.State.CurrentRequest);
+		Assert.Equal(new[] { "SoftCurrency 20", "XP 10" }, floats);
 	}
 }

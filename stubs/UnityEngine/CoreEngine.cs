@@ -82,6 +82,12 @@ namespace UnityEngine
 				if (mb.isActiveAndEnabled)
 					Messages.CallLifecycle(mb, "LateUpdate");
 			}
+			GUILayout.BeginPass();
+			foreach (MonoBehaviour mb in RunningBehaviours())
+			{
+				if (mb.isActiveAndEnabled)
+					Messages.CallLifecycle(mb, "OnGUI");
+			}
 			if (frameUpdate != null)
 			{
 				foreach (Action handler in frameUpdate.GetInvocationList())

@@ -1,4 +1,6 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, Event, TextAnchor) and Gizmos: nothing is drawn and nothing is clicked.
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, Event, TextAnchor) and Gizmos: nothing is drawn; GUILayout keeps the labels of the last OnGUI pass, and a test may press one of its buttons.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum TextAnchor
@@ -67,12 +69,36 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
+		static string s_Pressed;
+
+		// The labels laid out by the last OnGUI pass.
+		public static readonly List<string> labels = new List<string>();
+
+		// Test entry: the next button laid out with this text reports a press.
+		public static void Press(string text)
+		{
+			s_Pressed = text;
+		}
+
+		internal static void BeginPass()
+		{
+			labels.Clear();
+		}
+
 		public static void BeginArea(Rect screenRect) { }
 		public static void EndArea() { }
 		public static void BeginHorizontal() { }
 		public static void EndHorizontal() { }
-		public static void Label(string text) { }
-		public static bool Button(string text) { return false; }
+		public static void Label(string text) { labels.Add(text); }
+
+		public static bool Button(string text)
+		{
+			if (text != s_Pressed)
+				return false;
+			s_Pressed = null;
+			return true;
+		}
+
 		public static int SelectionGrid(int selected, string[] texts, int xCount) { return selected; }
 	}
 
