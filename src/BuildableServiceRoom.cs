@@ -144,6 +144,7 @@ public class BuildableServiceRoom : ServiceRoom {
 			// saved immediately so the new level survives a restart.
 			buildingLevel++;
 			Messenger.Broadcast<string, string>("BuildingLevel", roomData.key, buildingLevel.ToString());
+			Messenger.Broadcast<int>("Set_" + resourceData.upgradeLevelKey, buildingLevel);
 			Save(true);
 		}
 		Messenger.Broadcast(string.Format("{0}_Level{1}", roomData.key, Level));

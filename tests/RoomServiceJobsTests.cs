@@ -666,4 +666,28 @@ public class RoomServiceJobsTests
 		Assert.Equal(10 + 10, soap.Quantity);
 		Assert.False(room.IsBuildingResource());
 	}
+
+	[Fact]
+	public void Housekeeping_AnUpgradeRaisesItsLevelUnderTheHouseKeepingLevelKey()
+	{
+		Hotel h = Hotel.Start("Rarities", "AmenityResources");
+		h.save.Set("Level", 3);
+		h.save.Set("HouseKeeping", "1,2,y,_,-1");
+		HouseKeepingRoom room = h.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
+		ResourceWindow window = Hotel.Supplies();
+		ConfirmWindow confirm = Hotel.Confirm();
+
+		Messenger.Broadcast("SetResourceWindow", (BuildableServiceRoom)room);
+		window.TryUpgrade();
+		confirm.Confirm();
+		Assert.Equal(1000 - 200, h.save.Get<int>("SoftCurrency"));
+		Messenger.Broadcast("SkipAhead", 120);
+		Engine.Step(0.1f);
+		Messenger.AddListener<HotelState>("GetCurrentState", () => HotelState.UIEnabled);
+		UICamera.Click(room.gameObject);
+		GameSession.Step(1f);
+
+		Assert.Equal(2, room.Level);
+		Assert.Equal(2, h.save.Get<int>("HouseKeepingLevel"));
+	}
 }
