@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Spine.Unity;
 
@@ -42,6 +43,21 @@ public class DeliveryTruck : HotelVehicle {
 		Messenger.Broadcast ("DeselectCurrentRoom");
 		box.state.SetAnimation(0, "box_collect", false);
 		box.state.Complete += HideBox;
+
+		// The box pays the rewards saved under Delivery (type,key pairs from Reward.SendRewards)
+		// and lists them in the delivery window.
+		string saved = Messenger.Request<string, string>("GetString", "Delivery");
+		if (!string.IsNullOrEmpty(saved)) {
+			string[] pairs = saved.Split(',');
+			List<Reward> rewards = new List<Reward>();
+			for (int i = 0; i + 1 < pairs.Length; i += 2) {
+				rewards.Add(new Reward(pairs[i], pairs[i + 1]));
+				Reward.AddToInventory(pairs[i], pairs[i + 1]);
+			}
+			Messenger.Broadcast<string, string>("SetString", "Delivery", string.Empty);
+			Messenger.Broadcast("SaveData");
+			Messenger.Broadcast<List<Reward>>("OpenDeliveryWindow", rewards);
+		}
 	}
 
 	void HideBox(Spine.AnimationState state=null, int x=0, int y=0) {

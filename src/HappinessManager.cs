@@ -78,5 +78,28 @@ public class HappinessManager
 
     public void ModHappiness(HappinessType type, int amount)
     {
+        int happiness = Messenger.Request<int>("Get_Happiness");
+
+        // What the bar cannot take (all of it while a full bar waits for its gift) is held over
+        // and re-applied by ResetHappiness once the gift is tapped.
+        overflow = Messenger.Request<int>("Get_HappinessOverflow") != 0 ? amount : Mathf.Max(0, happiness + amount - fill.GetNextLevel());
+        if (overflow > 0)
+        {
+            if (hOverflow == null)
+            {
+                hOverflow = new HappinessOverflow() { type = type };
+            }
+            hOverflow.amount += overflow;
+            amount -= overflow;
+        }
+
+        switch (type)
+        {
+            case HappinessType.RoomService: food += amount; Messenger.Broadcast<int>("Set_Happiness_Food", food); break;
+            case HappinessType.Amenity: amenity += amount; Messenger.Broadcast<int>("Set_Happiness_Amenity", amenity); break;
+            case HappinessType.Clean: clean += amount; Messenger.Broadcast<int>("Set_Happiness_Clean", clean); break;
+        }
+
+        Messenger.Broadcast<int>("Set_Happiness", happiness + amount);
     }
 }

@@ -100,7 +100,10 @@ public class HappinessWindow : MonoBehaviour
 
     void Refresh(bool save)
     {
-        
+        // The label shows the tracker's score as a percentage, e.g. 0.5 as "50%".
+        progressLabel.text = string.Format("{0}%", Mathf.RoundToInt(tracker.Percent * 100f));
+        if (save)
+            Save();
     }
 
    GameObject GetLastSadReviewGameObject()
@@ -114,7 +117,8 @@ public class HappinessWindow : MonoBehaviour
 
     void RefreshGift()
     {
-        
+        // A queued gift shows in place of the face until TapGift opens it.
+        face.spriteName = Messenger.Request<int>("Get_QueuedGifts") > 0 ? "thumb_gift" : HappinessTracker.GetFace(tracker.Percent);
     }
 
     /// <summary>
@@ -187,7 +191,7 @@ public class HappinessWindow : MonoBehaviour
 
     void Save()
     {
-
+        Messenger.Broadcast("SaveData");
     }
 
     public void TapBar()

@@ -22,6 +22,14 @@ public class ReviewsUI : MonoBehaviour {
 	public void AddReview(ReviewData data) { 
 		var builder = new StringBuilder();
 		var key = Messenger.Request<string>("Get_Reviews");
+		// One review per entry, newest last: monster index, stars and text, entries split by '|'.
+		if(!string.IsNullOrEmpty(key)) {
+			builder.Append(key).Append('|');
+		}
+		builder.AppendFormat("{0},{1},{2}", data.monster.index, data.stars, data.text);
+		Messenger.Broadcast<string>("Set_Reviews", builder.ToString());
+		Messenger.Broadcast("SaveData");
+		ShowReview(data);
 	}
 
 	public void ShowReview(ReviewData data) {

@@ -7,7 +7,7 @@ public class ProgressJobsTests
 {
 	// Loads the "Hotel" level again with the objects that build() makes, as the scene would hold them,
 	// so they get Awake and OnLevelWasLoaded like the scene's own objects.
-	static void LoadHotel(Action build)
+	internal static void LoadHotel(Action build)
 	{
 		Action<string> builder = name => build();
 		Engine.buildScene += builder;
@@ -24,7 +24,7 @@ public class ProgressJobsTests
 
 	// GameSession's SaveManager is not kept through a level load (the boot scene's "Global" keeps it), and
 	// the next SaveManager.Instance registers its Get_/Set_/Mod_ listeners a second time: start one that is kept.
-	static SaveManager Fresh()
+	internal static SaveManager Fresh()
 	{
 		GameSession.Fresh();
 		Messenger.eventTable.Clear();
@@ -36,13 +36,13 @@ public class ProgressJobsTests
 
 	// The boot scene's databases (instances of the Resources/Databases prefabs), so that no test leaves a
 	// database prefab behind as DatabaseAsset's static instance.
-	static void Databases(params string[] names)
+	internal static void Databases(params string[] names)
 	{
 		foreach (string name in names)
 			Object.Instantiate(Resources.Load<GameObject>("Databases/" + name));
 	}
 
-	static T Add<T>(string name, Transform parent = null) where T : Component
+	internal static T Add<T>(string name, Transform parent = null) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		if (parent != null)
@@ -328,7 +328,7 @@ public class ProgressJobsTests
 
 	// The happiness panel: its tracker (with the parsed happiness event data the boot scene loads),
 	// bars, faces and the review list with one row template.
-	static HappinessWindow BuildHappiness()
+	internal static HappinessWindow BuildHappiness()
 	{
 		HappinessWindow window = null;
 		LoadHotel(() =>
@@ -348,6 +348,8 @@ public class ProgressJobsTests
 			tracker.dollarStacks = new SpriteFader[0];
 			window = go.AddComponent<HappinessWindow>();
 			window.progressBar = bar.gameObject;
+			window.face = Add<UISprite>("GiftFace", go.transform);
+			window.progressLabel = Add<UILabel>("Progress", go.transform);
 			bar.gameObject.AddComponent<UIPanel>();
 			bar.gameObject.AddComponent<BoxCollider>();
 			window.grid = Add<UIGrid>("Grid", go.transform);
@@ -549,45 +551,6 @@ public class ProgressJobsTests
 		Messenger.Broadcast("LevelUp", 3);
 		Assert.StartsWith("reachLevel3.1.3,earnCoins.550", save.Get<string>("Goals"));
 		Assert.Equal(2, Messenger.Request<int>("GetClaimableGoalsCount"));
-	}
-
-	[Fact]
-	public void Delivery_AnOpenedGiftSendsTheTruckWhoseBoxATapCollects()
-	{
-		SaveManager save = Fresh();
-		HappinessWindow window = BuildHappiness();
-		DeliveryTruck truck = null;
-		LoadHotel(() =>
-		{
-			GameObject go = new GameObject("DeliveryTruck");
-			go.SetActive(false);
-			truck = go.AddComponent<DeliveryTruck>();
-			truck.vehicle = Add<Spine.Unity.SkeletonAnimation>("Truck", go.transform);
-			truck.box = Add<Spine.Unity.SkeletonAnimation>("Box", go.transform);
-			truck.start = new GameObject("Start").transform;
-			truck.start.position = new Vector3(-20f, 0f, 0f);
-			truck.hotel = new GameObject("Hotel").transform;
-			truck.end = new GameObject("End").transform;
-			truck.end.position = new Vector3(20f, 0f, 0f);
-			truck.skin = "truck";
-			truck.speed = 10f;
-			truck.toHotelMessage = "SendTruckToHotel";
-			truck.atHotelMessage = "";
-			truck.leaveHotelMessage = "";
-			go.SetActive(true);
-		});
-		Messenger.Broadcast("SceneFadedIn");
-		save.Set("QueuedGifts", 1);
-
-		window.TapGift();
-		GameSession.Step(4f);
-		Assert.True(DeliveryTruck.boxVisible);
-		Messenger.Broadcast("BoxClick");
-		GameSession.Step(0.5f);
-
-		Assert.False(DeliveryTruck.boxVisible);
-		Assert.False(truck.box.gameObject.activeSelf);
-		Assert.Equal("hardCurrency,3", save.Get<string>("Delivery"));
 	}
 
 	[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 public class StoreJobsTests
 {
 	// Builds the objects the store's scene holds: windows with their widgets as child objects.
-	static class StoreScene
+	internal static class StoreScene
 	{
 		// A window of the scene; with a layer, the UI element that opens and closes it.
 		public static T Add<T>(string name, string layer = null) where T : Component
