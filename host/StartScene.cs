@@ -71,6 +71,7 @@ public class StartScene : IDisposable
 		init.boardAsset = Resources.Load<Plinko.BoardAsset>("Data/PlinkoBoards");
 		init.specialEvents = global.AddComponent<SpecialEventsManager>();
 		init.specialEvents.csv = Resources.Load<TextAsset>("Tables/SpecialEvents");
+		init.specialEvents.maskSaveKey = "SpecialEvents";
 
 		global.AddComponent<SaveManager>();
 		global.AddComponent<MessengerHelper>();

@@ -15,7 +15,7 @@ public class BuildingJobsTests : System.IDisposable
 
 	// The Hotel scene's objects that the building jobs rest on, with their inspector values, and the
 	// boot scene's GameInitialization and general properties behind them.
-	class Hotel
+	internal class Hotel
 	{
 		public HotelManager manager;
 		public SaveManager save;

@@ -25,7 +25,7 @@ public class GuestbookJobTests
 	}
 
 	// A UI layer's window; it starts shown and UIElement.Start hides it until its layer opens.
-	static GameObject Window(string layer, Transform parent = null)
+	internal static GameObject Window(string layer, Transform parent = null)
 	{
 		GameObject window = Obj(layer + "Window", parent);
 		window.SetActive(false);
@@ -38,7 +38,7 @@ public class GuestbookJobTests
 	}
 
 	// The camera, the base UI layer, the UI root with the HUD counters and the scene's FloaterManager.
-	static Transform Scene()
+	internal static Transform Scene()
 	{
 		GameObject cam = Obj("Main Camera");
 		cam.tag = "MainCamera";
@@ -62,7 +62,7 @@ public class GuestbookJobTests
 	}
 
 	// A guestbook card: one layout per token count, each slot a GuestbookToken whose first child is its cover.
-	static GuestbookCard Card(Transform parent)
+	internal static GuestbookCard Card(Transform parent)
 	{
 		GameObject go = Obj("GuestbookCard", parent);
 		go.SetActive(false);
@@ -103,7 +103,7 @@ public class GuestbookJobTests
 	}
 
 	// The Hotel scene's guestbook under the UI root: its card, the splash with its own card, and the floaters.
-	static Guestbook Book(Transform root)
+	internal static Guestbook Book(Transform root)
 	{
 		GameObject splashGo = Window("GuestbookSplash", root);
 		GuestbookSplash splash = splashGo.AddComponent<GuestbookSplash>();
@@ -134,7 +134,7 @@ public class GuestbookJobTests
 	}
 
 	// The guestbook window with its scroll grid of guest cards and the item template the grid copies.
-	static GuestbookWindow BookWindow(Transform root)
+	internal static GuestbookWindow BookWindow(Transform root)
 	{
 		GameObject item = Obj("GuestbookItem", root);
 		item.SetActive(false);
