@@ -27,7 +27,7 @@ public class FeedingJobTests : IDisposable
 	}
 
 	// The kept meal data object, made anew and loaded with the level, as the boot scene holds it.
-	static void Meals()
+	internal static void Meals()
 	{
 		GameObject asset = Resources.Load<GameObject>("Databases/Meals");
 		typeof(DatabaseAsset<MealData>).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
@@ -82,7 +82,7 @@ public class FeedingJobTests : IDisposable
 
 	// The feed screen: the meal menu with one meal row to copy and the dragged meal that is dropped
 	// on the room, on the shipped happiness data as the boot scene's GameInitialization parses it.
-	static MealMenu Menu(BuildableServiceRoom kitchen)
+	internal static MealMenu Menu(BuildableServiceRoom kitchen)
 	{
 		Add<Camera>("UI Camera", null).gameObject.layer = LayerMask.NameToLayer("UI");
 		HappinessEvent happiness = Resources.Load<HappinessEvent>("Data/HappinessEvent");
@@ -168,7 +168,7 @@ public class FeedingJobTests : IDisposable
 	}
 
 	// Drags the meal's row left out of the menu and lets go at a point of the hotel.
-	static void DragOnto(MealMenu menu, MealData meal, Vector3 point)
+	internal static void DragOnto(MealMenu menu, MealData meal, Vector3 point)
 	{
 		MealItem item = menu.mealGrid.GetComponentsInChildren<MealItem>().First(i => i.meal == meal);
 		UICamera.Press(item.gameObject, true);

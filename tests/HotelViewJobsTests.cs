@@ -376,8 +376,8 @@ public class HotelViewJobsTests
 			Messenger.AddListener(m, () => { heard.Add(m); });
 		}
 
-		// Two days of the clock, ten minutes a frame.
-		for (int i = 0; i < 2 * 144; i++)
+		// Three days of the clock, ten minutes a frame: a start late at night waits most of a day for the night.
+		for (int i = 0; i < 3 * 144; i++)
 			Engine.Step(600f);
 		Assert.True(heard.Count >= 7);
 		string[] order = { "StartSunrise", "StartMidday", "StartSunset", "StartNight" };
