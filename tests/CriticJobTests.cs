@@ -20,7 +20,7 @@ public class CriticJobTests
 
 	// The Hotel scene's critic part: the dock, the boat with the critic on board, the critic's
 	// side card and button, the HotelCritic with its intro FSM and the special events manager.
-	sealed class Scene
+	internal sealed class Scene
 	{
 		public SaveManager save;
 		public HotelCritic critic;
@@ -158,7 +158,7 @@ public class CriticJobTests
 	}
 
 	// The server's special events table with one critic event that began this hour.
-	static void ParseEvents(int hours = 2)
+	internal static void ParseEvents(int hours = 2)
 	{
 		DateTime now = DateTime.Now;
 		UnityEngine.Object.FindObjectOfType<SpecialEventsManager>().ParseServer(string.Format(
@@ -166,7 +166,7 @@ public class CriticJobTests
 	}
 
 	// HotelManager starts the events once the hotel has loaded.
-	static void StartEvents()
+	internal static void StartEvents()
 	{
 		SpecialEventsManager.Load();
 		SpecialEventsManager.StartNextEvents();

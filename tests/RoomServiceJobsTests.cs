@@ -9,7 +9,7 @@ public class RoomServiceJobsTests
 {
 	// The objects the Hotel scene holds for a room service: the kept data objects, the grid and a
 	// built hotel room; HotelManager's answers about the current room come from the room given.
-	sealed class Hotel
+	internal sealed class Hotel
 	{
 		public SaveManager save;
 		public HotelRoom room;
