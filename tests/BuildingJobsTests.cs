@@ -88,11 +88,31 @@ public class BuildingJobsTests : System.IDisposable
 			Layer(hud, "Base");
 			hud.SetActive(true);
 
+			h.confirm = Confirm(uiRoot.transform);
+			h.confirmButton = Obj("Confirm", uiRoot.transform);
+			h.confirmButton.layer = uiCam.layer;
+			h.confirmButton.AddComponent<BoxCollider>();
+			h.confirmButton.AddComponent<EventMessage>().onClickMessage = "ConfirmNewRoom";
+			h.facadeConfirmButton = Obj("Confirm", Obj("FacadeConfirmDeny", uiRoot.transform).transform);
+			h.facadeConfirmButton.layer = uiCam.layer;
+			h.facadeConfirmButton.AddComponent<BoxCollider>();
+			h.facadeConfirmButton.AddComponent<EventMessage>().onClickMessage = "ConfirmFacades";
+
+			h.manager = View(new RealTimer[0], new ServiceRoom[0], out h.main);
+			GameSession.Step(0.5f);
+			return h;
+		}
+
+		// The hotel view as the Hotel scene holds it: the main camera with its drag, the grid, the room and
+		// facade roots, the facade manager, the lobby with its spawner, and the hotel manager over them with
+		// its travel timers and service rooms, which starts on the next frame.
+		internal static HotelManager View(RealTimer[] travelTrackers, ServiceRoom[] serviceRooms, out Camera main)
+		{
 			GameObject cam = Obj("Main Camera");
 			cam.tag = "MainCamera";
 			cam.transform.position = new Vector3(89f, 21f, -10f);
-			h.main = cam.AddComponent<Camera>();
-			h.main.cullingMask = ~(1 << LayerMask.NameToLayer("UI"));
+			main = cam.AddComponent<Camera>();
+			main.cullingMask = ~(1 << LayerMask.NameToLayer("UI"));
 			cam.AddComponent<BoxCollider2D>();
 			cam.AddComponent<Rigidbody2D>().isKinematic = true;
 			tk2dCamera tkCam = cam.AddComponent<tk2dCamera>();
@@ -111,20 +131,10 @@ public class BuildingJobsTests : System.IDisposable
 			Obj("Rooms", root.transform);
 			Obj("Facades", root.transform);
 
-			h.confirm = Confirm(uiRoot.transform);
-			h.confirmButton = Obj("Confirm", uiRoot.transform);
-			h.confirmButton.layer = uiCam.layer;
-			h.confirmButton.AddComponent<BoxCollider>();
-			h.confirmButton.AddComponent<EventMessage>().onClickMessage = "ConfirmNewRoom";
-			h.facadeConfirmButton = Obj("Confirm", Obj("FacadeConfirmDeny", uiRoot.transform).transform);
-			h.facadeConfirmButton.layer = uiCam.layer;
-			h.facadeConfirmButton.AddComponent<BoxCollider>();
-			h.facadeConfirmButton.AddComponent<EventMessage>().onClickMessage = "ConfirmFacades";
-
 			GameObject facades = Obj("FacadeManager");
 			facades.SetActive(false);
 			FacadeManager facadeManager = facades.AddComponent<FacadeManager>();
-			facadeManager.mainCamera = h.main;
+			facadeManager.mainCamera = main;
 			facadeManager.hotelGrid = grid;
 			facadeManager.handlesRoot = Obj("Handles", facades.transform);
 			facadeManager.rowBorder = Add<tk2dSlicedSprite>("RowBorder", facades.transform);
@@ -145,19 +155,18 @@ public class BuildingJobsTests : System.IDisposable
 
 			GameObject managerObject = Obj("HotelManager");
 			managerObject.SetActive(false);
-			h.manager = managerObject.AddComponent<HotelManager>();
-			h.manager.mainCamera = drag;
-			h.manager.hotelGrid = grid;
-			h.manager.monsterSpawner = spawner;
-			h.manager.facadeManager = facadeManager;
-			h.manager.travelTrackers = new RealTimer[0];
-			h.manager.actualServiceRooms = new ServiceRoom[0];
-			h.manager.cloudRoot = Obj("Clouds", Obj("Sky").transform).transform;
-			h.manager.lockedSpacesCSV = Resources.Load<TextAsset>("Tables/LockedSpaces");
-			h.manager.lockedSpacePrefab = Resources.Load<LockedGridSpace>("LockedSpace");
+			HotelManager manager = managerObject.AddComponent<HotelManager>();
+			manager.mainCamera = drag;
+			manager.hotelGrid = grid;
+			manager.monsterSpawner = spawner;
+			manager.facadeManager = facadeManager;
+			manager.travelTrackers = travelTrackers;
+			manager.actualServiceRooms = serviceRooms;
+			manager.cloudRoot = Obj("Clouds", Obj("Sky").transform).transform;
+			manager.lockedSpacesCSV = Resources.Load<TextAsset>("Tables/LockedSpaces");
+			manager.lockedSpacePrefab = Resources.Load<LockedGridSpace>("LockedSpace");
 			managerObject.SetActive(true);
-			GameSession.Step(0.5f);
-			return h;
+			return manager;
 		}
 
 		public static UIElement Layer(GameObject go, string layer)

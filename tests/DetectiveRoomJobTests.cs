@@ -94,49 +94,6 @@ public class DetectiveRoomJobTests : System.IDisposable
 		scenes.loadingBar = Add<UIProgressBar>("Bar", loading.transform);
 		loading.SetActive(true);
 
-		GameObject cam = Obj("Main Camera");
-		cam.tag = "MainCamera";
-		cam.transform.position = new Vector3(89f, 21f, -10f);
-		Camera main = cam.AddComponent<Camera>();
-		main.cullingMask = ~(1 << LayerMask.NameToLayer("UI"));
-		cam.AddComponent<BoxCollider2D>();
-		cam.AddComponent<Rigidbody2D>().isKinematic = true;
-		tk2dCamera tkCam = cam.AddComponent<tk2dCamera>();
-		cam.AddComponent<UICamera>();
-		cam.SetActive(false);
-		CameraDrag drag = cam.AddComponent<CameraDrag>();
-		drag.mainCamera = tkCam;
-		cam.SetActive(true);
-
-		GameObject gridObject = Obj("HotelGrid");
-		gridObject.tag = "HotelGrid";
-		HotelGrid grid = gridObject.AddComponent<HotelGrid>();
-		grid.nodeSize = 1f;
-		GameObject root = Obj("HotelRoot");
-		Obj("Rooms", root.transform);
-		Obj("Facades", root.transform);
-
-		GameObject facades = Obj("FacadeManager");
-		facades.SetActive(false);
-		FacadeManager facadeManager = facades.AddComponent<FacadeManager>();
-		facadeManager.mainCamera = main;
-		facadeManager.hotelGrid = grid;
-		facadeManager.handlesRoot = Obj("Handles", facades.transform);
-		facadeManager.rowBorder = Add<tk2dSlicedSprite>("RowBorder", facades.transform);
-		facadeManager.costLabel = Add<UILabel>("Cost", facades.transform);
-		facadeManager.basicFacade = Resources.Load<Facade>("BasicFacade");
-		facadeManager.dynamicFacade = Resources.Load<Facade>("DynamicFacade");
-		facades.SetActive(true);
-
-		GameObject lobby = Obj("Lobby");
-		Obj("Queue", lobby.transform);
-		Obj("VipQueue", lobby.transform);
-		MonsterSpawner spawner = Add<MonsterSpawner>("MonsterSpawner");
-		spawner.csv = Resources.Load<TextAsset>("Tables/MonsterSpawner");
-		spawner.monsterPrefab = Resources.Load<HotelMonster>("Guests/HotelMonster");
-		spawner.spawnLevelAsset = Resources.Load<SpawnLevelAsset>("Data/SpawnLevels");
-		spawner.lureCostWeights = new float[3];
-
 		GameObject go = Obj("Detective");
 		go.SetActive(false);
 		go.AddComponent<BoxCollider2D>();
@@ -162,19 +119,7 @@ public class DetectiveRoomJobTests : System.IDisposable
 		room.pax = Walker("Pax", go.transform);
 		room.kyle = Walker("Kyle", go.transform);
 
-		GameObject managerObject = Obj("HotelManager");
-		managerObject.SetActive(false);
-		HotelManager manager = managerObject.AddComponent<HotelManager>();
-		manager.mainCamera = drag;
-		manager.hotelGrid = grid;
-		manager.monsterSpawner = spawner;
-		manager.facadeManager = facadeManager;
-		manager.travelTrackers = new RealTimer[0];
-		manager.actualServiceRooms = new ServiceRoom[] { room };
-		manager.cloudRoot = Obj("Clouds", Obj("Sky").transform).transform;
-		manager.lockedSpacesCSV = Resources.Load<TextAsset>("Tables/LockedSpaces");
-		manager.lockedSpacePrefab = Resources.Load<LockedGridSpace>("LockedSpace");
-		managerObject.SetActive(true);
+		BuildingJobsTests.Hotel.View(new RealTimer[0], new ServiceRoom[] { room }, out _);
 		go.SetActive(true);
 		GameSession.Step(0.5f);
 		return room;
