@@ -545,4 +545,47 @@ public class SocialJobsTests
 		Assert.True(System.IO.File.Exists(Gallery.GetPhotoPath(1, "_thumb.png")));
 		Assert.False(System.IO.File.Exists(chosen));
 	}
+
+	[Fact]
+	public void ASharedPhotoIsSavedOnTheServerWithTheCountryWhereItWasTaken()
+	{
+		using (StartScene start = Boot())
+		using (GoogleMaps.GeocodeServer maps = new GoogleMaps.GeocodeServer(StartTests.FreePort()))
+		{
+			WWW.hostRedirects["maps.googleapis.com"] = maps.BaseUrl;
+			Input.location.isEnabledByUser = true;
+			Input.location.lastData = new LocationInfo { latitude = 35.68f, longitude = 139.69f };
+			try
+			{
+				SaveManager.Instance.Set("HotelName", "Hotel Tokyo");
+				System.IO.File.WriteAllBytes(Gallery.GetPhotoPath(0), new Texture2D(4, 4).EncodeToPNG());
+				GameObject go = new GameObject("Photo");
+				go.SetActive(false);
+				PhotoWindow window = go.AddComponent<PhotoWindow>();
+				window.photo = new GameObject("Texture").AddComponent<UITexture>();
+				window.buttons = new[] { new GameObject("Edit Buttons") };
+				GameObject monster = new GameObject("Monster");
+				monster.SetActive(false);
+				window.monster = monster.AddComponent<PhotoMonster>();
+				go.SetActive(true);
+				Engine.Step(StartScene.FrameSeconds);
+				Messenger.Broadcast("SetPhoto", Gallery.GetPhotoPath(0));
+
+				window.SharePhoto();
+				GameServer.Account account = start.server.FindAccount(LGServerCommunication.Instance.AccountID);
+				Assert.True(StepUntil(() => account.Photo != null));
+
+				Assert.Equal("Japan", account.Photo.Country);
+				Assert.Equal("Hotel Tokyo", account.Photo.UserName);
+				Texture2D shared = new Texture2D(1, 1);
+				shared.LoadImage(System.Convert.FromBase64String(account.Photo.Data));
+				Assert.Equal(4, shared.width);
+			}
+			finally
+			{
+				WWW.hostRedirects.Clear();
+				Input.location.isEnabledByUser = false;
+			}
+		}
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW, AssetBundle, AssetBundleManifest, Caching and Hash128: downloads through HttpClient (loopback hosts and file:// only), bundles answer blank placeholder assets.
+// Stand-in for Unity's WWW, AssetBundle, AssetBundleManifest, Caching and Hash128: downloads through HttpClient (loopback hosts, outside hosts redirected to a stand-in on this machine, and file:// only), bundles answer blank placeholder assets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +19,9 @@ namespace UnityEngine
 		AssetBundle bundle;
 
 		public string url { get; private set; }
+
+		// Host or test setting: an outside host name to the base address of its stand-in on this machine.
+		public static readonly Dictionary<string, string> hostRedirects = new Dictionary<string, string>();
 
 		public WWW(string url) : this(url, (string)null) { }
 
@@ -50,6 +53,12 @@ namespace UnityEngine
 				Uri uri = new Uri(u);
 				if (uri.IsFile)
 					return await File.ReadAllBytesAsync(uri.LocalPath);
+				string redirect;
+				lock (hostRedirects)
+				{
+					if (hostRedirects.TryGetValue(uri.Host, out redirect))
+						uri = new Uri(new Uri(redirect), uri.PathAndQuery);
+				}
 				// Only the local machine can be reached here.
 				if (!uri.IsLoopback)
 				{
