@@ -39,45 +39,7 @@ public class FeedingJobTests : IDisposable
 	// The Hotel scene's built kitchen at "Rooms/Kitchen", with its callout and construction parts.
 	internal static BuildableServiceRoom Kitchen()
 	{
-		Add<ParticleSystem>("Collect Sparkle", Obj("HotelRoot", null).transform);
-		GameObject go = new GameObject("Kitchen");
-		go.SetActive(false);
-		go.transform.SetParent(Obj("Rooms", null).transform);
-		go.AddComponent<BoxCollider2D>();
-		go.AddComponent<MeshRenderer>();
-		go.AddComponent<PlayMakerFSM>();
-		Obj("Sprites", go.transform);
-		BuildableServiceRoom r = go.AddComponent<BuildableServiceRoom>();
-		r.roomKey = "kitchen";
-		r.saveKey = "Kitchen";
-		r.gridX = r.gridY = -1;
-		r.width = 3;
-		r.height = 1;
-		r.resourceCallout = Obj("Callout", go.transform);
-		r.overlayText = Add<TMPro.TextMeshPro>("OverlayText", go.transform);
-		r.unopenedRoot = Obj("Unopened", go.transform);
-		r.openedRoot = Obj("Opened", go.transform);
-		r.lockedRoot = Obj("Locked", go.transform);
-		r.lockIcon = Add<Spine.Unity.SkeletonAnimation>("Lock", go.transform);
-		r.upgradeIcon = Obj("Upgrade", go.transform);
-		r.calloutRenderers = new tk2dBaseSprite[0];
-		r.progressBar = Add<tk2dUIProgressBar>("Progress", go.transform);
-		r.realTimer = go.AddComponent<RealTimer>();
-		r.overlay = Obj("Overlay", go.transform);
-		r.dim = Obj("Dim", go.transform);
-		r.tarp = Add<tk2dSprite>("Tarp", go.transform);
-		r.roof = Obj("Roof", go.transform);
-		r.wrapping = Obj("Wrapping", go.transform);
-		r.constructionRoot = Obj("Construction", go.transform).transform;
-		r.unwrapParticles = Add<ParticleSystem>("Unwrap", r.constructionRoot, typeof(ParticleSystemRenderer));
-		r.bowParticles = Add<ParticleSystem>("Bow", r.constructionRoot, typeof(ParticleSystemRenderer));
-		r.kevin = Add<Spine.Unity.SkeletonAnimation>("Kevin", r.constructionRoot);
-		r.dave = Add<Spine.Unity.SkeletonAnimation>("Dave", r.constructionRoot);
-		r.waypoints = new List<Transform>();
-		r.hideOnConstruction = new List<GameObject>();
-		r.border = Add<tk2dSlicedSprite>("Border", go.transform);
-		go.SetActive(true);
-		return r;
+		return RoomServiceJobsTests.Hotel.Service<BuildableServiceRoom>("kitchen", "Kitchen", r => r.transform.SetParent(Obj("Rooms", null).transform));
 	}
 
 	// The feed screen: the meal menu with one meal row to copy and the dragged meal that is dropped

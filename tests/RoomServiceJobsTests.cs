@@ -318,7 +318,7 @@ public class RoomServiceJobsTests
 		}
 
 		// A service room with its callout, construction parts and saved state under saveKey.
-		public T Service<T>(string roomKey, string saveKey, Action<T> fields = null) where T : BuildableServiceRoom
+		public static T Service<T>(string roomKey, string saveKey, Action<T> fields = null) where T : BuildableServiceRoom
 		{
 			Add<ParticleSystem>("Collect Sparkle", Obj("HotelRoot", null).transform);
 			GameObject go = new GameObject(saveKey);
@@ -650,7 +650,7 @@ public class RoomServiceJobsTests
 		Hotel h = Hotel.Start("Rarities", "AmenityResources");
 		h.save.Set("Level", 3);
 		h.save.Set("HouseKeeping", "1,2,y,_,-1");
-		HouseKeepingRoom room = h.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
+		HouseKeepingRoom room = Hotel.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
 		ResourceWindow window = Hotel.Supplies();
 		Hotel.Confirm();
 		AmenityResourceData soap = DatabaseAsset<AmenityResourceData>.Get("soap");
@@ -673,7 +673,7 @@ public class RoomServiceJobsTests
 		Hotel h = Hotel.Start("Rarities", "AmenityResources");
 		h.save.Set("Level", 3);
 		h.save.Set("HouseKeeping", "1,2,y,_,-1");
-		HouseKeepingRoom room = h.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
+		HouseKeepingRoom room = Hotel.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
 		ResourceWindow window = Hotel.Supplies();
 		ConfirmWindow confirm = Hotel.Confirm();
 
