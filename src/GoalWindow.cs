@@ -483,6 +483,7 @@ public class GoalWindow : MonoBehaviour {
 				}
 
 
+				Refresh(false);
 				HighlightNew();
 			}
 		}

@@ -206,8 +206,7 @@ public class KitchenRoom : BuildableServiceRoom
 		queueMake = mc;
 		queueCat = cat;
 				
-		// The price charged is currentMake.cost, not the cost of the queued mc.
-		Messenger.Broadcast<ConfirmInfo>("MakePurchase", new ConfirmInfo{soft = currentMake.cost, callback = StartMakingMeal});
+		Messenger.Broadcast<ConfirmInfo>("MakePurchase", new ConfirmInfo{soft = mc.cost, callback = StartMakingMeal});
 	}
 	
 	private void StartMakingMeal()

@@ -151,7 +151,7 @@ public class LobbyWindow : UpgradableRoomWindow {
 	}
 	
 	public void OnNameHotel () {
-		Messenger.Broadcast("NamedHotel");
+		Messenger.Broadcast("NameHotel");
 	}
 	
 	/// Validates the name and only allows characters found in the font's dictionary.

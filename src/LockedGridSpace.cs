@@ -149,8 +149,9 @@ public class LockedGridSpace : ServiceRoom
 		return hotelGrid.IsRangeOccupied(gridX, y, width, 1);
 	}
 
-    void Awake()
+    protected override void Awake()
     {
+		base.Awake();
 		if (allSpaces == null) allSpaces = new List<LockedGridSpace>();
 
 		if (dropTable == null)

@@ -432,8 +432,13 @@ public class BuildingJobsTests : System.IDisposable
 		List<FloatToUI.Type> floats = new List<FloatToUI.Type>();
 		Messenger.AddListener<FloatToUI.Type, int, string, GameObject>("SpawnFloatToUI", (type, amount, icon, target) => floats.Add(type));
 		GameObject smog = GameObject.Find("Sky/Clouds/LockedSpace0");
+		List<string> errors = new List<string>();
+		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+		Application.logMessageReceived += log;
 
 		UICamera.Click(smog);
+		Application.logMessageReceived -= log;
+		Assert.Empty(errors);
 		hotel.confirm.Confirm();
 		GameSession.Step(3f);
 		Assert.Equal(800, hotel.save.Get<int>("SoftCurrency"));

@@ -213,6 +213,10 @@ public class ProgressJobsTests
 		Assert.Equal(xp + 20, save.Get<int>("XP"));
 		Assert.True(DatabaseAsset<GoalData>.Get("checkInGuests").IsSet);
 		Assert.Equal("checkOutGuests.0,upToDate.0", save.Get<string>("Goals"));
+
+		// The goal the claim unlocked counts the next checkout.
+		Messenger.Broadcast("CheckOut");
+		Assert.Equal("checkOutGuests.1,upToDate.0", save.Get<string>("Goals"));
 	}
 
 	// The naming popup with its flag sprites on an atlas of flags.
@@ -255,8 +259,10 @@ public class ProgressJobsTests
 		save.Set("Flag", "jp_flag");
 		save.Set("HotelName", "Old Inn");
 		NameHotel popup = BuildNameHotel();
+		GameObject lobbyWindow = new GameObject("LobbyWindow");
+		lobbyWindow.SetActive(false);
 
-		Messenger.Broadcast("NameHotel");
+		lobbyWindow.AddComponent<LobbyWindow>().OnNameHotel();
 		Assert.Equal("Old Inn", popup.name.value);
 		Assert.Equal("jp_flag", popup.flagSprites[0].spriteName);
 		popup.Left();
