@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HutongGames.PlayMaker;
-using HutongGames.PlayMaker.Actions;
 using UnityEngine;
 using Xunit;
 
@@ -146,9 +144,7 @@ public class CriticJobTests
 			critic.ella = ella;
 			critic.sideCard = side;
 			critic.ellaSkeleton = Resources.Load<Spine.Unity.SkeletonDataAsset>("HotelMonsters/ella");
-			// The intro plays until the boat is at the dock.
-			critic.introFSM = ScriptableObject.CreateInstance<FsmTemplate>();
-			critic.introFSM.fsm.States = new[] { new FsmState("Boat arrives", new FsmStateAction[] { new TriggerMessage { message = "BoatAtHotel" } }, new FsmTransition[0]) };
+			critic.introFSM = Resources.Load<FsmTemplate>("Playmaker Templates/CriticIntro");
 			go.SetActive(true);
 
 			GameObject events = Obj("SpecialEvents");
@@ -214,11 +210,7 @@ public class CriticJobTests
 		rewards.rewardCardPrefab = card;
 		rewards.giftCardPrefab = giftCard;
 		rewards.closeCollider.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(rewards.Close));
-		Spine.Unity.SkeletonDataAsset box = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
-		box.skeletonJSON = new TextAsset("{ \"skins\": { \"default\": {}, \"common\": {}, \"deluxe\": {}, \"rare\": {}, \"legendary\": {} }, \"events\": { \"appear\": {} }, \"animations\": { "
-			+ "\"gift_idle\": { \"bones\": { \"root\": { \"translate\": [ { \"time\": 0 }, { \"time\": 1 } ] } } }, "
-			+ "\"card_idle\": { \"bones\": { \"root\": { \"translate\": [ { \"time\": 0 }, { \"time\": 1 } ] } } }, "
-			+ "\"tap\": { \"events\": [ { \"time\": 0.3, \"name\": \"appear\" } ], \"bones\": { \"root\": { \"translate\": [ { \"time\": 0 }, { \"time\": 0.6 } ] } } } } }");
+		Spine.Unity.SkeletonDataAsset box = Resources.Load<Spine.Unity.SkeletonDataAsset>("Skeletons/GiftData");
 		rewards.gifts = Enumerable.Range(0, 5).Select(i =>
 		{
 			GameObject b = Obj("Gift" + i, rewards.boxGrid.transform);

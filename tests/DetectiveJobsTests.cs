@@ -258,6 +258,7 @@ public class DetectiveJobsTests
 		Plinko.RewardsWindow rewards = Add<Plinko.RewardsWindow>(root, "Rewards");
 		Layer(rewards.gameObject, "ArcadeRewards").hideWhenClosed = true;
 		rewards.giftAnimation = Add<SkeletonAnimation>(Child(rewards.gameObject, "Gift"), "Box");
+		rewards.giftAnimation.skeletonDataAsset = Resources.Load<SkeletonDataAsset>("Skeletons/GiftData");
 		rewards.giftAnimation.transform.parent.gameObject.AddComponent<BoxCollider>();
 		rewards.rewardCard = Add<RewardCard>(rewards.gameObject, "Card");
 		Fill(rewards.rewardCard.gameObject.AddComponent<CardColorizer>());
@@ -267,6 +268,7 @@ public class DetectiveJobsTests
 		rewards.playAgain.gameObject.AddComponent<BoxCollider>();
 		Fill(m);
 		root.SetActive(true);
+		GuestJobsTests.Hotel.Floaters();
 		return m;
 	}
 
@@ -301,7 +303,7 @@ public class DetectiveJobsTests
 	}
 
 	// The ball from the cannon hits the board's orange peg, the round ends with three stars: the best score and the day's
-	// play are saved, and the gift holds the legendary arcade drop.
+	// play are saved, and the gift pays the legendary arcade drop.
 	[Fact]
 	public void ArcadePlinkoJob()
 	{
@@ -313,9 +315,12 @@ public class DetectiveJobsTests
 			Assert.Equal(DateTimeOffset.Now.Date, DateTimeOffset.Parse(Saved("PlinkoLastPlayed")).Date);
 			GameSession.Step(10f, StartScene.FrameSeconds);
 			Assert.True(plinko.rewardsWindow.prizes.activeSelf);
+			int soft = SaveManager.Instance.Get<int>("SoftCurrency");
 			plinko.rewardsWindow.TapGift();
+			GameSession.Step(5f, StartScene.FrameSeconds);
 			Assert.Equal("softCurrency", plinko.rewardsWindow.rewardCard.Type);
 			Assert.Equal("500", plinko.rewardsWindow.rewardCard.Key);
+			Assert.Equal(soft + 500, SaveManager.Instance.Get<int>("SoftCurrency"));
 		}
 	}
 
