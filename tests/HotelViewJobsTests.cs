@@ -327,6 +327,7 @@ public class HotelViewJobsTests
 		go.SetActive(false);
 		FloaterManager manager = go.AddComponent<FloaterManager>();
 		manager.floatToUI = Resources.Load<FloatToUI>("Floaters/FloatToUI");
+		manager.floatFadeAway = Resources.Load<FloatFadeAway>("Floaters/FloatFadeAway");
 		manager.followerPrefab = Resources.Load<FloaterFollower>("Floaters/FloaterFollower");
 		go.SetActive(true);
 		return manager;

@@ -124,31 +124,10 @@ public class ProgressJobsTests
 		levelBar.parent = root.transform;
 		new GameObject("Badge").transform.parent = levelBar;
 
-		// Prefab assets: kept under an inactive holder, so only their copies wake.
-		Transform prefabs = new GameObject("Prefabs").transform;
-		prefabs.gameObject.SetActive(false);
 		FloaterManager floaters = Add<FloaterManager>("FloaterManager");
-		floaters.floatToUI = Floater<FloatToUI>(prefabs);
-		floaters.floatFadeAway = Floater<FloatFadeAway>(prefabs);
-		GameObject follower = new GameObject("Follower");
-		follower.transform.parent = prefabs;
-		floaters.followerPrefab = follower.AddComponent<FloaterFollower>();
-		floaters.followerPrefab.mTransform = follower.transform;
-		floaters.followerPrefab.icon = Add<tk2dSprite>("Icon", follower.transform);
-		floaters.followerPrefab.sparkleTrail = new GameObject("Sparkles");
-		floaters.followerPrefab.sparkleTrail.transform.parent = follower.transform;
-	}
-
-	static T Floater<T>(Transform prefabs) where T : FloatToUI
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		go.transform.parent = prefabs;
-		T floater = go.AddComponent<T>();
-		floater.skelAnim = Add<Spine.Unity.SkeletonAnimation>("Skeleton", go.transform);
-		floater.textMesh = Add<TMPro.TextMeshPro>("Text", go.transform);
-		floater.icon = Add<tk2dSprite>("Icon", go.transform);
-		floater.glow = Add<tk2dSprite>("Glow", go.transform);
-		return floater;
+		floaters.floatToUI = Resources.Load<FloatToUI>("Floaters/FloatToUI");
+		floaters.floatFadeAway = Resources.Load<FloatFadeAway>("Floaters/FloatFadeAway");
+		floaters.followerPrefab = Resources.Load<FloaterFollower>("Floaters/FloaterFollower");
 	}
 
 	// The goals panel with its one row template, and the goals database the boot scene holds.
@@ -217,6 +196,25 @@ public class ProgressJobsTests
 		// The goal the claim unlocked counts the next checkout.
 		Messenger.Broadcast("CheckOut");
 		Assert.Equal("checkOutGuests.1,upToDate.0", save.Get<string>("Goals"));
+	}
+
+	// A soap reward floats away from the claimed row and fills the soap stock.
+	[Fact]
+	public void Goals_ASoapRewardFloatsAwayAndAddsTheSoap()
+	{
+		Fresh();
+		GoalWindow window = null;
+		LoadHotel(() => { BuildHud(); window = BuildGoals(); Databases("AmenityResources"); });
+		int soap = DatabaseAsset<AmenityResourceData>.Get("soap").Quantity;
+
+		Messenger.Broadcast("AddGoal", "earnCoins");
+		Messenger.Broadcast("Mod_SoftCurrencyEarned", 500);
+		Messenger.Broadcast("OpenGoals");
+		UICamera.Click(window.grid.GetComponentInChildren<GoalUIItem>().claimButton);
+		GameSession.Step(4f);
+
+		Assert.Equal(soap + 5, DatabaseAsset<AmenityResourceData>.Get("soap").Quantity);
+		Assert.True(DatabaseAsset<GoalData>.Get("earnCoins").IsSet);
 	}
 
 	// The naming popup with its flag sprites on an atlas of flags.
