@@ -57,10 +57,8 @@ public class CriticStayJobTests
 			GameObject fade = Obj("FloatFade", side.transform);
 			fade.SetActive(false);
 			side.floatFade = StoreJobsTests.StoreScene.Fill(fade.AddComponent<FloatFadeAway>());
-			// Ella's stay timer beside the boat's one that her check-in removes, and her walks' timer
-			// apart from both, which her check-out's RemoveTimer leaves to walk her back to the boat.
+			// Ella's stay timer beside the boat's one that her check-in removes.
 			s.ella.gameObject.AddComponent<RealTimer>();
-			s.ella.moveTimer = Obj("MoveTimer", s.ella.transform).AddComponent<RealTimer>();
 			// Another guest of the hotel (its Awake starts the list of checked-in guests' timers).
 			UnityEngine.Object.Instantiate(Resources.Load<HotelMonster>("Guests/HotelMonster")).data = DatabaseAsset<MonsterData>.Get("buddy");
 			st.card = Card();

@@ -105,6 +105,8 @@ public class GuestJobsTests : IDisposable
 			go.SetActive(false);
 			FloaterManager manager = go.AddComponent<FloaterManager>();
 			manager.floatToUI = Resources.Load<FloatToUI>("Floaters/FloatToUI");
+			manager.floatFadeAway = Resources.Load<FloatFadeAway>("Floaters/FloatFadeAway");
+			manager.floatFlopCollect = Resources.Load<FloatFlopCollect>("Floaters/FloatFlopCollect");
 			manager.followerPrefab = Resources.Load<FloaterFollower>("Floaters/FloaterFollower");
 			go.SetActive(true);
 		}
@@ -346,7 +348,9 @@ public class GuestJobsTests : IDisposable
 
 		Hotel.Floaters();
 		int xp = save.Get<int>("XP");
-		Messenger.Broadcast("SkipAhead", 601);
+		// The guest wanders in its room until its ten-minute stay is over.
+		Frames(100);
+		guest.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
 		Frames(2);
 		Assert.True(guest.State.IsCheckingOut);
 		UICamera.Click(guest.gameObject);

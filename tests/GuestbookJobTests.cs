@@ -55,6 +55,7 @@ public class GuestbookJobTests
 		go.SetActive(false);
 		FloaterManager manager = go.AddComponent<FloaterManager>();
 		manager.floatToUI = Resources.Load<FloatToUI>("Floaters/FloatToUI");
+		manager.floatFadeAway = Resources.Load<FloatFadeAway>("Floaters/FloatFadeAway");
 		manager.floatFlopCollect = Resources.Load<FloatFlopCollect>("Floaters/FloatFlopCollect");
 		manager.followerPrefab = Resources.Load<FloaterFollower>("Floaters/FloaterFollower");
 		go.SetActive(true);
@@ -186,6 +187,35 @@ public class GuestbookJobTests
 		Assert.True(window.gameObject.activeInHierarchy);
 		GuestbookCard card = window.itemGrid.GetComponentsInChildren<GuestbookCard>().Single();
 		Assert.Equal("Buddy", card.titleLabel.text);
+	}
+
+	// The token that completes a deluxe guest's page sends that guest back as a VIP, who parachutes onto the landing pad
+	// and walks to the VIP queue.
+	[Fact]
+	public void ACompletedPageParachutesItsVipIn()
+	{
+		SaveManager save = Fresh();
+		save.Set("Level", 3);
+		GuestJobsTests.Hotel.Street("0,2,_");
+		GuestJobsTests.Hotel.Floaters();
+		Obj("LandingPad").transform.position = new Vector3(-20f, 5f, 0f);
+		Guestbook book = Book(GameObject.Find("UI Root").transform);
+		GameSession.Step(0.1f);
+
+		Messenger.Broadcast("SpawnGuestbookTokenForMonster", "buddy", Obj("Guest"));
+		GameSession.Step(1f);
+		FloaterManager.dropped.Last().Clicked();
+		GameSession.Step(5f);
+		book.splash.Next();
+		GameSession.Step(2f);
+		HotelMonster vip = UnityEngine.Object.FindObjectsOfType<HotelMonster>().Single(m => m.data.key == "buddy");
+		Assert.IsType<HotelMonsterState.Parachuting>(vip.State);
+		Assert.Equal(1, vip.anim.transform.Find("SkeletonUtility-Root/root/body/parachute").childCount);
+		GameSession.Step(20f);
+
+		Assert.True(book.GetProgress("buddy").IsComplete);
+		Assert.True(vip.IsInQueue);
+		Assert.StartsWith("VipPodium", vip.transform.parent.name);
 	}
 
 	// A guest whose saved tokens are all collected is complete, and the checkout's token message spawns nothing for it.
