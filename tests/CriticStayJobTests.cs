@@ -51,12 +51,10 @@ public class CriticStayJobTests
 				bed.SnapToSlot(room.furnitureSlots[0], false);
 			}
 			// The side card that the star pieces fly to is on the UI root; its upgraded gift box floats
-			// away from a copy of its fade-away floater.
+			// away from a copy of the fade-away floater.
 			CriticGiftCard side = s.critic.sideCard;
 			side.transform.SetParent(GameObject.Find("UI Root").transform);
-			GameObject fade = Obj("FloatFade", side.transform);
-			fade.SetActive(false);
-			side.floatFade = StoreJobsTests.StoreScene.Fill(fade.AddComponent<FloatFadeAway>());
+			side.floatFade = Resources.Load<FloatFadeAway>("Floaters/FloatFadeAway");
 			// Ella's stay timer beside the boat's one that her check-in removes.
 			s.ella.gameObject.AddComponent<RealTimer>();
 			// Another guest of the hotel (its Awake starts the list of checked-in guests' timers).
