@@ -254,6 +254,7 @@ namespace UnityEngine
 			}
 			c.m_GameObject = go;
 			go.m_Components.Add(c);
+			Cloner.FillEmpty(c);
 			return c;
 		}
 

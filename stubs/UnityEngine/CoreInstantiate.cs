@@ -209,6 +209,27 @@ namespace UnityEngine
 			return obj;
 		}
 
+		// As Unity's serializer leaves them: a null array, List<> or [Serializable] class field gets an empty one, down to depth 7.
+		internal static void FillEmpty(object obj, int depth = 0)
+		{
+			foreach (FieldInfo f in SerializedFields(obj.GetType()))
+			{
+				Type ft = f.FieldType;
+				if (f.GetValue(obj) != null || ft.IsValueType || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft))
+					continue;
+				if (ft.IsArray)
+					f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(obj, Activator.CreateInstance(ft));
+				else if (depth < 7 && !ft.IsAbstract && (ft.Attributes & TypeAttributes.Serializable) != 0)
+				{
+					object value = NewInstance(ft);
+					FillEmpty(value, depth + 1);
+					f.SetValue(obj, value);
+				}
+			}
+		}
+
 		internal static object NewInstance(Type type)
 		{
 			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

@@ -503,6 +503,7 @@ namespace UnityEngine
 				}
 				return obj;
 			}
+			Cloner.FillEmpty(obj);
 			Fill(obj, e, ctx);
 			return obj;
 		}

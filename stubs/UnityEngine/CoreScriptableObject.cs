@@ -30,7 +30,9 @@ namespace UnityEngine
 				return null;
 			try
 			{
-				return (ScriptableObject)Activator.CreateInstance(type, true);
+				ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+				Cloner.FillEmpty(so);
+				return so;
 			}
 			catch (System.Reflection.TargetInvocationException e)
 			{
