@@ -92,6 +92,12 @@ public class StartScene : IDisposable
 		global.AddComponent<AdsManager>();
 		global.AddComponent<LocalNotificationManager>();
 
+		// The kept data objects: the Databases prefabs, and the tutorial manager with its asset.
+		GameObject databases = Child(global, "Databases");
+		foreach (GameObject prefab in Resources.LoadAll<GameObject>("Databases"))
+			UnityEngine.Object.Instantiate(prefab, databases.transform).name = prefab.name;
+		global.AddComponent<TutorialManager>().asset = Resources.Load<TutorialAsset>("Data/Tutorials");
+
 		global.AddComponent<DarkTonic.MasterAudio.PlaylistController>();
 		game = global.AddComponent<Game>();
 		game.firstScene = "Hotel";
@@ -99,6 +105,11 @@ public class StartScene : IDisposable
 		game.gameInitialization = init;
 		game.generalCsv = Resources.Load<TextAsset>("Tables/General");
 		game.rewardScalingCsv = Resources.Load<TextAsset>("Tables/RewardScaling");
+		DynamicMusicController music = global.GetComponent<DynamicMusicController>();
+		music.DayHotelNormalMusic.songs = new List<string> { "Hotel Day" };
+		music.DayHotelIntenseMusic.songs = new List<string> { "Hotel Day Busy" };
+		music.NightHotelNormalMusic.songs = new List<string> { "Hotel Night" };
+		music.NightHotelIntenseMusic.songs = new List<string> { "Hotel Night Busy" };
 
 		global.SetActive(true);
 	}
