@@ -54,7 +54,6 @@ public class BuildingJobsTests : System.IDisposable
 
 		public static Hotel Build(params string[] savedRooms)
 		{
-			Hotel h = new Hotel();
 			// The boot scene keeps the save manager on "Global" through the level load; GameSession's
 			// was destroyed by it, so a kept one takes its place before the scene is loaded again.
 			Messenger.eventTable.Clear();
@@ -62,16 +61,25 @@ public class BuildingJobsTests : System.IDisposable
 			Object.DontDestroyOnLoad(SaveManager.Instance.gameObject);
 			Application.LoadLevel("Hotel");
 			Engine.Step(0.02f);
-			h.save = SaveManager.Instance;
 			for (int i = 0; i < savedRooms.Length; i++)
-				h.save.Set("Room" + i, savedRooms[i]);
+				SaveManager.Instance.Set("Room" + i, savedRooms[i]);
 			Properties();
 			Messenger.AddListener<bool, string>("IsTutorialNameComplete", name => true);
+			Obj("Global").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
+			Hotel h = Scene();
+			GameSession.Step(0.5f);
+			return h;
+		}
+
+		// The Hotel scene's own objects, on what the boot scene (or Build in its place) holds.
+		internal static Hotel Scene()
+		{
+			Hotel h = new Hotel();
+			h.save = SaveManager.Instance;
 			typeof(LockedGridSpace).GetField("maskString").SetValue(null, null);
 			GameObject top = Obj("TopBound", Obj("CameraBounds").transform);
 			top.transform.position = new Vector3(89f, 60f, 0f);
 			top.AddComponent<BoxCollider2D>();
-			Obj("Global").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
 
 			GameObject uiRoot = Obj("UI Root");
 			uiRoot.AddComponent<UIRoot>();
@@ -99,7 +107,6 @@ public class BuildingJobsTests : System.IDisposable
 			h.facadeConfirmButton.AddComponent<EventMessage>().onClickMessage = "ConfirmFacades";
 
 			h.manager = View(new RealTimer[0], new ServiceRoom[0], out h.main);
-			GameSession.Step(0.5f);
 			return h;
 		}
 
@@ -145,7 +152,7 @@ public class BuildingJobsTests : System.IDisposable
 
 			GameObject lobby = Obj("Lobby");
 			Obj("Queue", lobby.transform);
-			Obj("VipQueue", lobby.transform);
+			Obj("VipPodium0", Obj("VipQueue", lobby.transform).transform);
 			GameObject spawnerObject = Obj("MonsterSpawner");
 			MonsterSpawner spawner = spawnerObject.AddComponent<MonsterSpawner>();
 			spawner.csv = Resources.Load<TextAsset>("Tables/MonsterSpawner");
@@ -165,6 +172,7 @@ public class BuildingJobsTests : System.IDisposable
 			manager.cloudRoot = Obj("Clouds", Obj("Sky").transform).transform;
 			manager.lockedSpacesCSV = Resources.Load<TextAsset>("Tables/LockedSpaces");
 			manager.lockedSpacePrefab = Resources.Load<LockedGridSpace>("LockedSpace");
+			manager.hotelFurniture = Resources.Load<HotelFurniture>("HotelFurniture");
 			managerObject.SetActive(true);
 			return manager;
 		}

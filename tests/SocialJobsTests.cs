@@ -43,7 +43,7 @@ public class SocialJobsTests
 		global.AddComponent<DialogueCharacterManager>();
 	}
 
-	static TutorialActivator Activator(params string[] chain)
+	internal static TutorialActivator Activator(params string[] chain)
 	{
 		GameObject go = new GameObject("Tutorial Activator");
 		go.SetActive(false);
@@ -53,7 +53,6 @@ public class SocialJobsTests
 		activator.FSMs = new List<FSMActivator.FSMTrigger>();
 		activator.startingChain = chain.Select(Template).ToList();
 		go.SetActive(true);
-		Engine.Step(0.02f);
 		return activator;
 	}
 
@@ -62,6 +61,7 @@ public class SocialJobsTests
 	{
 		SaveManager save = Session(TutorialGlobals);
 		Activator("Welcome");
+		Engine.Step(0.02f);
 		Messenger.Broadcast("SceneFinishedLoad");
 		GameSession.Step(0.2f);
 		Assert.StartsWith("Welcome", save.Get<string>("TutorialQueue"));
@@ -77,6 +77,7 @@ public class SocialJobsTests
 	{
 		SaveManager save = Session(g => { PlayerPrefs.SetString("TutorialMask", "1G"); TutorialGlobals(g); });
 		Activator("Welcome");
+		Engine.Step(0.02f);
 		Messenger.Broadcast("SceneFinishedLoad");
 		GameSession.Step(0.2f);
 		Assert.Equal("", save.Get<string>("TutorialQueue"));
