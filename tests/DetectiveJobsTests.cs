@@ -8,23 +8,13 @@ using Object = UnityEngine.Object;
 
 public class DetectiveJobsTests
 {
-	// Logs in to the local server (tables read locally) with what the boot scene's "Global" holds for these jobs: a camera
-	// on the UI camera, the detective and furniture databases, a tutorial manager (of these tutorials the player has finished the first
-	// four once logged in), the asset-bundle manager, the base UI layer and the confirm popup.
+	// Logs in to the local server (tables read locally) with what the boot scene's "Global" holds for these jobs besides its
+	// databases and tutorial manager: a camera on the UI camera, the asset-bundle manager, the base UI layer and the confirm popup.
+	// Once logged in, the player has finished TutorialPeggle, TutorialDetectiveIntro, StoryFirstClue and TutorialFirstInvestigate.
 	static StartScene LogIn()
 	{
 		StartScene start = new StartScene(Path.Combine(Path.GetTempPath(), "mh-detective-" + Path.GetRandomFileName()), StartTests.FreePort(), GameInitialization.LoadType.Local);
 		GameObject.Find("Global/UI Root/Camera").AddComponent<Camera>();
-		foreach (string db in new[] { "Cases", "Clues", "Locations", "Furniture", "Themes" })
-			Object.Instantiate(Resources.Load<GameObject>("Databases/" + db)).transform.parent = start.global.transform;
-		TutorialAsset tutorials = ScriptableObject.CreateInstance<TutorialAsset>();
-		tutorials.saveKey = "TutorialMask";
-		tutorials.tutorials = new List<TutorialData>();
-		foreach (string name in new[] { "TutorialPeggle", "TutorialDetectiveIntro", "StoryFirstClue", "TutorialFirstInvestigate", "StoryAllMythicals" })
-			tutorials.tutorials.Add(new TutorialData { fsmName = name });
-		GameObject manager = Child(start.global, "Tutorials", false);
-		manager.AddComponent<TutorialManager>().asset = tutorials;
-		manager.SetActive(true);
 		start.global.AddComponent<AssetBundleManager>();
 		Layer(Child(GameObject.Find("Global/UI Root"), "Base", false), "Base").gameObject.SetActive(true);
 		GameObject confirm = Child(start.global, "Confirm", false);
@@ -36,7 +26,7 @@ public class DetectiveJobsTests
 		Fill(window);
 		confirm.SetActive(true);
 		Assert.True(start.Run(3000));
-		SaveManager.Instance.Set("TutorialMask", "F0G");
+		SaveManager.Instance.Set("TutorialMask", "00870G");
 		return start;
 	}
 

@@ -36,10 +36,7 @@ public class SocialJobsTests
 
 	internal static void TutorialGlobals(GameObject global)
 	{
-		TutorialManager manager = global.AddComponent<TutorialManager>();
-		manager.asset = ScriptableObject.CreateInstance<TutorialAsset>();
-		manager.asset.saveKey = "TutorialMask";
-		manager.asset.tutorials = new List<TutorialData> { new TutorialData { fsmName = "Welcome" } };
+		global.AddComponent<TutorialManager>().asset = Resources.Load<TutorialAsset>("Data/Tutorials");
 		global.AddComponent<DialogueCharacterManager>();
 	}
 
@@ -68,7 +65,7 @@ public class SocialJobsTests
 		Assert.False(Messenger.Request<bool, string>("IsTutorialNameComplete", "Welcome"));
 		Messenger.Broadcast("OpenBuild");
 		GameSession.Step(0.2f);
-		Assert.Equal("1G", save.Get<string>("TutorialMask"));
+		Assert.Equal("10000G", save.Get<string>("TutorialMask"));
 		Assert.Equal("", save.Get<string>("TutorialQueue"));
 	}
 

@@ -159,7 +159,7 @@ public class TutorialActionsTests
 		Assert.Equal("Taught", fsm.Fsm.ActiveStateName);
 		Assert.Equal(1000, fsm.Fsm.Variables.IntVariables[0].Value);
 		Assert.Equal("Grand", save.Get<string>("HotelName"));
-		Assert.Equal("1G", save.Get<string>("TutorialMask"));
+		Assert.Equal("10000G", save.Get<string>("TutorialMask"));
 		Assert.Equal("Skip", Run(new GameObject("Again"), new FsmVariables(), states).Fsm.ActiveStateName);
 	}
 
