@@ -59,12 +59,18 @@ public class BuildingJobsTests : System.IDisposable
 			Messenger.eventTable.Clear();
 			Messenger.permanentMessages.Clear();
 			Object.DontDestroyOnLoad(SaveManager.Instance.gameObject);
+			// The boot scene's tutorial manager, with every tutorial finished.
+			SaveManager.Instance.Set("TutorialMask", "FFFFFG");
+			GameObject tutorials = Obj("Tutorials");
+			tutorials.SetActive(false);
+			tutorials.AddComponent<TutorialManager>().asset = Resources.Load<TutorialAsset>("Data/Tutorials");
+			Object.DontDestroyOnLoad(tutorials);
+			tutorials.SetActive(true);
 			Application.LoadLevel("Hotel");
 			Engine.Step(0.02f);
 			for (int i = 0; i < savedRooms.Length; i++)
 				SaveManager.Instance.Set("Room" + i, savedRooms[i]);
 			Properties();
-			Messenger.AddListener<bool, string>("IsTutorialNameComplete", name => true);
 			Obj("Global").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
 			Hotel h = Scene();
 			GameSession.Step(0.5f);
