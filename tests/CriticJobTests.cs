@@ -27,13 +27,15 @@ public class CriticJobTests
 		public CriticButton button;
 		public List<string> sent = new List<string>();
 
-		public static Scene Build(int level, string dock)
+		public static Scene Build(int level, string dock, params string[] keptData)
 		{
 			Scene s = new Scene();
 			s.save = GuestJobsTests.Fresh();
 			// The kept case data, whose solved flags the critic's theme request reads.
 			typeof(DatabaseAsset<CaseData>).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			UnityEngine.Object.DontDestroyOnLoad(UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Databases/Cases")));
+			foreach (string db in keptData)
+				UnityEngine.Object.DontDestroyOnLoad(UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Databases/" + db)));
 			Application.LoadLevel("Hotel");
 			Engine.Step(0.02f);
 			s.save.Set("Level", level);

@@ -26,16 +26,12 @@ public class CriticStayJobTests
 			Stay st = new Stay();
 			// The Hotel scene's lines, which Ella picks her comments from.
 			Localization.LoadSceneCSV("Hotel");
-			CriticJobTests.Scene s = st.s = CriticJobTests.Scene.Build(5, "0,2,y,_");
+			CriticJobTests.Scene s = st.s = CriticJobTests.Scene.Build(5, "0,2,y,_", "Meals", "PaintColours", "AmenityResources", "Monsters");
 			// Waiting in the boat: Room room2x1 (index 3), Theme classic (0), Paint grey (0), Clean.
 			s.save.Set("CurrentEvent", "critic1");
 			s.save.Set("CriticMonster", "0,0003020001000" + "5-1");
 			// Buddy's guestbook is complete, so checking out spawns no token for it.
 			s.save.Set("Guestbook", "buddy|1|0|0|Y|Room-room1x1||N");
-			Loaded<MealData>();
-			Loaded<PaintColourData>();
-			Loaded<AmenityResourceData>();
-			Loaded<MonsterData>();
 			// The HUD's third-currency and room-rate counters that floaters fly to.
 			Obj("Third", Obj("Right", Obj("Label", GameObject.Find("Currency/Soft").transform).transform).transform);
 			Obj("Rate", Obj("Grid", Obj("RoomRate", GameObject.Find("UI Root").transform).transform).transform);
@@ -182,13 +178,6 @@ public class CriticStayJobTests
 	static GameObject Obj(string name, Transform parent = null)
 	{
 		return GuestJobsTests.Hotel.Obj(name, parent);
-	}
-
-	// A data object loaded on first use joins the loaded level as the boot scene's kept ones do,
-	// which reads its saved stock or visits.
-	static void Loaded<T>() where T : BaseData
-	{
-		DatabaseAsset<T>.Instance.gameObject.SendMessage("OnLevelWasLoaded", (object)Application.loadedLevel);
 	}
 
 	// The lift's guest card with a button for each of the critic's four requirements.
