@@ -88,7 +88,7 @@ public class FeedingJobTests : IDisposable
 	// A guest of the street queue checked into the new game's room, as the check-in job does it.
 	static HotelMonster CheckedInGuest(out HotelRoom room)
 	{
-		GuestJobsTests.Hotel.Street("0,2,_");
+		GuestJobsTests.Hotel.Street();
 		GuestJobsTests.Frames(5);
 		HotelRoom r = room = HotelManager.hotelRooms.Single();
 		HotelMonster guest = GameObject.Find("Lobby/Queue").GetComponentsInChildren<HotelMonster>()[0];

@@ -60,14 +60,14 @@ public class GuestJobsTests : IDisposable
 		// The hotel as a new game's scene holds it: grid, the lobby with its podiums, the street's spawner and a
 		// new game's first room (as HotelManager.LoadRooms makes it). HotelManager itself (the building job's)
 		// is played by the answers it gives the guests: "Rooms", "IsHome" and the hotel state.
-		public static MonsterSpawner Street(string lobbySave)
+		public static MonsterSpawner Street()
 		{
 			Init();
 			Grid();
 			UI();
 			MainCamera();
 			Obj("CheckedOut");
-			Lobby(lobbySave);
+			Lobby();
 			HotelRoom room = Room("room1x1", "grey", 86, 12);
 			List<OccupiableRoom> rooms = new List<OccupiableRoom> { room };
 			HotelState state = HotelState.Normal;
@@ -182,10 +182,9 @@ public class GuestJobsTests : IDisposable
 			return w;
 		}
 
-		// The lobby: Queue holds the "Door" slot and the podiums, the front of the queue last; VipQueue the VIP podiums.
-		public static LobbyRoom Lobby(string save, int podiums = 10)
+		// A new game's lobby: Queue holds the "Door" slot and the podiums, the front of the queue last; VipQueue the VIP podiums.
+		public static LobbyRoom Lobby(int podiums = 10)
 		{
-			SaveManager.Instance.Set("Lobby", save);
 			LobbyLevelAsset levels = Resources.Load<LobbyLevelAsset>("Data/Lobby");
 			levels.ParseServer(levels.csv.text);
 			GameObject go = Obj("Lobby");
@@ -325,7 +324,7 @@ public class GuestJobsTests : IDisposable
 	public void QueuedGuestDroppedOnARoomChecksInAndChecksOutWithCheckoutXp()
 	{
 		SaveManager save = Fresh();
-		MonsterSpawner spawner = Hotel.Street("0,2,_");
+		MonsterSpawner spawner = Hotel.Street();
 		Frames(5);
 		HotelRoom room = HotelManager.hotelRooms.Single();
 		Assert.Equal("Room0", room.name);
@@ -367,7 +366,7 @@ public class GuestJobsTests : IDisposable
 		SaveManager save = Fresh();
 		Hotel.Grid();
 		ConfirmWindow confirm = Hotel.Confirm();
-		LobbyRoom lobby = Hotel.Lobby("0,2,_");
+		LobbyRoom lobby = Hotel.Lobby();
 		Messenger.Broadcast("Set_Level", 2);
 		Frames(2);
 		Assert.Equal(3, Messenger.Request<int>("Get_LobbyQueueSize"));
@@ -394,7 +393,7 @@ public class GuestJobsTests : IDisposable
 	{
 		SaveManager save = Fresh();
 		save.Set("LastHotelLevel", 1);
-		MonsterSpawner spawner = Hotel.Street("0,2,_");
+		MonsterSpawner spawner = Hotel.Street();
 		SpeechBubble bubble = Bubble();
 		Frames(3);
 		Messenger.Broadcast("EnableQueue");
@@ -422,7 +421,7 @@ public class GuestJobsTests : IDisposable
 		SaveManager save = Fresh();
 		Hotel.Grid();
 		Hotel.Confirm();
-		LobbyRoom lobby = Hotel.Lobby("0,2,_");
+		LobbyRoom lobby = Hotel.Lobby();
 		GameObject windowObject = Hotel.Window("Lobby");
 		LobbyWindow window = windowObject.AddComponent<LobbyWindow>();
 		window.name = Hotel.Add<UIInput>("Name", windowObject.transform);
@@ -440,6 +439,7 @@ public class GuestJobsTests : IDisposable
 
 		Assert.Equal(new[] { Utils.Localize("PlayerLevelNotMet"), "NotEnoughHardCurrency" }, shown);
 		Assert.Equal(0, lobby.Level);
+		Assert.Equal("0", lobby.levelIndicator.text);
 		Assert.Equal(5, save.Get<int>("HardCurrency"));
 	}
 
@@ -447,7 +447,7 @@ public class GuestJobsTests : IDisposable
 	public void WithAFullQueueTheLureButtonIsGreyedAndTakesNoTap()
 	{
 		Fresh();
-		MonsterSpawner spawner = Hotel.Street("0,2,_");
+		MonsterSpawner spawner = Hotel.Street();
 		SpeechBubble bubble = Bubble();
 		Frames(3);
 		Messenger.Broadcast("EnableQueue");
@@ -503,7 +503,7 @@ public class GuestJobsTests : IDisposable
 	public void GuestSentOnATourPaysTheVehicleAndTakesATravelSlot()
 	{
 		SaveManager save = Fresh();
-		MonsterSpawner spawner = Hotel.Street("0,2,_");
+		MonsterSpawner spawner = Hotel.Street();
 		Hotel.Confirm();
 		TravelWindow window = Travel();
 		Frames(5);
@@ -528,7 +528,7 @@ public class GuestJobsTests : IDisposable
 	public void WithEveryTravelSlotTakenTheTourIsRefusedAndNothingIsCharged()
 	{
 		SaveManager save = Fresh();
-		MonsterSpawner spawner = Hotel.Street("0,2,_");
+		MonsterSpawner spawner = Hotel.Street();
 		Hotel.Confirm();
 		TravelWindow window = Travel();
 		Frames(5);

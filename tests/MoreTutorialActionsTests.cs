@@ -84,7 +84,7 @@ public class MoreTutorialActionsTests
 	public void GuestAndPointerActionsWalkTheGuestAnimateItAndMoveThePointer()
 	{
 		GuestJobsTests.Fresh();
-		GuestJobsTests.Hotel.Street("0,2,_");
+		GuestJobsTests.Hotel.Street();
 		GuestJobsTests.Frames(5);
 		HotelMonster guest = GameObject.Find("Lobby/Queue").GetComponentsInChildren<HotelMonster>()[0];
 		GameObject spot = new GameObject("Spot");

@@ -9,7 +9,7 @@ public class SpeechBubbleJobTests
 	public void TappedStreetGuestShowsItsQuoteAndTappingTheBubbleClosesItAndWalksOn()
 	{
 		GuestJobsTests.Fresh();
-		MonsterSpawner spawner = GuestJobsTests.Hotel.Street("0,2,_");
+		MonsterSpawner spawner = GuestJobsTests.Hotel.Street();
 		SpeechBubble bubble = GuestJobsTests.Bubble();
 		bubble.gameObject.AddComponent<BoxCollider>();
 		bubble.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(bubble.Click));

@@ -118,7 +118,7 @@ public class TravelJobTests : IDisposable
 		save.Set("Home", "canada");
 		save.Set("TravelMonster0", Tour("blob", "", "", "0", "\u0002"));
 		save.Set("TravelMonster2", "locked");
-		GuestJobsTests.Hotel.Street("0,2,_");
+		GuestJobsTests.Hotel.Street();
 		GuestJobsTests.Hotel.Confirm();
 		TravelWindow window = GuestJobsTests.Travel();
 		GuestJobsTests.Frames(5);
