@@ -59,13 +59,7 @@ public class BuildingJobsTests : System.IDisposable
 			Messenger.eventTable.Clear();
 			Messenger.permanentMessages.Clear();
 			Object.DontDestroyOnLoad(SaveManager.Instance.gameObject);
-			// The boot scene's tutorial manager, with every tutorial finished.
-			SaveManager.Instance.Set("TutorialMask", "FFFFFG");
-			GameObject tutorials = Obj("Tutorials");
-			tutorials.SetActive(false);
-			tutorials.AddComponent<TutorialManager>().asset = Resources.Load<TutorialAsset>("Data/Tutorials");
-			Object.DontDestroyOnLoad(tutorials);
-			tutorials.SetActive(true);
+			FinishedTutorials();
 			Application.LoadLevel("Hotel");
 			Engine.Step(0.02f);
 			for (int i = 0; i < savedRooms.Length; i++)
@@ -75,6 +69,17 @@ public class BuildingJobsTests : System.IDisposable
 			Hotel h = Scene();
 			GameSession.Step(0.5f);
 			return h;
+		}
+
+		// The boot scene's tutorial manager, kept through the next level load, with every tutorial finished.
+		internal static void FinishedTutorials()
+		{
+			SaveManager.Instance.Set("TutorialMask", "FFFFFG");
+			GameObject tutorials = Obj("Tutorials");
+			tutorials.SetActive(false);
+			tutorials.AddComponent<TutorialManager>().asset = Resources.Load<TutorialAsset>("Data/Tutorials");
+			Object.DontDestroyOnLoad(tutorials);
+			tutorials.SetActive(true);
 		}
 
 		// The Hotel scene's own objects, on what the boot scene (or Build in its place) holds.

@@ -36,7 +36,7 @@ public class DetectiveRoomJobTests : System.IDisposable
 	}
 
 	// The Hotel scene with its grid, camera, base UI layer and hotel manager, the boot scene's
-	// save manager, properties and case/clue databases kept through the load, and the detective room
+	// save manager, properties, case/clue databases and tutorial manager kept through the load, and the detective room
 	// built and opened, with what saved adds to the save.
 	static DetectiveRoom Build(System.Action saved = null)
 	{
@@ -46,6 +46,7 @@ public class DetectiveRoomJobTests : System.IDisposable
 		Object.DontDestroyOnLoad(SaveManager.Instance.gameObject);
 		foreach (string db in new[] { "Cases", "Clues", "Locations", "Furniture", "Themes" })
 			Object.DontDestroyOnLoad(Object.Instantiate(Resources.Load<GameObject>("Databases/" + db)));
+		BuildingJobsTests.Hotel.FinishedTutorials();
 		Application.LoadLevel("Hotel");
 		Engine.Step(0.02f);
 		SaveManager.Instance.Set("Detective", 1);
@@ -60,7 +61,6 @@ public class DetectiveRoomJobTests : System.IDisposable
 		Messenger.AddListener<int, string>("GetIntProperty", k => values.ContainsKey(k) ? int.Parse(values[k]) : 0);
 		Messenger.AddListener<float, string>("GetFloatProperty", k => values.ContainsKey(k) ? float.Parse(values[k], CultureInfo.InvariantCulture) : 0f);
 		Messenger.AddListener<string, string>("GetStringProperty", k => values.ContainsKey(k) ? values[k] : null);
-		Messenger.AddListener<bool, string>("IsTutorialNameComplete", name => true);
 		typeof(LockedGridSpace).GetField("maskString").SetValue(null, null);
 		GameObject top = Obj("TopBound", Obj("CameraBounds").transform);
 		top.transform.position = new Vector3(89f, 60f, 0f);
