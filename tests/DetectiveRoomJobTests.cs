@@ -36,8 +36,8 @@ public class DetectiveRoomJobTests : System.IDisposable
 	}
 
 	// The Hotel scene with its grid, camera, base UI layer and hotel manager, the boot scene's
-	// save manager, properties, case/clue databases and tutorial manager kept through the load, and the detective room
-	// built and opened, with what saved adds to the save.
+	// save manager, properties, case/clue databases and tutorial manager kept through the load, and
+	// the detective room built and opened, with what saved adds to the save.
 	static DetectiveRoom Build(System.Action saved = null)
 	{
 		GameSession.Fresh();
