@@ -196,7 +196,7 @@ public class GuestbookJobTests
 	{
 		SaveManager save = Fresh();
 		save.Set("Level", 3);
-		GuestJobsTests.Hotel.Street("0,2,_");
+		GuestJobsTests.Hotel.Street();
 		GuestJobsTests.Hotel.Floaters();
 		Obj("LandingPad").transform.position = new Vector3(-20f, 5f, 0f);
 		Guestbook book = Book(GameObject.Find("UI Root").transform);
