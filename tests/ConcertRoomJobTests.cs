@@ -170,6 +170,27 @@ public class ConcertRoomJobTests : IDisposable
 	}
 
 	[Fact]
+	public void CthuluFoundInItsCasePerformsAndCleansTheRooms()
+	{
+		Build(",,,,,", "Cthulu");
+		List<int> cleaned = new List<int>();
+		Messenger.AddListener<int>("CleanDirtLayers", cleaned.Add);
+		Assert.Equal("cthulu_idle_ready", Performer().anim.AnimationName);
+
+		UICamera.Click(room.gameObject);
+		GameSession.Step(0.3f);
+		Assert.Equal(new[] { false, false, true, false, false, false }, select.buttons.Select(b => b.activeSelf));
+		UICamera.Click(select.buttons[2]);
+		GameSession.Step(0.3f);
+		UICamera.Click(confirm);
+		GameSession.Step(3.3f);
+
+		Assert.Equal(new[] { 3 }, cleaned);
+		Assert.Equal("cthulu_idle_tired", Performer().anim.AnimationName);
+		Assert.InRange((DateTimeOffset.Now - Utils.ParseDate(Saved("MythicalCooldowns").Split(',')[2])).TotalSeconds, 0, 10);
+	}
+
+	[Fact]
 	public void AMythicalStillOnItsSavedCooldownRestsAndItsPowerOnlyShowsTheTimeLeft()
 	{
 		string stamp = DateTimeOffset.Now.AddHours(-1).ToString();

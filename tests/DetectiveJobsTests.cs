@@ -570,6 +570,50 @@ public class DetectiveJobsTests
 		}
 	}
 
+	// The reward window that the travel map opens on arriving at a clue's country.
+	static ClueReward ClueRewardWindow()
+	{
+		GameObject window = Child(GameObject.Find("Global/UI Root"), "ClueReward", false);
+		Layer(window, "ClueReward");
+		ClueReward reward = Fill(window.AddComponent<ClueReward>());
+		reward.box.gameObject.AddComponent<BoxCollider>();
+		window.SetActive(true);
+		return reward;
+	}
+
+	// At the last Yeti clue the player travels to its country and taps the detective: the case is solved, the reward box
+	// shows the yeti, and the case-end rewards hold the Yeti theme's furniture and open the next case.
+	[Fact]
+	public void SolvingACaseFindsItsMonsterAndPaysItsReward()
+	{
+		using (StartScene start = LogIn())
+		{
+			SaveManager.Instance.Set("CurrentCase", "Yeti");
+			SaveManager.Instance.Set("CurrentClue", "YetiClue2");
+			CaseData yeti = DatabaseAsset<CaseData>.Get("Yeti");
+			foreach (ClueStatus status in yeti.GetStatus())
+				status.unlocked = true;
+			yeti.SaveStatus();
+			MapDetective douglas = null;
+			ClueReward reward = null;
+			Load("Travel", () => { douglas = BuildTravel(); reward = ClueRewardWindow(); });
+			UICamera.Click(MapLocation.Get("japan").gameObject);
+			Object.FindObjectOfType<CountryWindow>().TryInvestigate();
+			Messenger.Broadcast("Accelerate");
+			Object.FindObjectOfType<ConfirmWindow>().Confirm();
+			UICamera.Click(douglas.gameObject);
+			GameSession.Step(1f);
+			Assert.True(yeti.IsSet);
+			Assert.Equal("Yeti", reward.location.text);
+
+			reward.OpenBox();
+			Assert.Equal("yeti_wave", reward.monster.AnimationName);
+			GameSession.Step(2f);
+			Assert.Equal(1, DatabaseAsset<FurnitureData>.Get("yetiBed").Quantity);
+			Assert.True(DatabaseAsset<CaseData>.Get("Unicorn").GetStatus()[0].unlocked);
+		}
+	}
+
 	// A hint costs 50 hard currency; with 20, confirming it sends the player to the store and no country is ruled out.
 	[Fact]
 	public void AHintCostsMoreThanThePlayerHas()
