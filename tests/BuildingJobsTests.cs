@@ -39,7 +39,7 @@ public class BuildingJobsTests : System.IDisposable
 			return Obj(name, parent).AddComponent<T>();
 		}
 
-		static void Properties()
+		internal static void Properties()
 		{
 			Dictionary<string, string> values = new Dictionary<string, string>();
 			foreach (List<string> row in CSVParser.Parse(Resources.Load<TextAsset>("Tables/General").text))

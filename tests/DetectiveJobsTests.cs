@@ -82,7 +82,7 @@ public class DetectiveJobsTests
 
 	// Sets each empty inspector reference of a component (GameObject, component, or an array of three) to a new child
 	// object, as a scene's widgets would be; the game's own components so made get theirs too, down to depth levels.
-	static T Fill<T>(T c, int depth = 2) where T : Component
+	internal static T Fill<T>(T c, int depth = 2) where T : Component
 	{
 		Type type = c.GetType();
 		for (Type t = type; t != null && t.Assembly == typeof(Game).Assembly; t = t.BaseType)

@@ -19,8 +19,6 @@ public class RoomServiceJobsTests
 		{
 			Hotel h = new Hotel();
 			GameSession.Fresh();
-			// UI layers of an earlier session are forgotten, as at a fresh start.
-			typeof(UIElement).GetField("stack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			// Fresh's SaveManager is not kept, so its level load destroyed it: the boot scene's
 			// kept SaveManager is made again, alone on a clean Messenger.
 			Messenger.eventTable.Clear();
@@ -37,14 +35,31 @@ public class RoomServiceJobsTests
 				type.GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 				UnityEngine.Object.DontDestroyOnLoad(UnityEngine.Object.Instantiate(asset));
 			}
+			h.Load();
+			return h;
+		}
+
+		// The Hotel level with its cameras, base layer and grid, on the general properties.
+		void Load()
+		{
+			// UI layers of an earlier session are forgotten, as at a fresh start.
+			typeof(UIElement).GetField("stack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			Application.LoadLevel("Hotel");
 			Engine.Step(0.02f);
-			h.Cameras();
+			BuildingJobsTests.Hotel.Properties();
+			Cameras();
 			Layer("Base");
 			HotelGrid grid = Add<HotelGrid>("HotelGrid", null);
 			grid.tag = "HotelGrid";
 			grid.nodeSize = 100;
-			return h;
+		}
+
+		// A restart: the scene's objects and listeners are gone, and the Hotel level loads again with
+		// the kept save and data objects.
+		public void Reload()
+		{
+			Messenger.Cleanup();
+			Load();
 		}
 
 		public void Listen(params string[] messages)
@@ -289,6 +304,42 @@ public class RoomServiceJobsTests
 			go.SetActive(true);
 			Engine.Step(0.02f);
 			return menu;
+		}
+
+		// The kitchen with its order window: a row per meal category, a batch row to copy and a batch
+		// size per rarity, whose values the window reads from the shipped table.
+		public static KitchenWindow KitchenOrders()
+		{
+			GameObject go = new GameObject("KitchenWindow");
+			go.SetActive(false);
+			go.AddComponent<UIPanel>();
+			UIElement e = go.AddComponent<UIElement>();
+			e.mainLayer = "Kitchen";
+			e.otherLayers = new List<string>();
+			KitchenWindow w = go.AddComponent<KitchenWindow>();
+			w.csv = Resources.Load<TextAsset>("Tables/KitchenWindow");
+			w.makeCosts = new[] { "basic", "deluxe", "rare", "legendary" }.Select(r => new KitchenWindow.MakeCost { rarity = r }).ToArray();
+			w.categories = Obj("Categories", go.transform);
+			foreach (MealCategoryData c in DatabaseAsset<MealCategoryData>.All)
+				Add<UISprite>("bg", Add<UILabel>("Stock", Obj("Center", Obj(c.key, w.categories.transform).transform).transform).transform);
+			w.itemGrid = Add<UIGrid>("Batches", go.transform);
+			DetectiveJobsTests.Fill(Add<KitchenMenuItem>("Batch", w.itemGrid.transform)).button.gameObject.AddComponent<BoxCollider>();
+			// The window has read its table before the kitchen loads its saved order.
+			Service<KitchenRoom>("kitchen", "Kitchen", r =>
+			{
+				r.window = w;
+				w.kitchen = r;
+				r.gridX = r.gridY = 0;
+				r.overlayBg = Add<tk2dSprite>("OverlayBg", r.transform);
+				r.overlayIcon = Add<tk2dSprite>("OverlayIcon", r.transform);
+				r.jimmy = Add<RoomWalker>("Jimmy", r.transform, typeof(RealTimer));
+				r.jimmy.moveTimer = r.jimmy.GetComponent<RealTimer>();
+				r.jimmy.anim = Add<Spine.Unity.SkeletonAnimation>("Anim", r.jimmy.transform);
+				DetectiveJobsTests.Fill(w).upgradeButton.gameObject.AddComponent<BoxCollider>();
+				go.SetActive(true);
+				Engine.Step(0.02f);
+			});
+			return w;
 		}
 
 		// The boot scene's GameInitialization, on the local tables.
@@ -561,6 +612,76 @@ public class RoomServiceJobsTests
 		Assert.True(slot.TestState(CookState.COOKED));
 		Assert.Equal(1, pancakes.Quantity);
 		Assert.Equal(new[] { "StartedCooking", "FinishedCooking" }, h.sent);
+	}
+
+	// With an earlier batch of breakfasts ready, the player orders basic lunches from the kitchen window and drops
+	// pancakes into the cook slot; after a reload the kitchen still cooks the lunches and the slot the pancakes.
+	[Fact]
+	public void Kitchen_ABatchOrderAndACookSlotSurviveAReload()
+	{
+		Hotel h = Hotel.Start("Rarities", "Themes", "Furniture", "PaintColours", "Meals", "MealCategories", "AmenityResources");
+		h.Room(StandardRoom(), "bed", "chair").Occupant = Guest();
+		h.save.Set("Kitchen", "1,5,y,_,1,0,y");
+		Hotel.Confirm();
+		KitchenWindow window = Hotel.KitchenOrders();
+		h.Kitchen(1);
+		MealData pancakes = DatabaseAsset<MealData>.Get("pancakes");
+
+		Messenger.Broadcast("OpenKitchen");
+		Assert.Equal("500", window.upgradeCost.text);
+		window.SelectCategory(window.categories.transform.Find("lunch").gameObject);
+		window.SelectMake(window.makeCosts[0]);
+		Messenger.Broadcast("DropMeal", pancakes);
+		Assert.Equal(1000 - 50, h.save.Get<int>("SoftCurrency"));
+
+		h.Reload();
+		KitchenRoom kitchen = Hotel.KitchenOrders().kitchen;
+		MealMenu menu = h.Kitchen(1);
+
+		Assert.True(kitchen.IsBuildingResource());
+		Assert.Equal("lunch", kitchen.category.key);
+		Assert.Equal(3, kitchen.currentMake.amount);
+		Assert.True(menu.slots[0].TestState(CookState.COOKING));
+		Assert.Same(pancakes, menu.slots[0].meal);
+	}
+
+	// The day's free arcade play was used earlier today: the arcade's button shows no free play, and playing again
+	// from the arcade window asks for the play's hard cost before the board starts as a paid play.
+	[Fact]
+	public void Arcade_ASecondPlayOnOneDayIsPaid()
+	{
+		Hotel h = Hotel.Start("Rarities", "AmenityResources");
+		Hotel.Init();
+		h.save.Set("Arcade", "1,2,y,_,-1");
+		h.save.Set("PlinkoLastPlayed", DateTimeOffset.Now.ToString());
+		ArcadeRoom room = Hotel.Service<ArcadeRoom>("arcade", "Arcade");
+		ConfirmWindow confirm = Hotel.Confirm();
+		ServiceButton button = Hotel.Add<ServiceButton>("ServiceButton", null, typeof(BoxCollider));
+		button.gameObject.layer = LayerMask.NameToLayer("UI");
+		button.buttonIcon = Hotel.Add<UISprite>("Icon", button.transform);
+		button.notification = Hotel.Obj("Notification", button.transform);
+		button.notificationLabel = Hotel.Add<UILabel>("Label", button.notification.transform);
+		GameObject go = Hotel.Obj("ArcadeWindow", null);
+		go.SetActive(false);
+		ArcadeWindow window = DetectiveJobsTests.Fill(go.AddComponent<ArcadeWindow>());
+		window.boardsOfTheDay = Resources.Load<TextAsset>("Tables/BoardsOfTheDay");
+		window.playAd.AddComponent<BoxCollider>();
+		window.playAd.AddComponent<UIButton>();
+		go.SetActive(true);
+		Engine.Step(0.02f);
+		Messenger.AddListener<HotelState>("GetCurrentState", () => HotelState.UIEnabled);
+		int opened = 0;
+		Messenger.AddListener("OpenArcade", () => { opened++; });
+
+		UICamera.Click(room.gameObject);
+		Assert.False(button.notification.activeSelf);
+		UICamera.Click(button.gameObject);
+		Assert.Equal(1, opened);
+		window.SelectBoard(null);
+		confirm.Confirm();
+
+		Assert.Equal(20 - 5, h.save.Get<int>("HardCurrency"));
+		Assert.False(Plinko.Manager.IsFreePlay);
 	}
 
 	[Fact]
