@@ -211,6 +211,42 @@ public class ConcertRoomJobTests : IDisposable
 		Assert.Equal("," + stamp + ",,,,", Saved("MythicalCooldowns"));
 	}
 
+	// When the story ends the concert of all mythicals, the credits of the shipped table open, roll past the top and
+	// go back to the hotel.
+	[Fact]
+	public void TheCreditsRollAfterTheConcertOfAllMythicals()
+	{
+		Build(",,,,,", Mythicals);
+		new GameObject("Music").AddComponent<DarkTonic.MasterAudio.PlaylistController>();
+		GameObject go = Hotel.Obj("Credits", select.transform.parent);
+		go.layer = select.gameObject.layer;
+		go.SetActive(false);
+		Hotel.Layer(go, "Credits");
+		Credits credits = go.AddComponent<Credits>();
+		credits.csv = Resources.Load<TextAsset>("Tables/Credits");
+		credits.headerPrefab = Hotel.Add<UILabel>("Header", go.transform);
+		credits.namesPrefab = Hotel.Add<UILabel>("Names", go.transform);
+		credits.table = Hotel.Add<UITable>("Table", go.transform);
+		credits.top = Hotel.Obj("Top", go.transform).transform;
+		credits.top.localPosition = new Vector3(0f, 400f, 0f);
+		credits.bottom = Hotel.Obj("Bottom", go.transform).transform;
+		credits.bottom.localPosition = new Vector3(0f, -400f, 0f);
+		credits.thanks = Hotel.Add<UILabel>("Thanks", go.transform);
+		go.SetActive(true);
+		GameSession.Step(0.1f);
+
+		Messenger.Broadcast("FinishMythicalConcert");
+		GameSession.Step(1.5f);
+		Assert.Equal("Credits", UIElement.CurrentLayer);
+		Assert.Equal(new[] { "Game Design", "Programming", "Art", "Quality Assurance", "Special Thanks" },
+			credits.table.GetComponentsInChildren<UILabel>().Where(l => !l.name.EndsWith("Names")).Select(l => l.text));
+		Assert.Equal(0f, credits.thanks.alpha);
+
+		GameSession.Step(30f);
+		Assert.Equal(1f, credits.thanks.alpha);
+		Assert.True(UIElement.OnBaseUILayer);
+	}
+
 	[Fact]
 	public void WithNoMythicalFoundTheRoomOnlySaysSo()
 	{
