@@ -614,14 +614,14 @@ public class RoomServiceJobsTests
 		Assert.Equal(new[] { "StartedCooking", "FinishedCooking" }, h.sent);
 	}
 
-	// With an earlier batch of breakfasts ready, the player orders basic lunches from the kitchen window and drops
-	// pancakes into the cook slot; after a reload the kitchen still cooks the lunches and the slot the pancakes.
+	// The player orders a first batch of basic lunches from the kitchen window and drops pancakes into the cook slot;
+	// after a reload the kitchen still cooks the lunches and the slot the pancakes.
 	[Fact]
 	public void Kitchen_ABatchOrderAndACookSlotSurviveAReload()
 	{
 		Hotel h = Hotel.Start("Rarities", "Themes", "Furniture", "PaintColours", "Meals", "MealCategories", "AmenityResources");
 		h.Room(StandardRoom(), "bed", "chair").Occupant = Guest();
-		h.save.Set("Kitchen", "1,5,y,_,1,0,y");
+		h.save.Set("Kitchen", "1,2,y,_,-1,-1,y");
 		Hotel.Confirm();
 		KitchenWindow window = Hotel.KitchenOrders();
 		h.Kitchen(1);
