@@ -672,6 +672,7 @@ public class BuildableRoom : GridObject {
 			AwardXp(roomData.xp);
 			GetComponent<BoxCollider2D>().enabled = enableCollider;
 			SendMessage("ShowRate", SendMessageOptions.DontRequireReceiver);
+			Save(false);
 		});
 	}
 }

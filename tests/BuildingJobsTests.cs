@@ -353,6 +353,36 @@ public class BuildingJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnUnwrapped1x1RoomIsSavedCompleteAndPaysNoXpAgainAfterAReload()
+	{
+		GameSession.Fresh();
+		Hotel hotel = Hotel.Build();
+		BuildMenu menu = hotel.BuildMenu();
+		List<FloatToUI.Type> floats = new List<FloatToUI.Type>();
+		Messenger.AddListener<FloatToUI.Type, int, string, GameObject>("SpawnFloatToUI", (type, amount, icon, target) => floats.Add(type));
+		Messenger.Broadcast("OpenBuild");
+		GameObject room = hotel.DragOut(menu, "room1x1", new Vector3(89f, 21f, 0f));
+		UICamera.Click(hotel.confirmButton);
+		Messenger.Broadcast("SkipAhead", 60);
+		GameSession.Step(0.5f);
+		UICamera.Click(room);
+		GameSession.Step(1f);
+		Assert.Equal(new[] { FloatToUI.Type.XP }, floats);
+		Assert.StartsWith("2,2,86,18,", Saved("Room1"));
+
+		// A restart: the save is written out and a new save manager reads it back.
+		Messenger.Broadcast("SaveData");
+		Object.DestroyImmediate(hotel.save.gameObject);
+		Hotel.Build();
+		Messenger.AddListener<FloatToUI.Type, int, string, GameObject>("SpawnFloatToUI", (type, amount, icon, target) => floats.Add(type));
+		room = GameObject.Find("HotelRoot/Rooms/Room1");
+		Assert.Equal(BuildState.COMPLETE, room.GetComponent<HotelRoom>().buildState);
+		UICamera.Click(room);
+		GameSession.Step(1f);
+		Assert.Single(floats);
+	}
+
+	[Fact]
 	public void WithTooLittleSoftCurrencyTheShortfallIsOfferedForHardCurrency()
 	{
 		GameSession.Fresh();
