@@ -455,7 +455,8 @@ public class DetectiveJobsTests
 	}
 
 	// With the first Yeti clue reached, opening it loads its photo (the bundle answers a blank clue); the magnifier let go
-	// away from the lead misses with the clue's own line, and dropped on the lead finds it: the case's saved bits get it.
+	// away from the lead misses with the clue's own line, and dropped on the lead finds it: the case's saved bits get it and
+	// the lead's line follows.
 	[Fact]
 	public void AToolDroppedOnALeadFindsIt()
 	{
@@ -484,6 +485,8 @@ public class DetectiveJobsTests
 			Drag(scene.magnify, lead.transform.position);
 			Assert.True(yeti.GetStatus()[0].magnifyLead);
 			Assert.Equal(3, SaveManager.Instance.Get<int>("CaseYeti"));
+			GameSession.Step(0.5f, StartScene.FrameSeconds);
+			Assert.Equal(new[] { Utils.Localize("YetiClue1MagnifyFail"), Utils.Localize("Footprint") }, said);
 		}
 	}
 

@@ -248,8 +248,11 @@ namespace UnityEngine
 				if (now.Contains(pair) || !pair.Key || !pair.Value)
 					continue;
 				bool trigger = pair.Key.isTrigger || pair.Value.isTrigger;
-				Messages.Send(pair.Key.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Value : new Collision2D { collider = pair.Value, rigidbody = pair.Value.attachedRigidbody }, true);
-				Messages.Send(pair.Value.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Key : new Collision2D { collider = pair.Key, rigidbody = pair.Key.attachedRigidbody }, true);
+				// An inactive object's scripts get no physics callbacks, as in Unity.
+				if (pair.Key.gameObject.activeInHierarchy)
+					Messages.Send(pair.Key.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Value : new Collision2D { collider = pair.Value, rigidbody = pair.Value.attachedRigidbody }, true);
+				if (pair.Value.gameObject.activeInHierarchy)
+					Messages.Send(pair.Value.gameObject, trigger ? "OnTriggerExit2D" : "OnCollisionExit2D", trigger ? (object)pair.Key : new Collision2D { collider = pair.Key, rigidbody = pair.Key.attachedRigidbody }, true);
 			}
 			touching = now;
 		}
