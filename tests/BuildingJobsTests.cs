@@ -383,6 +383,29 @@ public class BuildingJobsTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ARoomFinishedButNotUnwrappedLoadsWrappedAfterARestartAndUnwraps()
+	{
+		GameSession.Fresh();
+		Hotel hotel = Hotel.Build();
+		BuildMenu menu = hotel.BuildMenu();
+		Messenger.Broadcast("OpenBuild");
+		hotel.DragOut(menu, "room1x1", new Vector3(89f, 21f, 0f));
+		UICamera.Click(hotel.confirmButton);
+		Messenger.Broadcast("SkipAhead", 60);
+		GameSession.Step(0.5f);
+		Assert.StartsWith("2,3,", Saved("Room1"));
+
+		Messenger.Broadcast("SaveData");
+		Object.DestroyImmediate(hotel.save.gameObject);
+		Hotel.Build();
+		HotelRoom room = GameObject.Find("HotelRoot/Rooms/Room1").GetComponent<HotelRoom>();
+		Assert.Equal(BuildState.RIBBON, room.buildState);
+		UICamera.Click(room.gameObject);
+		GameSession.Step(1f);
+		Assert.Equal(BuildState.COMPLETE, room.buildState);
+	}
+
+	[Fact]
 	public void WithTooLittleSoftCurrencyTheShortfallIsOfferedForHardCurrency()
 	{
 		GameSession.Fresh();
