@@ -25,7 +25,8 @@ public class DetectiveRoom : ServiceRoom {
 	List<int> visited;
 	LocationData currentLocation;
 	
-	protected void Awake() {
+	protected override void Awake() {
+		base.Awake();
 		roomData = DatabaseAsset<RoomData>.Get(roomKey);
 
 		visited = new List<int>();

@@ -10,8 +10,9 @@ public class DraneLinRoom : ServiceRoom
 	private GameObject vipCallout;
     private GameObject galleryButton;
 
-    protected void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         roomData = DatabaseAsset<RoomData>.Get(roomKey);
 
         int statValue = Messenger.Request<int, string>("GetInt", "Level");

@@ -1526,6 +1526,7 @@ public class HotelManager : MonoBehaviour
 	private void ForceLureNext()
 	{
 		HotelMonster.lureNext = true;
+		Messenger.Broadcast("CardSucceeded");
 	}
 
 	public int GetUnReadStories()

@@ -125,14 +125,17 @@ public class DetectiveRoomJobTests : System.IDisposable
 		return room;
 	}
 
-	// Taps the room as a player does and records the scene switches and dialogues that follow.
+	// Taps the room as a player does and records the scene switches, dialogues and exceptions that follow.
 	static List<string> Tap(DetectiveRoom room)
 	{
 		List<string> said = new List<string>();
 		Messenger.AddListener<string>("SwitchScene", s => said.Add("scene " + s));
 		Messenger.AddListener<string, string>("Dialogue", (who, line) => said.Add(who + " " + line));
+		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) said.Add(text); };
+		Application.logMessageReceived += log;
 		UICamera.Click(room.gameObject);
 		GameSession.Step(0.1f);
+		Application.logMessageReceived -= log;
 		return said;
 	}
 

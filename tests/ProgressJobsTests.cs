@@ -515,6 +515,45 @@ public class ProgressJobsTests
 		Assert.Equal(2, DatabaseAsset<CardData>.Get("checkoutAll").Quantity);
 	}
 
+	// Answered by the hotel manager itself: the lure card is used up, and the checkout card used next takes
+	// nothing more from it.
+	[Fact]
+	public void Cards_TheLureCardIsUsedUpAndTheNextCardTakesNothingFromIt()
+	{
+		SaveManager save = Fresh();
+		// A guest (monster 1) checked into the first room, for the checkout card.
+		save.Set("Room0", "2,2,86,12,_,,1,0,0,00000,0,0,0,False,0,0,nnnn,0");
+		BuildingJobsTests.Hotel.Properties();
+		// The Hotel scene's real hotel manager, loaded with the card menu and the boot scene's GameInitialization.
+		Action<string> hotel = name =>
+		{
+			new GameObject("Global").AddComponent<GameInitialization>().loadType = GameInitialization.LoadType.Local;
+			BuildingJobsTests.Hotel.Scene();
+		};
+		Engine.buildScene += hotel;
+		CardMenu menu = BuildCards();
+		Engine.buildScene -= hotel;
+		GameSession.Step(0.5f);
+		CardData lure = DatabaseAsset<CardData>.Get("lureNext");
+		lure.Quantity = 1;
+		Messenger.Broadcast("RefreshCard");
+
+		CardItem item = menu.cardGrid.transform.GetChild(1).GetComponent<CardItem>();
+		Assert.Same(lure, item.card);
+		// Dropped in the middle of the hotel view.
+		item.transform.position = Camera.main.transform.position;
+		UICamera.Drop(menu.root, item.gameObject);
+		Assert.True(HotelMonster.lureNext);
+		Assert.Equal(0, lure.Quantity);
+
+		item = menu.cardGrid.transform.GetChild(0).GetComponent<CardItem>();
+		item.transform.position = Camera.main.transform.position;
+		UICamera.Drop(menu.root, item.gameObject);
+		Assert.Equal(1, DatabaseAsset<CardData>.Get("checkoutAll").Quantity);
+		Assert.Equal(0, lure.Quantity);
+		HotelMonster.lureNext = false;
+	}
+
 	[Fact]
 	public void LevelUp_XpBelowTheRequirementOnlyFillsTheBar()
 	{
