@@ -94,21 +94,9 @@ public class DetectiveRoomJobTests : System.IDisposable
 		scenes.loadingBar = Add<UIProgressBar>("Bar", loading.transform);
 		loading.SetActive(true);
 
-		GameObject go = Obj("Detective");
-		go.SetActive(false);
-		go.AddComponent<BoxCollider2D>();
-		go.AddComponent<MeshRenderer>();
-		DetectiveRoom room = go.AddComponent<DetectiveRoom>();
-		room.roomKey = "detective";
+		DetectiveRoom room = Room<DetectiveRoom>("Detective", "detective", "TryOpenDetective");
+		GameObject go = room.gameObject;
 		room.saveKey = "Detective";
-		room.clickMessage = "TryOpenDetective";
-		room.gridX = room.gridY = -1;
-		room.width = 3;
-		room.height = 1;
-		room.lockedRoot = Obj("Locked", go.transform);
-		room.border = Add<tk2dSlicedSprite>("Border", go.transform);
-		room.progressBar = Add<tk2dUIProgressBar>("Progress", go.transform);
-		room.waypoints = new List<Transform> { Obj("Waypoint", go.transform).transform };
 		room.bottomWaypoints = new List<Transform> { Obj("Bottom", go.transform).transform };
 		room.timeLabel = Add<TextMeshPro>("Time", go.transform);
 		room.hudButton = Obj("HudButton", go.transform);
@@ -125,8 +113,28 @@ public class DetectiveRoomJobTests : System.IDisposable
 		return room;
 	}
 
+	// A service room as the Hotel scene holds it, inactive until the caller has set the rest of its fields.
+	static T Room<T>(string name, string key, string clickMessage) where T : ServiceRoom
+	{
+		GameObject go = Obj(name);
+		go.SetActive(false);
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<MeshRenderer>();
+		T room = go.AddComponent<T>();
+		room.roomKey = key;
+		room.clickMessage = clickMessage;
+		room.gridX = room.gridY = -1;
+		room.width = 3;
+		room.height = 1;
+		room.lockedRoot = Obj("Locked", go.transform);
+		room.border = Add<tk2dSlicedSprite>("Border", go.transform);
+		room.progressBar = Add<tk2dUIProgressBar>("Progress", go.transform);
+		room.waypoints = new List<Transform> { Obj("Waypoint", go.transform).transform };
+		return room;
+	}
+
 	// Taps the room as a player does and records the scene switches, dialogues and exceptions that follow.
-	static List<string> Tap(DetectiveRoom room)
+	static List<string> Tap(ServiceRoom room)
 	{
 		List<string> said = new List<string>();
 		Messenger.AddListener<string>("SwitchScene", s => said.Add("scene " + s));
@@ -156,6 +164,25 @@ public class DetectiveRoomJobTests : System.IDisposable
 		DetectiveRoom room = Build();
 
 		Assert.Equal(new[] { "doyle " + Utils.Localize("DetectiveNoClue") }, Tap(room));
+	}
+
+	[Fact]
+	public void TappingTheGuestbookRoomOpensTheGuestbookAndHidesTheGalleryWhileBuddysIsIncomplete()
+	{
+		Build();
+		GuestbookJobTests.Book(GameObject.Find("Global/UI Root").transform);
+		GameObject gallery = Obj("Gallery", Obj("DraneLinSelect").transform);
+		DraneLinRoom room = Room<DraneLinRoom>("DraneLin", "guestbook", "OpenGuestbook");
+		room.guestbookButton = Obj("GuestbookButton", room.transform);
+		room.vipLevelUpAlert = Obj("Alert", room.transform);
+		room.gameObject.SetActive(true);
+		GameSession.Step(0.5f);
+		int opened = 0;
+		Messenger.AddListener("OpenGuestbook", () => { opened++; });
+
+		Assert.Empty(Tap(room));
+		Assert.Equal(1, opened);
+		Assert.False(gallery.activeSelf);
 	}
 
 	[Fact]
