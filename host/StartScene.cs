@@ -66,7 +66,7 @@ public class StartScene : IDisposable
 		init.dropTables = new DropTable[0];
 		init.dropTablesCsv = Resources.Load<TextAsset>("Tables/DropTables");
 		init.happinessEvent = Resources.Load<HappinessEvent>("Data/HappinessEvent");
-		init.requestWeights = new RequestWeightData[0];
+		init.requestWeights = new RequestWeightData[] { Resources.Load<RequestWeightData>("Request Profiles/Default") };
 		init.requestWeightCsv = Resources.Load<TextAsset>("Tables/RequestWeights");
 		init.boardAsset = Resources.Load<Plinko.BoardAsset>("Data/PlinkoBoards");
 		init.specialEvents = global.AddComponent<SpecialEventsManager>();
@@ -90,7 +90,7 @@ public class StartScene : IDisposable
 
 		global.AddComponent<PurchaseManager>();
 		global.AddComponent<AdsManager>();
-		global.AddComponent<LocalNotificationManager>();
+		global.AddComponent<LocalNotificationManager>().timeRanges = new int[] { 60, 240 };
 
 		// The kept data objects: the Databases prefabs, and the tutorial manager with its asset.
 		GameObject databases = Child(global, "Databases");

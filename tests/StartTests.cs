@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -85,6 +86,94 @@ public class StartTests
 		{
 			Engine.buildScene -= scene;
 			Application.logMessageReceived -= log;
+		}
+	}
+
+	[Fact]
+	public void OnTheStartsObjectsAtLevel5GuestsAskByTheShippedProfileAndCheckOutAndASavedVipStayRunsToItsCheckout()
+	{
+		List<string> errors = new List<string>();
+		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+		Action<string> scene = name =>
+		{
+			if (name != "Hotel")
+				return;
+			// Buddy's saved stay in Room0, with the favourite meal its check-in gave it, and three empty rooms.
+			SaveManager.Instance.Set("Level", 5);
+			SaveManager.Instance.Set("Guestbook", "buddy|0|3|0|N|Room-room1x1|pancakes|N");
+			SaveManager.Instance.Set("Room0", "2,2,86,12,_,,4,0,0,000Xn,0,0,0,False,0,0,nnnn,");
+			for (int i = 1; i < 4; i++)
+				SaveManager.Instance.Set("Room" + i, "2,2,86," + (12 + 6 * i) + ",_,0,0,0,False,0,0,nnnn,");
+			BuildingJobsTests.Hotel.Scene();
+			// The lobby's elevator, where checked-out guests reappear, the street they leave by, and the guestbook.
+			BuildingJobsTests.Hotel.Obj("Elevator", GameObject.Find("Lobby").transform);
+			BuildingJobsTests.Hotel.Obj("CheckedOut");
+			VipJobsTests.Guestbook();
+		};
+		Engine.buildScene += scene;
+		Application.logMessageReceived += log;
+		try
+		{
+			using (StartScene start = new StartScene(Path.Combine(Path.GetTempPath(), "mh-start-" + Path.GetRandomFileName()), FreePort()))
+			{
+				Assert.True(start.Run(3000));
+				int hungry = 0;
+				Messenger.AddListener("HungryMonster", () => { hungry++; });
+				HotelMonster vip = HotelManager.hotelRooms[0].Occupant;
+				// Whole-second frames: the guests' wander timers go by the clock, and with the rooms' two
+				// waypoints a wander can step past the last one.
+				GameSession.Step(130f, 1f);
+				Assert.Equal(1, vip.requestsMade);
+				vip.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
+				GameSession.Step(0.2f);
+				// Not tapped: buddy's checkout asks the guestbook for "jack", who does not ship.
+				Assert.True(vip.State.IsCheckingOut);
+
+				// Two guests check in, each makes its request (a kitchen order or a mess) and checks out; the
+				// pick is random, so pairs come until a guest has been hungry.
+				for (int pair = 0; pair < 8 && hungry == 0; pair++)
+				{
+					HotelMonster[] guests = new[] { "gob", "fuzz" }.Select((key, i) =>
+					{
+						HotelMonster guest = Resources.Load<HotelMonster>("Guests/HotelMonster").Spawn<HotelMonster>();
+						guest.data = DatabaseAsset<MonsterData>.Get(key);
+						// What DragDropMonster's accept does with the guest dropped on the room.
+						guest.CheckInto(HotelManager.hotelRooms[i + 1], true, null);
+						return guest;
+					}).ToArray();
+					GameSession.Step(130f, 1f);
+					foreach (HotelMonster guest in guests)
+					{
+						Assert.Equal(1, guest.requestsMade);
+						guest.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
+						GameSession.Step(0.2f);
+						Assert.True(guest.State.IsCheckingOut);
+						UICamera.Click(guest.gameObject);
+						Assert.Null(guest.hotelRoom);
+					}
+				}
+				Assert.NotEqual(0, hungry);
+				Assert.Empty(errors);
+			}
+		}
+		finally
+		{
+			Engine.buildScene -= scene;
+			Application.logMessageReceived -= log;
+		}
+	}
+
+	[Fact]
+	public void OnTheStartsObjectsTheSettingSomeSchedulesTheLastReminderOfTheFirstHourAndOfTheNextThree()
+	{
+		using (StartScene start = new StartScene(Path.Combine(Path.GetTempPath(), "mh-start-" + Path.GetRandomFileName()), FreePort()))
+		{
+			Assert.True(start.Run(3000));
+			GameSession.Step(0.1f);
+			Messenger.Broadcast("Set_NotificationSetting", "Some");
+			int[] due = new[] { 600f, 7200f, 18000f }.Select(s => Messenger.Request<int, string, float, bool>("ScheduleLocalNotification", "due in " + s + " s", s, false)).ToArray();
+			Engine.SendToAll("OnApplicationFocus", false);
+			Assert.Equal(due.Take(2), Velnotia.Notifications.AndroidNotifications.Scheduled.Select(n => n.id).Where(due.Contains));
 		}
 	}
 }
