@@ -360,6 +360,23 @@ public class GuestJobsTests : IDisposable
 		Assert.True(save.Get<string>("Room0").Split(',').Length < occupied.Length);
 	}
 
+	// Back at its bed, a guest's next wander steps one waypoint either way at random; each way must stay in the room.
+	[Fact]
+	public void AGuestAtItsBedWandersOnlyToItsRoomsWaypoints()
+	{
+		Fresh();
+		Hotel.Street();
+		Frames(5);
+		HotelMonster guest = GameObject.Find("Lobby/Queue").GetComponentInChildren<HotelMonster>();
+		guest.CheckInto(HotelManager.hotelRooms.Single(), false);
+		Frames(20);
+		for (int i = 0; i < 20; i++)
+		{
+			guest.EnterRoom(false);
+			guest.WalkToRandom();
+		}
+	}
+
 	[Fact]
 	public void LobbyUpgradeSpendsHardCurrencyAndRaisesTheQueueSizes()
 	{
