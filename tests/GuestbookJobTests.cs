@@ -185,8 +185,7 @@ public class GuestbookJobTests
 
 		Assert.StartsWith("buddy|1|", save.Get<string>("Guestbook"));
 		Assert.True(window.gameObject.activeInHierarchy);
-		GuestbookCard card = window.itemGrid.GetComponentsInChildren<GuestbookCard>().Single();
-		Assert.Equal("Buddy", card.titleLabel.text);
+		Assert.Contains("Buddy", window.itemGrid.GetComponentsInChildren<GuestbookCard>().Select(c => c.titleLabel.text));
 	}
 
 	// The token that completes a deluxe guest's page sends that guest back as a VIP, who parachutes onto the landing pad

@@ -120,14 +120,14 @@ public class StartTests
 				int hungry = 0;
 				Messenger.AddListener("HungryMonster", () => { hungry++; });
 				HotelMonster vip = HotelManager.hotelRooms[0].Occupant;
-				// Whole-second frames: the guests' wander timers go by the clock, and with the rooms' two
-				// waypoints a wander can step past the last one.
+				// Whole-second frames: the guests' wander timers go by the clock.
 				GameSession.Step(130f, 1f);
 				Assert.Equal(1, vip.requestsMade);
 				vip.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
 				GameSession.Step(0.2f);
-				// Not tapped: buddy's checkout asks the guestbook for "jack", who does not ship.
 				Assert.True(vip.State.IsCheckingOut);
+				UICamera.Click(vip.gameObject);
+				Assert.Null(vip.hotelRoom);
 
 				// Two guests check in, each makes its request (a kitchen order or a mess) and checks out; the
 				// pick is random, so pairs come until a guest has been hungry.

@@ -63,7 +63,7 @@ public class VipLevelJobTests
 		return window;
 	}
 
-	// The guest's card in the guestbook list on the deluxe tab (where the book opens when a deluxe guest can level up);
+	// Buddy's card in the guestbook list on the deluxe tab (where the book opens when a deluxe guest can level up);
 	// a touch on it shows the VIP info.
 	static GuestbookItem OpenItem(GuestbookWindow window)
 	{
@@ -71,7 +71,7 @@ public class VipLevelJobTests
 		GameSession.Step(1f);
 		Messenger.Broadcast("OpenGuestbookTab", "deluxe");
 		GameSession.Step(0.5f);
-		GuestbookItem item = window.itemGrid.GetComponentsInChildren<GuestbookItem>().Single();
+		GuestbookItem item = window.itemGrid.GetComponentsInChildren<GuestbookItem>().Single(i => i.GetComponentInChildren<GuestbookCard>().titleLabel.text == "Buddy");
 		UICamera.Click(item.gameObject);
 		GameSession.Step(0.5f);
 		return item;
@@ -105,7 +105,7 @@ public class VipLevelJobTests
 		Guestbook.Progress progress = book.GetProgress("buddy");
 		Assert.Equal(1, levelled);
 		Assert.Equal(80 - 50, save.Get<int>("SoftCurrency"));
-		Assert.Equal("buddy|1|3|0|Y|Theme-spooky&Room-room1x1|" + progress.faveMeal + "|N", save.Get<string>("Guestbook"));
+		Assert.StartsWith("buddy|1|3|0|Y|Theme-spooky&Room-room1x1|" + progress.faveMeal + "|N,", save.Get<string>("Guestbook"));
 		Assert.Contains(progress.faveMeal, new[] { "pancakes", "burger", "jelly" });
 		// The level's xp for a deluxe guest, and the cards now at level 2 with the next level's third-currency cost shown.
 		Assert.Contains("XP 20", floats);
@@ -146,7 +146,7 @@ public class VipLevelJobTests
 
 		Assert.Equal(20 - 11, save.Get<int>("HardCurrency"));
 		Assert.Equal(0, save.Get<int>("ThirdCurrency"));
-		Assert.Equal("buddy|1|6|0|Y|Room-room1x1||N", save.Get<string>("Guestbook"));
+		Assert.StartsWith("buddy|1|6|0|Y|Room-room1x1||N,", save.Get<string>("Guestbook"));
 		Assert.Equal("Level 3", book.splash.header.text);
 		Assert.False(info.levelUpButton.gameObject.activeSelf);
 	}
