@@ -44,21 +44,16 @@ public class StartTests
 		}
 	}
 
-	[Fact]
-	public void OnTheStartsObjectsTheHotelSceneLoadsAFurnishedRoomBuildsOneRunsTheTutorialAndPlaysMusic()
+	// Starts the game with hotelScene adding the Hotel scene's objects as it loads, plays the job on them and
+	// asserts that nothing was logged as an error.
+	static void OnTheStart(Action hotelScene, Action play)
 	{
 		List<string> errors = new List<string>();
 		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-		BuildingJobsTests.Hotel hotel = null;
 		Action<string> scene = name =>
 		{
-			if (name != "Hotel")
-				return;
-			// A guest room with a classic bed, saved before the scene's hotel manager loads the rooms.
-			SaveManager.Instance.Set("Room0", "2,2,86,12,_,0,0,0,False,0,0,nnnn,0");
-			hotel = BuildingJobsTests.Hotel.Scene();
-			BuildingJobsTests.Hotel.Add<DialogueCharacterManager>("Dialogue");
-			SocialJobsTests.Activator("Welcome");
+			if (name == "Hotel")
+				hotelScene();
 		};
 		Engine.buildScene += scene;
 		Application.logMessageReceived += log;
@@ -67,18 +62,7 @@ public class StartTests
 			using (StartScene start = new StartScene(Path.Combine(Path.GetTempPath(), "mh-start-" + Path.GetRandomFileName()), FreePort()))
 			{
 				Assert.True(start.Run(3000));
-				GameSession.Step(6f);
-				Assert.Equal("classicBed", GameObject.Find("HotelRoot/Rooms/Room0/Slots/Bed").GetComponentInChildren<HotelFurniture>().key);
-				Assert.StartsWith("Hotel ", DarkTonic.MasterAudio.PlaylistController.Instances[0].CurrentPlaylistClip.name);
-
-				BuildMenu menu = hotel.BuildMenu();
-				Messenger.Broadcast("OpenBuild");
-				HotelRoom room = hotel.DragOut(menu, "room1x1", new Vector3(89f, 21f, 0f)).GetComponent<HotelRoom>();
-				UICamera.Click(hotel.confirmButton);
-				GameSession.Step(0.5f);
-				Assert.Equal(BuildState.BUILDING, room.buildState);
-				Assert.StartsWith("2,1,86,18,", SaveManager.Instance.Get<string>("Room1"));
-				Assert.Equal("10000G", SaveManager.Instance.Get<string>("TutorialMask"));
+				play();
 				Assert.Empty(errors);
 			}
 		}
@@ -90,14 +74,38 @@ public class StartTests
 	}
 
 	[Fact]
+	public void OnTheStartsObjectsTheHotelSceneLoadsAFurnishedRoomBuildsOneRunsTheTutorialAndPlaysMusic()
+	{
+		BuildingJobsTests.Hotel hotel = null;
+		OnTheStart(() =>
+		{
+			// A guest room with a classic bed, saved before the scene's hotel manager loads the rooms.
+			SaveManager.Instance.Set("Room0", "2,2,86,12,_,0,0,0,False,0,0,nnnn,0");
+			hotel = BuildingJobsTests.Hotel.Scene();
+			BuildingJobsTests.Hotel.Add<DialogueCharacterManager>("Dialogue");
+			SocialJobsTests.Activator("Welcome");
+		}, () =>
+		{
+			GameSession.Step(6f);
+			Assert.Equal("classicBed", GameObject.Find("HotelRoot/Rooms/Room0/Slots/Bed").GetComponentInChildren<HotelFurniture>().key);
+			Assert.StartsWith("Hotel ", DarkTonic.MasterAudio.PlaylistController.Instances[0].CurrentPlaylistClip.name);
+
+			BuildMenu menu = hotel.BuildMenu();
+			Messenger.Broadcast("OpenBuild");
+			HotelRoom room = hotel.DragOut(menu, "room1x1", new Vector3(89f, 21f, 0f)).GetComponent<HotelRoom>();
+			UICamera.Click(hotel.confirmButton);
+			GameSession.Step(0.5f);
+			Assert.Equal(BuildState.BUILDING, room.buildState);
+			Assert.StartsWith("2,1,86,18,", SaveManager.Instance.Get<string>("Room1"));
+			Assert.Equal("10000G", SaveManager.Instance.Get<string>("TutorialMask"));
+		});
+	}
+
+	[Fact]
 	public void OnTheStartsObjectsAtLevel5GuestsAskByTheShippedProfileAndCheckOutAndASavedVipStayRunsToItsCheckout()
 	{
-		List<string> errors = new List<string>();
-		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-		Action<string> scene = name =>
+		OnTheStart(() =>
 		{
-			if (name != "Hotel")
-				return;
 			// Buddy's saved stay in Room0, with the favourite meal its check-in gave it, and three empty rooms.
 			SaveManager.Instance.Set("Level", 5);
 			SaveManager.Instance.Set("Guestbook", "buddy|0|3|0|N|Room-room1x1|pancakes|N");
@@ -109,58 +117,45 @@ public class StartTests
 			BuildingJobsTests.Hotel.Obj("Elevator", GameObject.Find("Lobby").transform);
 			BuildingJobsTests.Hotel.Obj("CheckedOut");
 			VipJobsTests.Guestbook();
-		};
-		Engine.buildScene += scene;
-		Application.logMessageReceived += log;
-		try
+		}, () =>
 		{
-			using (StartScene start = new StartScene(Path.Combine(Path.GetTempPath(), "mh-start-" + Path.GetRandomFileName()), FreePort()))
-			{
-				Assert.True(start.Run(3000));
-				int hungry = 0;
-				Messenger.AddListener("HungryMonster", () => { hungry++; });
-				HotelMonster vip = HotelManager.hotelRooms[0].Occupant;
-				// Whole-second frames: the guests' wander timers go by the clock.
-				GameSession.Step(130f, 1f);
-				Assert.Equal(1, vip.requestsMade);
-				vip.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
-				GameSession.Step(0.2f);
-				Assert.True(vip.State.IsCheckingOut);
-				UICamera.Click(vip.gameObject);
-				Assert.Null(vip.hotelRoom);
+			int hungry = 0;
+			Messenger.AddListener("HungryMonster", () => { hungry++; });
+			HotelMonster vip = HotelManager.hotelRooms[0].Occupant;
+			// Whole-second frames: the guests' wander timers go by the clock.
+			GameSession.Step(130f, 1f);
+			Assert.Equal(1, vip.requestsMade);
+			vip.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
+			GameSession.Step(0.2f);
+			Assert.True(vip.State.IsCheckingOut);
+			UICamera.Click(vip.gameObject);
+			Assert.Null(vip.hotelRoom);
 
-				// Two guests check in, each makes its request (a kitchen order or a mess) and checks out; the
-				// pick is random, so pairs come until a guest has been hungry.
-				for (int pair = 0; pair < 8 && hungry == 0; pair++)
+			// Two guests check in, each makes its request (a kitchen order or a mess) and checks out; the
+			// pick is random, so pairs come until a guest has been hungry.
+			for (int pair = 0; pair < 8 && hungry == 0; pair++)
+			{
+				HotelMonster[] guests = new[] { "gob", "fuzz" }.Select((key, i) =>
 				{
-					HotelMonster[] guests = new[] { "gob", "fuzz" }.Select((key, i) =>
-					{
-						HotelMonster guest = Resources.Load<HotelMonster>("Guests/HotelMonster").Spawn<HotelMonster>();
-						guest.data = DatabaseAsset<MonsterData>.Get(key);
-						// What DragDropMonster's accept does with the guest dropped on the room.
-						guest.CheckInto(HotelManager.hotelRooms[i + 1], true, null);
-						return guest;
-					}).ToArray();
-					GameSession.Step(130f, 1f);
-					foreach (HotelMonster guest in guests)
-					{
-						Assert.Equal(1, guest.requestsMade);
-						guest.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
-						GameSession.Step(0.2f);
-						Assert.True(guest.State.IsCheckingOut);
-						UICamera.Click(guest.gameObject);
-						Assert.Null(guest.hotelRoom);
-					}
+					HotelMonster guest = Resources.Load<HotelMonster>("Guests/HotelMonster").Spawn<HotelMonster>();
+					guest.data = DatabaseAsset<MonsterData>.Get(key);
+					// What DragDropMonster's accept does with the guest dropped on the room.
+					guest.CheckInto(HotelManager.hotelRooms[i + 1], true, null);
+					return guest;
+				}).ToArray();
+				GameSession.Step(130f, 1f);
+				foreach (HotelMonster guest in guests)
+				{
+					Assert.Equal(1, guest.requestsMade);
+					guest.GetComponent<RealTimer>().startTime -= TimeSpan.FromSeconds(601);
+					GameSession.Step(0.2f);
+					Assert.True(guest.State.IsCheckingOut);
+					UICamera.Click(guest.gameObject);
+					Assert.Null(guest.hotelRoom);
 				}
-				Assert.NotEqual(0, hungry);
-				Assert.Empty(errors);
 			}
-		}
-		finally
-		{
-			Engine.buildScene -= scene;
-			Application.logMessageReceived -= log;
-		}
+			Assert.NotEqual(0, hungry);
+		});
 	}
 
 	[Fact]
