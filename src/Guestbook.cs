@@ -177,7 +177,7 @@ public class Guestbook : MonoBehaviour
     
     public bool CanLevelUp(string key)
     {
-        Progress p = progress[key];
+        Progress p = ProgressDict[key];
         VipLevel level = vipLevels.GetLevelForCheckins(p.checkIns);
         // A level-up is open only when check-ins sit exactly on the level threshold, it is not yet
         // paid, and it is not the first level.
@@ -191,7 +191,7 @@ public class Guestbook : MonoBehaviour
 
     public bool CanAnyVipLevelUp()
     {
-        foreach (var p in progress.Values)
+        foreach (var p in ProgressDict.Values)
         {
             VipLevel level = vipLevels.GetLevelForCheckins(p.checkIns);
             if (p.checkIns == level.checkins && !p.paidToLevelUp && level.index > 0)

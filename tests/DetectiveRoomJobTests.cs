@@ -139,10 +139,18 @@ public class DetectiveRoomJobTests : System.IDisposable
 		List<string> said = new List<string>();
 		Messenger.AddListener<string>("SwitchScene", s => said.Add("scene " + s));
 		Messenger.AddListener<string, string>("Dialogue", (who, line) => said.Add(who + " " + line));
+		return Logged(said, () =>
+		{
+			UICamera.Click(room.gameObject);
+			GameSession.Step(0.1f);
+		});
+	}
+
+	static List<string> Logged(List<string> said, System.Action act)
+	{
 		Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) said.Add(text); };
 		Application.logMessageReceived += log;
-		UICamera.Click(room.gameObject);
-		GameSession.Step(0.1f);
+		act();
 		Application.logMessageReceived -= log;
 		return said;
 	}
@@ -173,10 +181,14 @@ public class DetectiveRoomJobTests : System.IDisposable
 		GuestbookJobTests.Book(GameObject.Find("Global/UI Root").transform);
 		GameObject gallery = Obj("Gallery", Obj("DraneLinSelect").transform);
 		DraneLinRoom room = Room<DraneLinRoom>("DraneLin", "guestbook", "OpenGuestbook");
+		room.saveKey = "DraneLin";
 		room.guestbookButton = Obj("GuestbookButton", room.transform);
 		room.vipLevelUpAlert = Obj("Alert", room.transform);
-		room.gameObject.SetActive(true);
-		GameSession.Step(0.5f);
+		Assert.Empty(Logged(new List<string>(), () =>
+		{
+			room.gameObject.SetActive(true);
+			GameSession.Step(0.5f);
+		}));
 		int opened = 0;
 		Messenger.AddListener("OpenGuestbook", () => { opened++; });
 

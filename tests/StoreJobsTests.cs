@@ -356,6 +356,7 @@ public class StoreJobsTests
 		StoreScene.Layer(go, "AdsWindow");
 		AdsWindow ads = go.AddComponent<AdsWindow>();
 		ads.room = room.AddComponent<ServiceRoom>();
+		ads.room.saveKey = "Terminal";
 		StoreScene.Fill(ads);
 		foreach (GameObject button in new[] { ads.buttonSoft, ads.buttonThird, ads.buttonHard, ads.buttonClose })
 		{
