@@ -47,6 +47,7 @@ public class AlertPopup : MonoBehaviour
 
 	void Open(string _header, string _body, string _icon, int _sec)
 	{
+        cb = null;
         header.text = Utils.Localize(_header);
         body.text = Utils.Localize(_body);
         icon.spriteName = _icon;
