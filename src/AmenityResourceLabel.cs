@@ -36,6 +36,11 @@ public class AmenityResourceLabel : MonoBehaviour
 	{
 		// Unhooked because the resource data outlives this label.
 		resourceData.callback -= OnUpdate;
+
+		if (!string.IsNullOrEmpty(updateOn))
+		{
+			Messenger.RemoveListener(updateOn, OnEnable);
+		}
 	}
 	#endregion
 
