@@ -242,7 +242,7 @@ public class AmenityRoom : BuildableServiceRoom {
     /// <summary>
     /// Tiers are checked low to high and the first boundary at or above the percent wins; e.g.
     /// tiers {0.3, 0.6} and percent 0.5 give thirdTiers[1]. Above the last boundary the result is
-    /// 0, not thirdTiers[2].
+    /// thirdTiers[2].
     /// </summary>
     protected int GetThirdDrop() {
         for (int i = 0; i < maintenanceTiers.Length; i++) {
@@ -250,7 +250,7 @@ public class AmenityRoom : BuildableServiceRoom {
                 return thirdTiers[i];
             }
         }
-        return 0;
+        return thirdTiers[maintenanceTiers.Length];
     }
 
     /// <summary>

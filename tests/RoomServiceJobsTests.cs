@@ -747,6 +747,9 @@ public class RoomServiceJobsTests
 		Messenger.Broadcast("SkipAhead", gym.NextLevelInfo.time);
 		Engine.Step(0.1f);
 		Messenger.AddListener<HotelState>("GetCurrentState", () => HotelState.UIEnabled);
+		Assert.True(gym.doonies.gameObject.activeSelf);
+		UICamera.Click(gym.gameObject);
+		Assert.False(gym.doonies.gameObject.activeSelf);
 		UICamera.Click(gym.gameObject);
 		GameSession.Step(1f);
 
