@@ -50,7 +50,7 @@ public class ArcadeRoom : BuildableServiceRoom {
 	}
 
 	private void OnEnterPlinko() {
-		hasPlayedToday = true;
+		hasPlayedToday |= !Plinko.Manager.PlayedFromAd;
 		if(indicator != null) {
 			Destroy(indicator);
 		}
