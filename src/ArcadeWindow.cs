@@ -141,6 +141,7 @@ public class ArcadeWindow : MonoBehaviour
             return;
         }
 
+        lastPlayedAd = SaveManager.Instance.Get<string>("PlinkoLastPlayedAd");
         if (string.IsNullOrEmpty(lastPlayedAd))
         {
             var collider = playAd.GetComponent<BoxCollider>();
