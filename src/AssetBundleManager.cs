@@ -97,8 +97,10 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
             if (!string.IsNullOrEmpty(www.error))
             {
                 Logger.Log(www.error);
-                // On a failed manifest download currentlyLoading stays true, and LoadBundleAsync
-                // then polls forever for any bundle it lacks.
+                // On a failed manifest download the load is started again, so waiting loads
+                // continue once the manifest arrives.
+                currentlyLoading = false;
+                StartCoroutine(LoadManifestAsync());
                 yield break;
             }
 
@@ -147,8 +149,8 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
             yield return null;
         }
 
-        // Preloads every bundle one after another; a bundle that is also a dependency would be
-        // added twice to the dictionary and throw.
+        // Preloads every bundle one after another; a bundle already loaded as a dependency is
+        // skipped.
         foreach (string bundle in manifest.GetAllAssetBundles())
         {
             yield return StartCoroutine(DownloadBundle(bundle));
@@ -209,6 +211,11 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
         while (manifest == null)
         {
             yield return null;
+        }
+
+        if (dictAssetBundleRefs.ContainsKey(bundleName))
+        {
+            yield break;
         }
 
         //Get the dependencies for the requested AssetBundle
