@@ -9,11 +9,15 @@ public class BaseParticleEffect : MonoBehaviour
 
 	public bool startDisabled;
 
+	private bool listenersAdded;
+
 	/// <summary>
 	/// Listeners are added each time a level is loaded, which happens after this object exists.
 	/// </summary>
 	void OnLevelWasLoaded()
 	{
+		RemoveListeners();
+
 		if (!string.IsNullOrEmpty(message))
 		{
 			Messenger.AddListener<Vector3>(message, Activate);
@@ -23,6 +27,8 @@ public class BaseParticleEffect : MonoBehaviour
 		{
 			Messenger.AddListener(stopMessage, Stop);
 		}
+
+		listenersAdded = true;
 
 		if (startDisabled)
 		{
@@ -48,5 +54,30 @@ public class BaseParticleEffect : MonoBehaviour
 	public void Stop()
 	{
 		GetComponent<ParticleSystem>().Stop();
+	}
+
+	void OnDestroy()
+	{
+		RemoveListeners();
+	}
+
+	private void RemoveListeners()
+	{
+		if (!listenersAdded)
+		{
+			return;
+		}
+
+		if (!string.IsNullOrEmpty(message))
+		{
+			Messenger.RemoveListener<Vector3>(message, Activate);
+		}
+
+		if (!string.IsNullOrEmpty(stopMessage))
+		{
+			Messenger.RemoveListener(stopMessage, Stop);
+		}
+
+		listenersAdded = false;
 	}
 }
