@@ -64,7 +64,7 @@ public class BgObjectSpawner : MonoBehaviour
 		var target = new Vector3(opposite.x * spawnArea.x, pos.y, pos.z);
 		var speed = Random.Range(minSpeed,maxSpeed);
 
-		var tween = DOTween.To(()=>go.transform.position,(Vector3 p)=>go.transform.position =p,target,speed).SetId(go).SetSpeedBased().OnComplete(delegate
+		var tween = DOTween.To(()=>go.transform.localPosition,(Vector3 p)=>go.transform.localPosition =p,target,speed).SetId(go).SetSpeedBased().OnComplete(delegate
 		                                                                                                                                            {
 			go.Recycle();
 		});
