@@ -24,6 +24,13 @@ public class BuildTab : MonoBehaviour
         OnLevelUp(Messenger.Request<int>("Get_Level"));
     }
 
+    void OnDestroy()
+    {
+        Messenger.RemoveListener("BuildTabSelected", OnSelect);
+        Messenger.RemoveListener<string>("BuildTabOpened", OnTabOpened);
+        Messenger.RemoveListener<int>("LevelUp", OnLevelUp);
+    }
+
     void OnLevelUp(int l)
     {
         locked = l < unlockLevel;
