@@ -29,6 +29,11 @@ public class BuildTabFilter : MenuTab
         Messenger.AddListener<string, string>("OpenBuildTab", OpenBuildTab);
     }
 
+    void OnDestroy()
+    {
+        Messenger.RemoveListener<string, string>("OpenBuildTab", OpenBuildTab);
+    }
+
     protected override void OnActivate()
     {
         base.OnActivate();
