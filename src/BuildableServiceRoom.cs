@@ -499,6 +499,6 @@ public class BuildableServiceRoom : ServiceRoom {
 		SetSortableRenderers();
 		RefreshBaseSortingOrder(gridX, gridY);
 		RefreshSortingOrder(gridX, gridY);
-		base.RollUpTarp(d);
+		base.RollUpTarp(d, enableCollider);
 	}
 }
