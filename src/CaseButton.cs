@@ -59,6 +59,7 @@ public class CaseButton : MonoBehaviour
 		this.monsterSilhouette.MakePixelPerfect();
 		// Re-enabled on every call because the solved branch hides it and buttons are reused.
 		this.solvedLabel.transform.parent.gameObject.SetActive(true);
+		this.completedStamp.SetActive(false);
 		this.newIndicator.gameObject.SetActive(status.Where((ClueStatus c) => c.isNew).Any<ClueStatus>());
 		if (this.unlocked || this.data.UnlockedFirstLead)
 		{
