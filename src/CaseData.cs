@@ -74,14 +74,14 @@ public class CaseData : BitmaskData
     }
 
     /// <summary>
-    /// SaveStatus writes the whole int and replaces all other bits. The '&amp; 31' wraps clue 5's
+    /// SaveStatus writes the whole int and keeps only the first-lead bits. The '&amp; 31' wraps clue 5's
     /// flags onto bits 0 to 3.
     /// </summary>
     public void SaveStatus()
     {
         if (statusList == null) GetStatus();
 
-        int mask = 0;
+        int mask = SaveMask & ((1 << 30) | (1 << 31));
         for (int i = 0; i < statusList.Count; ++i)
         {
             ClueStatus status = statusList[i];

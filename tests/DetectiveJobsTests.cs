@@ -490,6 +490,22 @@ public class DetectiveJobsTests
 		}
 	}
 
+	// Saving a case's clue bits keeps the first-lead flags that the story and the detective set.
+	[Fact]
+	public void SavingACaseKeepsItsFirstLeadFlags()
+	{
+		using (StartScene start = LogIn())
+		{
+			CaseData yeti = DatabaseAsset<CaseData>.Get("Yeti");
+			yeti.UnlockedFirstLead = true;
+			yeti.SeenFirstLead = true;
+			yeti.GetStatus()[0].unlocked = true;
+			yeti.SaveStatus();
+			Assert.True(yeti.UnlockedFirstLead);
+			Assert.True(yeti.SeenFirstLead);
+		}
+	}
+
 	// A case whose first lead is not yet unlocked only has the detective say so.
 	[Fact]
 	public void ALockedCaseOnlySaysItIsLocked()
