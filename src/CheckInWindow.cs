@@ -292,7 +292,7 @@ public class CheckInWindow : MonoBehaviour
     {
         if (reserveMode)
         {
-            checkInButton.isEnabled = false;
+            reserveButton.isEnabled = false;
         }
     }
 }
