@@ -10,7 +10,7 @@ public class CleaningUI : RoomSwipingUI {
 	int soapToBuy;
 	/// <summary>
 	/// Paired price curves: buying SoapPlateau[i] soap costs HardPlateau[i], with a linear scale
-	/// between neighbouring points.
+	/// between neighbouring points, continued past the last point.
 	/// </summary>
 	float[] HardPlateau = new float[]{ 1, 5, 25, 125 };
 	float[] SoapPlateau = new float[]{ 5, 30, 220, 6000 };
@@ -91,8 +91,8 @@ public class CleaningUI : RoomSwipingUI {
 	}
 
 	int CalculateSoapHardCost(int value) {
-		for(int i = 0; i < SoapPlateau.Length; i++) {
-			if(value >= SoapPlateau[i] && value < SoapPlateau[i + 1]) {
+		for(int i = 0; i < SoapPlateau.Length - 1; i++) {
+			if(value >= SoapPlateau[i] && (value < SoapPlateau[i + 1] || i == SoapPlateau.Length - 2)) {
 				// Linear interpolation inside one band: for 17 soap, band 5..30 maps to 1..5 hard,
 				// so (17-5)/(25/4)+1 = 2.92, rounded up to 3.
 				float cost = (value - SoapPlateau[i]) / ((SoapPlateau[i + 1] - SoapPlateau[i]) / (HardPlateau[i + 1] - HardPlateau[i])) + HardPlateau[i];
@@ -129,7 +129,7 @@ public class CleaningUI : RoomSwipingUI {
 		// Each finished set of strokes removes one mess; cleaning continues only while soap covers
 		// one more.
 		currentRoom.CleanMess(false);
-		return SufficientResources(currentRoom.roomData.soap) || currentRoom.dirtiness == 0;
+		return currentRoom.dirtiness == 0 || SufficientResources(currentRoom.roomData.soap);
 	}
 
 	protected override void OnClose() {
