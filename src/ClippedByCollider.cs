@@ -12,6 +12,12 @@ public class ClippedByCollider : MonoBehaviour
 		Messenger.AddListener<ClueTool>("ToolActivated", new Callback<ClueTool>(this.ToolActivated));
 	}
 
+	private void OnDestroy()
+	{
+		Messenger.RemoveListener("CloseTool", new Callback(this.OnClose));
+		Messenger.RemoveListener<ClueTool>("ToolActivated", new Callback<ClueTool>(this.ToolActivated));
+	}
+
 	private void ToolActivated(ClueTool tool)
 	{
 		// An empty rect hides the sprite until a tool overlaps it again.
