@@ -32,9 +32,9 @@ public class ClueAsset : BitmaskAsset<ClueData>
             data.robotFail = values[8];
             data.travelCost = int.Parse(values[9]);
             data.travelTime = int.Parse(values[10]);
-            // float.Parse follows the current culture, so a comma-decimal locale reads "1.5"
-            // differently.
-            data.mapZoom = float.Parse(values[11]);
+            // Parsed with the invariant culture, so a comma-decimal locale reads "1.5"
+            // the same way.
+            data.mapZoom = float.Parse(values[11], System.Globalization.CultureInfo.InvariantCulture);
             if (values.Count > 12)
                 data.investigateGoal = values[12];
         }
