@@ -56,6 +56,7 @@ public class ClueReward : MonoBehaviour
 		clue = null;
 		isMonster = false;
 		sawMonster = false;
+		wasClue = false;
 		isClue = false;
 		isClueOnly = false;
 		
@@ -334,6 +335,7 @@ public class ClueReward : MonoBehaviour
 		{
 			Messenger.Broadcast("CancelInvestigate");
 			UIElement.PopLayer();
+			return;
 		}
 		
 		rewardCard.gameObject.SetActive(false);
@@ -385,6 +387,11 @@ public class ClueReward : MonoBehaviour
 	{
 		if (! acceptedInvestigate)
 		{
+			if (! Messenger.IsTableClean)
+			{
+				Messenger.RemoveListener("ClosedConfirm", ClosedConfirm);
+			}
+
 			Messenger.Broadcast("CancelInvestigate");
 			UIElement.PopLayer();
 		}
