@@ -184,7 +184,7 @@ public class ClueTool : MonoBehaviour
 		}
 		else if (this.rect.x > (float)Screen.width - width)
 		{
-			this.rect.width = width - (this.rect.x - (float)Screen.width);
+			this.rect.width = width - (this.rect.x + width - (float)Screen.width);
 		}
 		if (this.rect.y < 0f)
 		{
