@@ -208,6 +208,7 @@ public class ConcertRoom : ServiceRoom {
 
 	void OnClearCloud() {
 		if (!Locked) {
+			Messenger.RemoveListener("OpenLockedGridSpace", OnClearCloud);
 			RemoveChains();
 			// The delay lets the chain unlock animations play before the room changes state. The
 			// same delay is used in RemoveChainsBuild.
