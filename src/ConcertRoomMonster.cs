@@ -75,7 +75,9 @@ public class ConcertRoomMonster : MonoBehaviour {
 		if (localNotifSetting != "Default" || ConcertRoom.multiplecooldowns == 0 || (cooldowns == 1 && sleepiest)) {
 			ConcertRoom.recentMythicalNotification = Messenger.Request<int,string,float,bool> ("ScheduleLocalNotification", string.Format (Utils.Localize ("NotificationMythicalCooldown"), monsterData.name), duration, true);
 			ConcertRoom.sleepiestMonster = this;
-			ConcertRoom.multiplecooldowns++;
+			if (!sleepiest) {
+				ConcertRoom.multiplecooldowns++;
+			}
 			StartCoroutine (UpdateBar ());
 			return;
 		}
@@ -88,10 +90,10 @@ public class ConcertRoomMonster : MonoBehaviour {
 
 			// Another cooldown already runs: the old reminder is dropped and the combined one is
 			// set to whichever monster finishes last.
-			if ((sleepiestRemaining < cooldownTimer.Remaining.TotalSeconds || sleepiest) && cooldowns > 1) {
+			if (sleepiestRemaining < cooldownTimer.Remaining.TotalSeconds || sleepiest) {
 				ConcertRoom.recentMythicalNotification = Messenger.Request<int,string,float,bool> ("ScheduleLocalNotification", Utils.Localize ("NotificationConsolidateMythicals"), (int)cooldownTimer.Remaining.TotalSeconds, true);
 				ConcertRoom.sleepiestMonster = this;
-			} else if (cooldowns == 1) {
+			} else {
 				ConcertRoom.recentMythicalNotification = Messenger.Request<int,string,float,bool> ("ScheduleLocalNotification", Utils.Localize ("NotificationConsolidateMythicals"), (int)sleepiestRemaining, true);
 			}
 
@@ -198,14 +200,16 @@ public class ConcertRoomMonster : MonoBehaviour {
 				for (int i = musicNotes.Count - 1; i >= 0; i--) {
 					GameObject note = musicNotes [i];
 					note.transform.GetChild (1).gameObject.SetActive (note == musicNotes.Last ());
+					Transform shownChild = note.transform.GetChild (1);
+					Transform ringChild = note.transform.GetChild (0);
 					// Earlier notes in the list travel longer; with 3 notes, note 0 takes 3.6 s
 					// after a 0.8 s delay.
 					Tweener doTween = note.transform.DOMove (lastRoom.transform.position, 3f + 0.2f * (musicNotes.Count - i)).SetEase (Ease.InOutQuad).SetDelay(0.5f + 0.1f * (musicNotes.Count - i)).OnComplete (() => {
 						if (note == musicNotes.Last ()) {
 							FinishPower ();
 							Destroy (note.gameObject, 3f);
-							note.transform.GetChild (1).gameObject.SetActive (true);
-							note.transform.GetChild (0).gameObject.SetActive (false);
+							shownChild.gameObject.SetActive (true);
+							if (ringChild != null) ringChild.gameObject.SetActive (false);
 						} else {
 							Destroy (note.gameObject);
 						}
@@ -213,7 +217,7 @@ public class ConcertRoomMonster : MonoBehaviour {
 					tk2dSprite sprite = note.GetComponent<tk2dSprite>();
 					// Fade starts 0.1 s before the move ends, using the move's full duration
 					// including delay.
-					DOTween.ToAlpha (() => sprite.color, ( Color c ) => sprite.color = c, 0f, 0.1f).SetDelay (doTween.Duration (true) - 0.1f);
+					DOTween.ToAlpha (() => sprite.color, ( Color c ) => sprite.color = c, 0f, 0.1f).SetDelay (0.5f + 0.1f * (musicNotes.Count - i) + doTween.Duration (true) - 0.1f);
 					Transform ring = note.transform.GetChild (0);
 					// The ring is detached so it stays where it is and is removed after 3 s.
 					ring.SetParent (null);
