@@ -88,8 +88,9 @@ public class ConsoleToDisableLogging : MonoBehaviour
 	void OnApplicationFocus(bool focused)
 	{
 		// A file left behind, such as from a failed send, is sent again when focus changes.
-		if(File.Exists(path))
+		if(File.Exists(path) && !sendingReport)
 		{
+			sendingReport = true;
 			NORBERIO.LGSingleton<NORBERIO.Network.LGServerCommunication>.Instance.SendSupportEmail("Error Report",File.ReadAllText(path),null,OnSentCrashReport);
 		}
 	}
