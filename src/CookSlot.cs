@@ -148,6 +148,10 @@ public class CookSlot : MonoBehaviour {
 	
 	void OnCooked (RealTimer timer)
 	{
+		if (!TestState(CookState.COOKING)) {
+			return;
+		}
+		
 		progressBar.SetActive(false);
 		
 		state = CookState.COOKED;
@@ -183,8 +187,8 @@ public class CookSlot : MonoBehaviour {
 	{
 		if (TestState(CookState.COOKING)) {
 			// Costs 1 hard currency per started 5 minutes; e.g. 12 minutes left gives 12/5+1 = 3.
-			// Remaining.Minutes ignores hours, so 1h10m counts as 10 minutes.
-			int hard = realTimer.Remaining.Minutes/5 + 1;
+			// Remaining.TotalMinutes includes hours, so 1h10m counts as 70 minutes.
+			int hard = (int)realTimer.Remaining.TotalMinutes/5 + 1;
 
             Messenger.Broadcast("CookAccelerateConfirm");
             Messenger.Broadcast("ConfirmPopup", new ConfirmInfo {

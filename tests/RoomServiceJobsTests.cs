@@ -614,6 +614,33 @@ public class RoomServiceJobsTests
 		Assert.Equal(new[] { "StartedCooking", "FinishedCooking" }, h.sent);
 	}
 
+	// Speeding up a two-hour stew costs one hard currency per started five minutes of the whole time left, and a
+	// sped-up meal once served stays served when its cook time later runs out.
+	[Fact]
+	public void Kitchen_SpeedingUpAMealOfHoursChargesItsWholeTimeLeft()
+	{
+		Hotel h = Hotel.Start("Rarities", "Themes", "Furniture", "PaintColours", "Meals", "MealCategories");
+		h.Room(StandardRoom(), "bed", "chair").Occupant = Guest();
+		MealMenu menu = h.Kitchen(1);
+		ConfirmWindow confirm = Hotel.Confirm();
+		CookSlot slot = menu.slots[0];
+		MealData stew = DatabaseAsset<MealData>.Get("stew");
+		stew.Quantity = 1;
+		h.save.Set("HardCurrency", 100);
+
+		Messenger.Broadcast("DropMeal", stew);
+		slot.SendMessage("OnClick");
+		confirm.Confirm();
+		Assert.Equal(100 - (119 / 5 + 1), h.save.Get<int>("HardCurrency"));
+		Assert.True(slot.TestState(CookState.COOKED));
+
+		slot.Served();
+		Messenger.Broadcast("SkipAhead", stew.minutes * 60);
+		Engine.Step(0.1f);
+		Assert.True(slot.TestState(CookState.EMPTY));
+		Assert.Equal("", h.save.Get<string>("CookSlot0"));
+	}
+
 	// The player orders a first batch of basic lunches from the kitchen window and drops pancakes into the cook slot;
 	// after a reload the kitchen still cooks the lunches and the slot the pancakes.
 	[Fact]
