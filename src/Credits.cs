@@ -36,8 +36,13 @@ public class Credits : MonoBehaviour
 		{
 			StopCoroutine(cr);
 		}
-		// Rows are instantiated again on every open and nothing here destroys the earlier labels,
-		// so repeated opens add more children to the table.
+		// Rows are instantiated again on every open, so the earlier labels are removed first.
+		for(int i = table.transform.childCount - 1; i >= 0; i--)
+		{
+			Transform child = table.transform.GetChild(i);
+			child.parent = null;
+			Destroy(child.gameObject);
+		}
 		LoadCSV();
 		cr = StartCoroutine(DoScroll());
 	}
