@@ -317,8 +317,9 @@ public class CriticButton : MonoBehaviour {
             checkinIcon.width = 76;
             checkinIcon.height = 72;
         } else {
-            icon.gameObject.SetActive(true);
-            checkinIcon.gameObject.SetActive(false);
+            bool showingCheckout = checkinIcon.gameObject.activeSelf && checkinIcon.spriteName == "Icon_check_out";
+            icon.gameObject.SetActive(!showingCheckout);
+            checkinIcon.gameObject.SetActive(showingCheckout);
         }
     }
 

@@ -228,6 +228,26 @@ public class CriticStayJobTests
 		Assert.Equal(4, st.s.save.Get<int>("CriticStars"));
 	}
 
+	// Ready to check out, her check-out icon stays on the critic button when the player is back on the base layer,
+	// and tapping it checks her out.
+	[Fact]
+	public void BackOnTheBaseLayerTheCheckOutIconStillChecksHerOut()
+	{
+		Stay st = Stay.Start();
+		st.CheckIn();
+		st.room.AccelerateOccupant();
+		UnityEngine.Object.FindObjectOfType<ConfirmWindow>().Confirm();
+		GuestJobsTests.Frames(5);
+
+		Messenger.Broadcast("OnBaseLayer");
+		Assert.True(st.s.button.checkinIcon.gameObject.activeSelf);
+		UICamera.Click(st.s.button.gameObject);
+		GuestJobsTests.Frames(30);
+		Messenger.Broadcast("SkipAhead", 3);
+		GuestJobsTests.Frames(900);
+		Assert.True(st.s.ella.InBoat);
+	}
+
 	[Fact]
 	public void AWrongMealIsRefusedWithoutAStarAndTheMealIsAskedForAgain()
 	{
