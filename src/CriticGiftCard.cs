@@ -57,6 +57,7 @@ public class CriticGiftCard : MonoBehaviour
 
 	private void AddProgress(int stars)
 	{
+		DOTween.Complete(this, true);
 		currentProg += stars;
 		// On overflow the bar fills to 1, then restarts on the next box with the remainder. For
 		// example, 23+5 against 25 gives 3/nextBox.starPieces.
@@ -82,7 +83,7 @@ public class CriticGiftCard : MonoBehaviour
 		barSparkles.Play();
 		// Finishes any running bar sequence first so its upgrade callbacks still fire before a new
 		// one starts.
-		DOTween.Complete(this);
+		DOTween.Complete(this, true);
 		glow.alpha = 0f;
 		seq.SetId(this);
 
