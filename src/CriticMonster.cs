@@ -45,7 +45,7 @@ public class CriticMonster : HotelMonster {
 		SetSkeleton(data.skeleton);
 
 		name = data.key;
-		transform.parent = transform;
+		transform.parent = boatAnchor;
 		WalkSpeed = 1f;
 		streetType = streetType;
 		canGift = true;
@@ -377,7 +377,7 @@ public class CriticMonster : HotelMonster {
 			reqOrder.Remove('p');
 			Save();
 		}else{
-			Messenger.Broadcast("CriticPaintedRequestedColour");
+			Messenger.Broadcast("Error");
 			CommentMultiple(new string[]{ Utils.GetRandom(wrongColourComments) }, RequestPaint);
 		}
 	}
