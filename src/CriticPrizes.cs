@@ -27,6 +27,7 @@ public class CriticPrizes : MonoBehaviour
 	void InitCards()
 	{
 		GiftBoxData currentBox = GiftBoxAsset.GetCurrent();
+		currentCard = null;
 		int stars = Messenger.Request<int>("Get_CriticStars");
 		// Box5 is left out of the card list.
 		var giftboxes = DatabaseAsset<GiftBoxData>.Where(g=>g.key != "Box5").ToList();
