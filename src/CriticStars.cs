@@ -7,7 +7,7 @@ public class CriticStars : MonoBehaviour
 {
 	public UISlider starsBar;
 	/// <summary>
-	/// Nothing shown here assigns maxStars, and integer division by 0 as a float gives infinity.
+	/// Nothing shown here assigns maxStars; while it is 0 the bar stays empty.
 	/// </summary>
 	private static int maxStars;
 	
@@ -25,6 +25,6 @@ public class CriticStars : MonoBehaviour
 
 	private void RefreshStars(int currentStars)
 	{
-		starsBar.value = (float)currentStars / maxStars;
+		starsBar.value = maxStars > 0 ? (float)currentStars / maxStars : 0f;
 	}
 }
