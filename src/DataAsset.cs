@@ -167,7 +167,7 @@ public abstract class DatabaseAsset<T> : MonoBehaviour where T : BaseData
 	}
 	public static List<T> GetShuffled()
 	{
-		return instance.GetShuffled(instance);
+		return Instance.GetShuffled(Instance);
 	}
 	public T GetLocal(string key)
 	{
