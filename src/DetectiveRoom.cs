@@ -378,11 +378,14 @@ public class DetectiveRoom : ServiceRoom {
 			Messenger.Broadcast("OpenClueReward");
 			SaveMapDetective();
 
-			// The listener is added on every such click and never removed here.
-			Messenger.AddListener("ClosedClueReward", () => {
-				StartCoroutine(PlayClueNotFound());
-			});
+			// The listener is added on every such click and removes itself when it fires.
+			Messenger.AddListener("ClosedClueReward", OnClosedClueReward);
 		}
+	}
+
+	private void OnClosedClueReward() {
+		Messenger.RemoveListener("ClosedClueReward", OnClosedClueReward);
+		StartCoroutine(PlayClueNotFound());
 	}
 
 	IEnumerator PlayClueNotFound() {
