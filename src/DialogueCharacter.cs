@@ -153,7 +153,8 @@ public class DialogueCharacter : MonoBehaviour {
 
 		// The appear animation plays only for a new character or after a leave, so consecutive
 		// lines from the same speaker skip it.
-		if (options.character != characterName || !appeared) {
+		bool playAppear = options.character != characterName || !appeared;
+		if (playAppear) {
 			this.characterName = options.character;
 
 			if (string.IsNullOrEmpty(options.overrideAppear)) {
@@ -198,7 +199,7 @@ public class DialogueCharacter : MonoBehaviour {
 
 			// Characters kept on screen after talking have already appeared, so the bubble shows
 			// now rather than after the appear animation.
-			if (stayAfterTalk) {
+			if (stayAfterTalk || !playAppear) {
 				ShowDialogue();
 			}
 		}
