@@ -280,7 +280,7 @@ public class DragDropMonster : DragAndDropCheckInObject {
 
     protected override void OnPress(bool pressed) {
         base.OnPress(pressed);
-        IsInvoking("WaveLoop");
+        CancelInvoke("WaveLoop");
 
         if (pressed) {
             // Tells the luggage card to bounce while the guest is held, and to stop on release.
