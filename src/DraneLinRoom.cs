@@ -95,8 +95,9 @@ public class DraneLinRoom : ServiceRoom
 
 	void OnVipCanLevelUp()
 	{
-		// Creates a callout each time this is broadcast; only the last one is kept in vipCallout.
-		vipCallout = CreateCallout();
+		// Creates a callout unless one is already kept in vipCallout.
+		if (vipCallout == null)
+			vipCallout = CreateCallout();
 		vipLevelUpAlert.SetActive(true);
 	}
 
