@@ -43,12 +43,14 @@ public class DynamicLabelResize : MonoBehaviour {
 
 		// find the maximum printable bounds
 		int width;
-		// Measures with free overflow at the maximum width, then fixes the size and goes back to
+		// Measures the text wrapped at the maximum width, then fixes the size and keeps
 		// height-only growth so long text wraps.
 		label.width = width = MAX_LENGTH;
-		label.overflowMethod = UILabel.Overflow.ResizeFreely;
+		label.overflowMethod = UILabel.Overflow.ResizeHeight;
 		label.UpdateNGUIText();
-		Vector2 bounds = NGUIText.CalculatePrintedSize(label.text);
+		string wrappedText;
+		NGUIText.WrapText(label.text, out wrappedText);
+		Vector2 bounds = NGUIText.CalculatePrintedSize(wrappedText);
 
 		// set the width and height
 		label.width = (int)bounds.x;

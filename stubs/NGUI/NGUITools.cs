@@ -122,6 +122,30 @@ public static class NGUIText
 		return true;
 	}
 
+	// Breaks each line where it passes rectWidth; true when nothing had to break.
+	public static bool WrapText(string text, out string finalText)
+	{
+		finalText = text ?? "";
+		float glyph = fontSize * 0.5f + spacingX;
+		StringBuilder sb = new StringBuilder(finalText.Length);
+		bool fits = true;
+		float w = 0f;
+		foreach (char ch in finalText)
+		{
+			if (ch == '\n') w = 0f;
+			else if (w + glyph > rectWidth && w > 0f)
+			{
+				sb.Append('\n');
+				fits = false;
+				w = glyph;
+			}
+			else w += glyph;
+			sb.Append(ch);
+		}
+		finalText = sb.ToString();
+		return fits;
+	}
+
 	public static Vector2 CalculatePrintedSize(string text)
 	{
 		if (string.IsNullOrEmpty(text)) return Vector2.zero;
