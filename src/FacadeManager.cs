@@ -400,6 +400,7 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 	}
 
 	private void OnHandleDrag(HandleDirection direction) {
+		Vector2 spawnPrev = spawnNode;
 		switch(direction) {
 			case HandleDirection.Up:
 				spawnNode.y+=currentFacade.height;
@@ -427,7 +428,10 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 
 		if(spawnOldX < 0 || spawnOldX > hotelGrid.width - 1) return;
 		if(spawnOldY < 12 || spawnOldY > hotelGrid.height - 1) return;
-		if(spawnOldY < hotelGrid.buildLimitMinY || spawnOldY > hotelGrid.buildLimitMaxY || spawnOldX < hotelGrid.buildLimitMinX || spawnOldX > hotelGrid.buildLimitMaxX) return;
+		if(spawnOldY < hotelGrid.buildLimitMinY || spawnOldY > hotelGrid.buildLimitMaxY || spawnOldX < hotelGrid.buildLimitMinX || spawnOldX > hotelGrid.buildLimitMaxX) {
+			spawnNode = spawnPrev;
+			return;
+		}
 
 
 		// Dragging onto an occupied node undoes the last ghost, but only when that node is the
@@ -690,8 +694,8 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 			int xOffset = 0;
 			int yOffset = 0;
 
-			// The offsets shift where the vertical and horizontal scans start next to the top and
-			// left edges. xOffset 2 sends the left scan to gridX+2 on the first step.
+			// Next to the top edge the upward scan starts two rows lower; the left scan starts one
+			// node left of gridX.
 			if(currentFacade.gridY >= hotelGrid.GetRangeY().y - currentFacade.height) {
 				yOffset = -2;
 			}
@@ -700,7 +704,7 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 			}
 
 			if(currentFacade.gridX < 2) {
-				xOffset = 2;
+				xOffset = -1;
 			}
 			else {
 				xOffset = -1;
