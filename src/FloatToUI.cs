@@ -336,7 +336,7 @@ public class FloatToUI : MonoBehaviour
 
         // Icon count: 400 soft coins at 80 each gives 5; capped at 30.
         int icons = Mathf.CeilToInt(q / perIcon);
-        icons = Mathf.Min(icons, MAX_ICONS);
+        icons = Mathf.Clamp(icons, 1, MAX_ICONS);
 
         // Above 10 icons the launch window grows with count: 30 icons give 30/30 × 0.75 = 0.75s;
         // otherwise the 0.5s default stays.
