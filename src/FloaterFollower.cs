@@ -64,8 +64,8 @@ public class FloaterFollower : MonoBehaviour
         if (info.fromLeft)
         {
             // Mirroring x flips the curve's bulge to the other side.
-            c1.x = -c1.x;
-            c2.x = -c2.x;
+            c1.x = 2f * startPos.x - c1.x;
+            c2.x = 2f * (info.target.position.x + info.targetOffset.x) - c2.x;
         }
 
         if (info.type == FloatToUI.Type.RoomRate)
