@@ -282,9 +282,9 @@ public class FurnitureMenu : MonoBehaviour
         {
             IEnumerable<FurnitureData> furnitureInFilter = null;
 
-            // Single throws unless exactly one tag tab matches filterValue, so with the theme
-            // filter this needs a tag tab whose value equals the theme name.
-            FurnitureFilter filter = tagFilters.Single(f => f.value == filterValue);
+            // The tag tab matching filterValue, or null when none matches, as with the theme
+            // filter.
+            FurnitureFilter filter = tagFilters.SingleOrDefault(f => f.value == filterValue);
 
             // Tag lists run hard currency first, then third, then soft, each sorted by cost from
             // highest; furniture with any other currency is left out.
@@ -310,7 +310,7 @@ public class FurnitureMenu : MonoBehaviour
                     itemSetter.Refresh();
                     // Without a slot in the room the item is half-faded and its collider off, so
                     // it cannot be dragged in.
-                    if (!filter.hasSlot)
+                    if (filter != null && !filter.hasSlot)
                     {
                         itemSetter.thumbnail.alpha = 0.5f;
                         itemSetter.border.alpha = 0.5f;
