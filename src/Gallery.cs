@@ -234,12 +234,12 @@ public class Gallery : MonoBehaviour
     }
 
     /// <summary>
-    /// Deletes every file in persistentDataPath, including files other than photos.
+    /// Deletes the photo files (photoN.png and its _orig and _thumb copies) in persistentDataPath.
     /// </summary>
     private void Clear()
     {
         DirectoryInfo directoryInfo = new DirectoryInfo(Application.persistentDataPath);
-        foreach (FileInfo file in directoryInfo.GetFiles())
+        foreach (FileInfo file in directoryInfo.GetFiles("photo*.png"))
         {
             file.Delete();
         }
