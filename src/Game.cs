@@ -5,6 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 using System;
 using System.Linq;
+using System.Globalization;
 using NORBERIO;
 using NORBERIO.Network;
 using DisableLogging;
@@ -511,6 +512,10 @@ public class Game : MonoBehaviour
                 LockedGridSpace.maskString = null;
                 Messenger.Broadcast("SwitchToHotel");
             }
+            else
+            {
+                Messenger.Broadcast("EnableSaving");
+            }
         });
     }
 
@@ -695,10 +700,10 @@ public class Game : MonoBehaviour
                     generalProperties.Set<int>(key, int.Parse(value));
                     break;
                 case "float":
-                    generalProperties.Set<float>(key, float.Parse(value));
+                    generalProperties.Set<float>(key, float.Parse(value, CultureInfo.InvariantCulture));
                     break;
                 // Any type other than "int" or "float", including an empty one, is stored as a
-                // string. int.Parse and float.Parse use the current culture.
+                // string. int.Parse uses the current culture and float.Parse the invariant culture.
                 default:
                     generalProperties.Set<string>(key, value);
                     break;

@@ -429,6 +429,21 @@ public class SocialJobsTests
 		}
 	}
 
+	// A visit whose profile the server cannot give leaves the player at home with saving on again.
+	[Fact]
+	public void AVisitTheServerCannotGiveLeavesSavingOnAtHome()
+	{
+		using (StartScene start = Boot())
+		{
+			GameServer.Account own = start.server.FindAccount(LGServerCommunication.Instance.AccountID);
+			Messenger.Broadcast("VisitHotel", own.AccountId + 1000, "Nobody");
+			Assert.False(Game.networkSavesEnabled);
+
+			Assert.True(StepUntil(() => Game.networkSavesEnabled));
+			Assert.True(start.game.isHome);
+		}
+	}
+
 	[Fact]
 	public void PhotoOfTheDayBringsTheServersDailyPhotoOnceAndClosingItMarksTodayViewed()
 	{
