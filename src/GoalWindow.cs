@@ -335,8 +335,8 @@ public class GoalWindow : MonoBehaviour {
 		} else {
 			Logger.Log(string.Format("Goal {0} progress: {1}", goal.Title, prog.value));
 			// Plain goals in progress refresh their own row directly; prog.ui is set by the grid
-			// fill in Refresh, so this needs the goal to have been shown once.
-			if (!prog.goal.flagAchievement) {
+			// fill in Refresh, so a goal not shown yet has none.
+			if (!prog.goal.flagAchievement && prog.ui != null) {
 				prog.ui.UpdateProgress(prog);
 			}
 			Messenger.Broadcast("GoalProgressed", prog);
@@ -369,7 +369,7 @@ public class GoalWindow : MonoBehaviour {
 	/// </summary>
 	void Save() {
 		sb.Length = 0;
-		if (activeGoals.Any()) {
+		if (activeGoals.Any() || upToDate) {
 			foreach (GoalProgress p in activeGoals) {
 				if (p.goal.flagAchievement) {
 					sb.AppendFormat("{0}.{1}.{2},", p.goal.key, p.value, p.goal.scrollweight);

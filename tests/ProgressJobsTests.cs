@@ -217,6 +217,24 @@ public class ProgressJobsTests
 		Assert.True(DatabaseAsset<GoalData>.Get("earnCoins").IsSet);
 	}
 
+	// Claiming the last listed goal still saves that the level sweep has run, so a reload does not list claimed goals again.
+	[Fact]
+	public void Goals_ClaimingTheLastGoalKeepsTheLevelSweepDoneInTheSave()
+	{
+		SaveManager save = Fresh();
+		GoalWindow window = null;
+		LoadHotel(() => { BuildHud(); window = BuildGoals(); Databases("AmenityResources"); });
+
+		Messenger.Broadcast("AddGoal", "earnCoins");
+		Messenger.Broadcast("Mod_SoftCurrencyEarned", 500);
+		Messenger.Broadcast("OpenGoals");
+		UICamera.Click(window.grid.GetComponentInChildren<GoalUIItem>().claimButton);
+		GameSession.Step(4f);
+
+		Assert.True(DatabaseAsset<GoalData>.Get("earnCoins").IsSet);
+		Assert.Equal("upToDate.0", save.Get<string>("Goals"));
+	}
+
 	// The naming popup with its flag sprites on an atlas of flags.
 	static NameHotel BuildNameHotel()
 	{
