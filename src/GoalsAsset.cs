@@ -51,7 +51,7 @@ public class GoalsAsset : BitmaskAsset<GoalData>
                 }
                 else if (goal.paramType == ParameterType.FLOAT)
                 {
-                    goal.fParameter = float.Parse(goal.sParameter);
+                    goal.fParameter = float.Parse(goal.sParameter, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             goal.sParameter2 = ls[11];    
@@ -69,8 +69,11 @@ public class GoalsAsset : BitmaskAsset<GoalData>
             // "N" means no achievement, "Y" an achievement, and a number an achievement whose
             // value also sets scrollweight and levelstart.
             goal.flagAchievement = achievement != "N";
-            // Completion resets on every parse.
-            goal.completed = false;
+            // Completion is reset only for newly added goals.
+            if (newEntry)
+            {
+                goal.completed = false;
+            }
             if (goal.flagAchievement && achievement != "Y")
             {
                 goal.scrollweight = int.Parse(achievement);
