@@ -47,6 +47,12 @@ public class GuestbookCard : MonoBehaviour
 		Messenger.AddListener("ClosedVIPInfo", StartCanLevelAnimation);
 	}
 
+	void OnDestroy()
+	{
+		Messenger.RemoveListener("OpenVIPInfo", StopCanLevelAnimation);
+		Messenger.RemoveListener("ClosedVIPInfo", StartCanLevelAnimation);
+	}
+
 	public void Set(Guestbook.Progress _progress)
 	{
 		// Read before progress is replaced so the portrait is only unloaded and reloaded when the
@@ -207,8 +213,8 @@ public class GuestbookCard : MonoBehaviour
 					}
 
 					barSparkles.Stop();
-					// Reuses checkins and high as they stood before this call, as neither is
-					// updated here.
+					// Counts the new check-in after the level check above has used the old value.
+					checkins++;
 					checkinsLabel.text = string.Format("{0}/{1}", checkins, high);
 					Messenger.Broadcast("sfx_criticRewardUpgraded");
 				})
