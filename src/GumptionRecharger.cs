@@ -36,10 +36,10 @@ public class GumptionRecharger : MonoBehaviour
                 MonoSingleton<SaveManager>.Instance.Set<int>("Gumption", current);
             }
 
-            // The remainder of the elapsed seconds is used as the next countdown, so 1500 % 600
-            // gives 300 s. The timer therefore runs for the time already passed within the period,
-            // not the time still left in it.
-            float timeLeft = ((float) timeGone.TotalSeconds % totalMinutes);
+            // The remainder of the elapsed seconds is the time already passed within the period,
+            // so 1500 % 600 gives 300 s. The timer therefore runs for the time still left in it,
+            // not the time already passed.
+            float timeLeft = totalMinutes - ((float) timeGone.TotalSeconds % totalMinutes);
 
             realTimer.Initialize(System.TimeSpan.FromSeconds(timeLeft), OnTimeUp, null, true);
 
