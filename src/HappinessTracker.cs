@@ -198,7 +198,7 @@ public class HappinessTracker : MonoBehaviour
                     {
                         review.title = string.Format(Utils.Localize(currEvent.overrideTitle), monster.name);
                     }
-                    review.comment      = Utils.Localize(group.comments[review.commentIndex]);
+                    review.comment      = Utils.Localize(currGroup.comments[review.commentIndex]);
                 }
                 review.denominator  = group.expected;
                 history.AddLast(review);
@@ -211,13 +211,15 @@ public class HappinessTracker : MonoBehaviour
     }
 
     /// <summary>
-    /// Maps the newest review scoring 3 or less to a category word. Last throws if no such review
-    /// exists.
+    /// Maps the newest review scoring 3 or less to a category word. If no such review exists the
+    /// default category is returned.
     /// </summary>
     private string GetLastSadReviewType()
     {
         LinkedList<Review> reviews = history;
-        var k  = reviews.Last(h => h.numerator <= 3);
+        var k  = reviews.LastOrDefault(h => h.numerator <= 3);
+        if(k == null)
+            return "Amenities";
         int type = k.eventIndex;
 
         HappinessEvent.Group group  = eventData.groups[type];
@@ -336,8 +338,10 @@ public class HappinessTracker : MonoBehaviour
         history.AddLast(review);
 
         State old = state;
+        // Read for its side effect of recomputing state from the updated history.
+        float newPercent = Percent;
 
-        // The score is refreshed only when the caller runs onComplete, not here.
+        // The progress display is refreshed only when the caller runs onComplete, not here.
         info.onComplete = Refresh;
 
         if(state == State.Medium && state != old )
