@@ -247,6 +247,7 @@ public class HotelCritic : MonoBehaviour
     {
         // Detached here so a later reward screen closing does not call LeaveHotel again.
         Messenger.RemoveListener("ClosedCriticRewards", LeaveHotel);
+        Messenger.RemoveListener("DialogTapped", LeaveHotel);
 
         // Clearing the saved critic string stops the next Begin from treating the event as already
         // started.
@@ -310,7 +311,7 @@ public class HotelCritic : MonoBehaviour
     {
         // Stored as "percent,start time"; LoadCheckoutBonus splits on the comma and restarts the
         // timer from that time, so the bonus survives a restart.
-        Messenger.Broadcast("Set_CriticRewardBonus", string.Format("{0},{1}", percent, System.DateTimeOffset.Now.ToString()));
+        Messenger.Broadcast("Set_CriticRewardBonus", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", percent, System.DateTimeOffset.Now.ToString()));
         Messenger.Broadcast("SaveData");
 
         LoadCheckoutBonus();
@@ -322,9 +323,9 @@ public class HotelCritic : MonoBehaviour
         if (!string.IsNullOrEmpty(data))
         {
             string[] s = data.Split(',');
-            // Parses with the current culture, matching how the value was written with
+            // Parses with the invariant culture, matching how the value was written with
             // string.Format.
-            percentBonus = float.Parse(s[0]);
+            percentBonus = float.Parse(s[0], System.Globalization.CultureInfo.InvariantCulture);
             // The timer component is reused so repeated bonuses do not stack timers on the object.
             if (bonusTimer == null)
                 bonusTimer = gameObject.AddComponent<RealTimer>();

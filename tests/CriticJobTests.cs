@@ -288,6 +288,27 @@ public class CriticJobTests
 	}
 
 	[Fact]
+	public void AfterTheCriticLeftWithNoPrizeALaterDialogueTapDoesNotSendHerOffAgain()
+	{
+		Scene s = Scene.Build(5, "0,2,y,_");
+		s.save.Set("CurrentEvent", "critic1");
+		s.save.Set("CriticMonster", "0,");
+		ParseEvents();
+		StartEvents();
+		GuestJobsTests.Frames(30);
+		SpecialEventsManager.GetEvent("critic1").realTimer.startTime -= TimeSpan.FromHours(2);
+		GuestJobsTests.Frames(10);
+		Messenger.Broadcast("DialogTapped");
+		GuestJobsTests.Frames(2);
+
+		// Any later dialogue, e.g. a tutorial's, is tapped.
+		Messenger.Broadcast("DialogTapped");
+		GuestJobsTests.Frames(2);
+
+		Assert.Single(s.sent, "CriticLeaveHotel");
+	}
+
+	[Fact]
 	public void WithoutAnOpenDockTheCriticDoesNotComeAndDoyleAsksForTheDock()
 	{
 		HotelCritic.playDockRequest = true;
