@@ -107,9 +107,9 @@ public class HotelGrid : MonoBehaviour
                 if (x == minX)
                 {
                     minX = maxX;
-                    for (int a = x; a <= maxX; ++a)
+                    for (int a = x; a <= maxX && minX == maxX; ++a)
                     {
-                        for (int b = minY; a < maxY; ++b)
+                        for (int b = minY; b <= maxY; ++b)
                         {
                             if (IsNodeOccupied(a, b))
                             {
@@ -122,9 +122,9 @@ public class HotelGrid : MonoBehaviour
                 else if (x == maxX)
                 {
                     maxX = minX;
-                    for (int a = x; a >= minX; --a)
+                    for (int a = x; a >= minX && maxX == minX; --a)
                     {
-                        for (int b = minY; a < maxY; ++b)
+                        for (int b = minY; b <= maxY; ++b)
                         {
                             if (IsNodeOccupied(a, b))
                             {
@@ -138,9 +138,9 @@ public class HotelGrid : MonoBehaviour
                 if (y == minY)
                 {
                     minY = maxY;
-                    for (int a = y; a <= maxY; ++a)
+                    for (int a = y; a <= maxY && minY == maxY; ++a)
                     {
-                        for (int b = minX; a < maxX; ++b)
+                        for (int b = minX; b <= maxX; ++b)
                         {
                             if (IsNodeOccupied(b, a))
                             {
@@ -153,9 +153,9 @@ public class HotelGrid : MonoBehaviour
                 else if (y == maxY)
                 {
                     maxY = minY;
-                    for (int a = y; a >= minY; --a)
+                    for (int a = y; a >= minY && maxY == minY; --a)
                     {
-                        for (int b = minX; a < maxX; ++b)
+                        for (int b = minX; b <= maxX; ++b)
                         {
                             if (IsNodeOccupied(b, a))
                             {
