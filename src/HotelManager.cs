@@ -381,7 +381,7 @@ public class HotelManager : MonoBehaviour
 			{
 				buildRoom.TryAccelerateBuild();
 			}
-			else
+			else if (buildRoom)
 			{
 				buildRoom.AccelerateOccupant();
 			}
@@ -668,7 +668,7 @@ public class HotelManager : MonoBehaviour
 				this.roomToBuild = this.GetCurrentHotelRoom();
 				// Boxed rooms are placed again for free; only 1x1 rooms cost soft currency, and
 				// every other room is added directly as a service room.
-				if (this.roomToBuild.IsBoxed)
+				if (this.roomToBuild && this.roomToBuild.IsBoxed)
 				{
 					this.AcceptHotelRoom();
 				}
