@@ -753,11 +753,14 @@ public class HotelMonster : RoomWalker
 						}
 						break;
 					case "Paint":
-						// The "Paint" case treats the room as a HotelRoom.
-						int paint = DatabaseAsset<PaintColourData>.Get((room as HotelRoom).paintColour).index;
-						if (req.parameter == paint)
+						// The "Paint" case only applies when the room is a HotelRoom.
+						if (hr)
 						{
-							inPreferredRoom = true;
+							int paint = DatabaseAsset<PaintColourData>.Get(hr.paintColour).index;
+							if (req.parameter == paint)
+							{
+								inPreferredRoom = true;
+							}
 						}
 						break;
 					case "Theme":
