@@ -76,8 +76,8 @@ namespace HotelMonsterState
 		{
 			if (!showingCallout)
 			{
-				// calloutText is null-checked here but not in the icon overload, which touches it
-				// unconditionally.
+				// calloutText is null-checked here and in the icon overload, since a guest may
+				// have none.
 				if (monster.calloutText != null) monster.calloutText.gameObject.SetActive(false);
 				monster.calloutIcon.gameObject.SetActive(true);
 				monster.BloopCallout(true);
@@ -114,7 +114,7 @@ namespace HotelMonsterState
 			monster.paintCalllout.gameObject.SetActive(!string.IsNullOrEmpty(paintColour));
 
 			monster.calloutIcon.SetSprite(icon);
-			monster.calloutText.gameObject.SetActive(false);
+			if (monster.calloutText != null) monster.calloutText.gameObject.SetActive(false);
 			monster.calloutIcon.gameObject.SetActive(true);
 
 			// Ends in the guarded overload, so if the callout is already showing the sprites
