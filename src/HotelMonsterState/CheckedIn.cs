@@ -258,7 +258,7 @@ namespace HotelMonsterState
       {
         // The routine started by the food request is stopped so its delayed callout does not
         // replace the forced icon.
-        monster.StopCoroutine(calloutRoutine);
+        if (calloutRoutine != null) monster.StopCoroutine(calloutRoutine);
         ShowCallout(monster, icon, Base.IconType.Bubble);
       }
 
@@ -477,7 +477,7 @@ namespace HotelMonsterState
       }
       // TimeUp is removed so a guest that already left this state cannot be checked out a second
       // time.
-      timer.RemoveCallback(TimeUp);
+      if (timer != null) timer.RemoveCallback(TimeUp);
       Messenger.RemoveListener("OpenFeed", EnterFeeding);
       Messenger.RemoveListener("OnUnfocus", ExitFeeding);
       Messenger.RemoveListener("DeselectCurrentRoom", ExitFeeding);
@@ -679,6 +679,7 @@ namespace HotelMonsterState
         SetRequest(me, Request.None);
         hasCallout = false;
         me.PaintRequestComplete(colour == paintColour);
+        paintColour = null;
       }
     }
 
