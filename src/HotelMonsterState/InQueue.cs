@@ -134,19 +134,21 @@ namespace HotelMonsterState
             // Refresh queue labels
             Messenger.Broadcast( "RefreshLobbyQueueLabel" );
 
-            // Only a monster sitting in the "Door" slot joins the wait list, and only when no
-            // other monster is currently being processed.
-            if( currentMonster == null &&
-                monster.transform.parent.name == "Door" )
+            // Only a monster sitting in the "Door" slot joins the wait list; processing starts at
+            // once only when no other monster is currently being processed.
+            if( monster.transform.parent.name == "Door" )
             {
                 // Among those, only custom monsters and doyle are processed through the wait list.
                 if( monster.data.custom ||
                     monster.monsterName == "doyle" )
                 {
-                    currentMonster = this;
-
                     monWaitList.Add( this );
-                    currentMonster.me.StartCoroutine( UpdateWaitQueue() );
+
+                    if( currentMonster == null )
+                    {
+                        currentMonster = this;
+                        currentMonster.me.StartCoroutine( UpdateWaitQueue() );
+                    }
                 }
             }
 
