@@ -105,9 +105,8 @@ namespace HotelMonsterState {
 				monster.sequence.Append( DOTween.To( () => { return monster.anim.skeleton.A; }, x => monster.anim.skeleton.A = x, 1f, 2 ) );
 				
 				monster.transform.parent = room.transform;
-				// Adds a world position to a local one, so this only lines up while the room sits
-				// near the world origin.
-				monster.transform.localPosition = room.transform.position + Vector3.down * 0.2f;
+				// Places the monster slightly below the room's world position.
+				monster.transform.position = room.transform.position + Vector3.down * 0.2f;
 				
 				SetSortingOrderBasedOnState();
 				
@@ -138,6 +137,13 @@ namespace HotelMonsterState {
 		/// whichever starts first triggers the walk to the door.
 		/// </summary>
 		void TimeUp( RealTimer timer ) {
+
+			if( checkingOut ) {
+
+				return;
+			}
+
+			checkingOut = true;
 
 			me.ResetReachedDoor();
 			me.WalkToDoor();
@@ -217,6 +223,8 @@ namespace HotelMonsterState {
 			// Without removing the listener, a later upgrade would call SetState on a monster that
 			// has already left this state.
 			Messenger.RemoveListener<string>( "BeginAmenityUpgrade", LeaveOnUpgrade );
+
+			timer.RemoveCallback( TimeUp );
 
 			// Broadcast for room object to respond
 			Messenger.Broadcast<HotelMonster>( string.Format( "MonsterExit{0}", room.saveKey ), monster );
