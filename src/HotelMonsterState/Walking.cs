@@ -27,6 +27,7 @@ namespace HotelMonsterState
 		bool horizontalFirst;
 
 		int lureCost;
+		bool lured = false;
 
 		Coroutine idleCheckRoutine;
 		Drop.Item drop;
@@ -127,7 +128,7 @@ namespace HotelMonsterState
 			Messenger.RemoveListener("LobbyQueueFilled", monster.OnQueueFilled);
 			Messenger.Broadcast<HotelMonster>("StreetMonsterLeft", monster);
 
-			if (monster.streetType == StreetType.LOBBY)
+			if (monster.streetType == StreetType.LOBBY || (lured && monster.streetType == StreetType.CHECK_IN))
 				Messenger.RemoveListener("BeginLobbyUpgrade", StopCheckin);
 		}
 
@@ -344,6 +345,7 @@ namespace HotelMonsterState
 			
 			// Listen to lobby starting upgrade, so that they stop checking in
 			Messenger.AddListener("BeginLobbyUpgrade", StopCheckin);
+			lured = true;
 			Messenger.Broadcast<HotelMonster>("WalkToLobby", me);
 			Messenger.Broadcast("MonsterLured");
 		}
