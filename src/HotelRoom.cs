@@ -189,6 +189,8 @@ public class HotelRoom : OccupiableRoom
 		Messenger.RemoveListener("ClosedPaint", HidePaintRate);
 		Messenger.RemoveListener<string>("SetPaintColour", SetPaintColour);
 		Messenger.RemoveListener("LevelUpClosed", OnLevelUpClosed);
+		Messenger.RemoveListener<int>("CleanDirtLayers", CleanLayers);
+		Messenger.RemoveListener<float>("SetRoomCurrenCheckinBonus", SetCurrentCheckinBonus);
 	}
 
 	public void EnableCollection()
