@@ -23,7 +23,7 @@ public class HotelSign : MonoBehaviour
         string name = Messenger.Request<string>("Get_HotelName");
         textMesh.text = name;
         Messenger.AddListener<string>("Set_HotelName", SetHotelName);
-        // Two message names set the name; only the first is unsubscribed in OnDestroy.
+        // Two message names set the name; both are unsubscribed in OnDestroy.
         Messenger.AddListener<string>("SetHotelName", SetHotelName);
         Messenger.AddListener("ActivateSign", ActivateSign);
         // hasSign starts true only at home with a flag saved.
@@ -36,6 +36,8 @@ public class HotelSign : MonoBehaviour
     void OnDestroy()
     {
         Messenger.RemoveListener<string>("Set_HotelName", SetHotelName);
+        Messenger.RemoveListener<string>("SetHotelName", SetHotelName);
+        Messenger.RemoveListener("ActivateSign", ActivateSign);
     }
 
     void SetHotelName(string hotelName)
