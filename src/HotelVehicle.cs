@@ -40,6 +40,9 @@ public class HotelVehicle : MonoBehaviour {
 
 	void OnDestroy() {
 	
+		Messenger.RemoveListener( toHotelMessage, ToHotel );
+		Messenger.RemoveListener( atHotelMessage, AtHotel );
+		Messenger.RemoveListener( leaveHotelMessage, ToEnd );
 		Messenger.RemoveListener( "SceneFadedIn", OnFadedIn );
 	}
 
@@ -80,6 +83,7 @@ public class HotelVehicle : MonoBehaviour {
 			sceneFadedIn = true;
 		}
 
+		sceneFadedIn = true;
 		waitingForFadeIn = false;
 	}
 
@@ -104,7 +108,7 @@ public class HotelVehicle : MonoBehaviour {
 
 		// Starts the stop animation so it ends as the car arrives, e.g. a 4 s drive and a 1 s stop
 		// start at 3 s.
-		Invoke( "PlayStopAnimation", tween.Duration() - stop.Duration );
+		Invoke( "PlayStopAnimation", Vector3.Distance( start.position, hotel.position ) / speed - stop.Duration );
 	}
 
 	protected virtual void AtHotel() {

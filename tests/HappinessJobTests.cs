@@ -95,7 +95,7 @@ public class HappinessJobTests
 	}
 
 	// The delivery truck with its box, and the delivery window with a reward card template.
-	static DeliveryWindow BuildDelivery()
+	static DeliveryWindow BuildDelivery(bool fadedIn = true)
 	{
 		GameObject go = new GameObject("DeliveryTruck");
 		go.SetActive(false);
@@ -122,7 +122,8 @@ public class HappinessJobTests
 		card.currencyTable.AddComponent<UITable>();
 		DeliveryWindow window = StoreJobsTests.StoreScene.Add<DeliveryWindow>("Delivery");
 		window.rewardCard = card;
-		Messenger.Broadcast("SceneFadedIn");
+		if (fadedIn)
+			Messenger.Broadcast("SceneFadedIn");
 		return window;
 	}
 
@@ -152,5 +153,32 @@ public class HappinessJobTests
 		Messenger.Broadcast("BoxClick");
 		Assert.Equal(hard + 6, Saved("HardCurrency"));
 		Assert.Equal(1, window.cardGrid.transform.childCount);
+	}
+
+	[Fact]
+	public void Delivery_ATruckSentBeforeTheSceneFadedInComesAndTheNextTruckComesToo()
+	{
+		HappinessBar bar;
+		HappinessWindow happiness = Build(out bar);
+		BuildDelivery(false);
+		HotelManager.isHome = true;
+
+		SaveManager.Instance.Set("QueuedGifts", 1);
+		happiness.TapGift();
+		Messenger.Broadcast("SceneFadedIn");
+		GameSession.Step(5f);
+		Assert.True(DeliveryTruck.boxVisible);
+		Messenger.Broadcast("BoxClick");
+		GameSession.Step(5f);
+		Assert.False(DeliveryTruck.boxVisible);
+
+		SaveManager.Instance.Set("QueuedGifts", 1);
+		happiness.TapGift();
+		GameSession.Step(5f);
+		Assert.True(DeliveryTruck.boxVisible);
+		// The box is taken, so no later test finds one waiting.
+		Messenger.Broadcast("BoxClick");
+		GameSession.Step(5f);
+		Assert.False(DeliveryTruck.boxVisible);
 	}
 }
