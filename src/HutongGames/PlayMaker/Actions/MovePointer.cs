@@ -470,13 +470,12 @@ namespace HutongGames.PlayMaker.Actions
 						pressDelay.Value = 0f;
 					}
 
-					// With loop set, this starts a new pass and also sends finishEvent below, even
-					// when that event is null.
+					// With loop set, this starts a new pass and finishEvent is not sent.
 					if (loop.Value)
 					{
 						DragTween();
 					}
-					if (finishEvent != null || loop.Value)
+					else if (finishEvent != null)
 					{
 						Fsm.Event(finishEvent);
 					}
@@ -660,11 +659,10 @@ namespace HutongGames.PlayMaker.Actions
 		{
 			foreach (GameObject camera in mainCameras)
 			{
-				// A camera counts as seeing the object when its viewport x and y are not negative;
-				// upper bounds are not checked.
+				// A camera counts as seeing the object when its viewport x and y lie within 0 to 1.
 				Vector3 pos = camera.GetComponent<Camera>().WorldToViewportPoint(go.transform.position);
 		
-				if (pos.x >= 0f && pos.y >= 0f)
+				if (pos.x >= 0f && pos.y >= 0f && pos.x <= 1f && pos.y <= 1f)
 				{
 					return camera.GetComponent<Camera>();
 				}
