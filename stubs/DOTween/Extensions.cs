@@ -147,6 +147,12 @@ namespace DG.Tweening
 				t.KillTween(complete);
 		}
 
+		// False once the tween is killed; a completed tween stays active until then.
+		public static bool IsActive(this Tween t)
+		{
+			return t != null && t.active;
+		}
+
 		public static T Pause<T>(this T t) where T : Tween
 		{
 			if (t != null && t.active && !t.isSequenced)

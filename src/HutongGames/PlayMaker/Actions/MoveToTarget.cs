@@ -16,19 +16,22 @@ namespace HutongGames.PlayMaker.Actions
 		public FsmFloat duration;
 		public Ease ease = DG.Tweening.Ease.InOutQuad;
 
+		private Tween tween;
+
 		/// <summary>
 		/// Snaps target to start plus offset, then moves it to end plus offset; it finishes now
 		/// unless a finishEvent waits for the move.
 		/// </summary>
 		public override void OnEnter()
 		{
+			tween = null;
 			if (!start.IsNone)
 			{
 				target.Value.transform.position = start.Value.transform.position + startOffset.Value;
 			}
 			if (!end.IsNone)
 			{
-				target.Value.transform.DOMove(
+				tween = target.Value.transform.DOMove(
 					end.Value.transform.position + endOffset.Value, duration.Value).SetEase(ease).SetDelay(delay.Value).OnComplete(
 						() =>
 						{
@@ -46,6 +49,16 @@ namespace HutongGames.PlayMaker.Actions
 			{
 				Finish();
 			}
+		}
+
+		public override void OnExit()
+		{
+			// A move that the state waits on ends with the state.
+			if (finishEvent != null && tween != null && tween.IsActive())
+			{
+				tween.Kill();
+			}
+			tween = null;
 		}
 	}
 }
