@@ -76,6 +76,11 @@ public class IntPropLabel : MonoBehaviour {
 		if (consumable != null) {
 			consumable.callback -= OnChanged;
 		}
+		if (listenerSet) {
+			Messenger.RemoveListener<int>("Set_" + key, UpdateLabel);
+			listenerSet = false;
+		}
+		Messenger.RemoveListener("SceneFadingOut", OnLeaving);
 		DOTween.Kill(this);
 	}
 
