@@ -195,6 +195,7 @@ public class IntensityCalculator : MonoBehaviour
 		{
 			SwitchMood();
 		}
+		switchCo = null;
 	}
 
 	private void OnLobbyUp()
