@@ -16,6 +16,11 @@ public class LabelSetter : MonoBehaviour {
 		Messenger.AddListener<string, Color>(message + "Colour", OnSet);
 	}
 
+	private void OnDestroy() {
+		Messenger.RemoveListener<string>(message, OnSet);
+		Messenger.RemoveListener<string, Color>(message + "Colour", OnSet);
+	}
+
 	/// <summary>
 	/// The plain-text overload resets the UILabel colour to white; when TextMeshPro is present it
 	/// is used first.
