@@ -15,12 +15,17 @@ public class Leads : MonoBehaviour {
     public Transform leadGrid;
 
     string caseIndex;
+    string locationId;
     HashSet<string> foundLeads = new HashSet<string>();
 
     void Start() {
         Messenger.AddListener<int, string> ("FoundLead", OnFoundLead);
 
         Load();
+    }
+
+    void OnDestroy() {
+        Messenger.RemoveListener<int, string> ("FoundLead", OnFoundLead);
     }
 
     void Load() {
@@ -31,6 +36,7 @@ public class Leads : MonoBehaviour {
         if (!string.IsNullOrEmpty (leads)) {
             string[] leadData = leads.Split(',');
             caseIndex = leadData[0];
+            locationId = leadData[1];
             LocationData dat = DatabaseAsset<LocationData>.Get(leadData[1]);
             countryLabel.text = Utils.Localize(dat.title);
             flagSprite.spriteName = dat.flag;
@@ -112,13 +118,13 @@ public class Leads : MonoBehaviour {
     void Save() {
         StringBuilder str = new StringBuilder(128);
 
-        // The case and location are always written as "1,canada", whatever Load read.
-        str.Append("1,canada,");
+        // The case and location are written as Load read them, or "1,canada" when nothing was read.
+        str.Append(caseIndex ?? "1").Append(",").Append(locationId ?? "canada").Append(",");
         foreach (string lead in foundLeads) {
             str.Append(lead).Append("|");
         }
 
-        // Removes the trailing "|"; with no leads the string ends "canada," and Load sees an empty
+        // Removes the trailing "|"; with no leads the string ends with the location and "," and Load sees an empty
         // field.
         if (foundLeads.Count > 0) {
             str.Length--;
