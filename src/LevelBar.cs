@@ -32,13 +32,17 @@ public class LevelBar : BarFill
 	/// </summary>
 	protected override void OnLevelUp()
 	{
-		// Locks the dialogue manager; it is unlocked again when the level up window closes
+		// Locks the dialogue manager; it is unlocked again when the level up window closes, or at once when no window opens
 		Messenger.Request<bool, MonoBehaviour, EventDelegate.Callback>("LockDialogueManager", this, delegate{
 			int level = SaveManager.Instance.Get<int>(levelKey);
 			if(level <= 50)
 			{
 				Messenger.Broadcast<int>("LevelUp", level);
 				levelLabel.text = level.ToString();
+			}
+			else
+			{
+				LevelUpClosed();
 			}});
 
 		StartCoroutine(RefreshLevel());
