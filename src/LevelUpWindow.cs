@@ -164,11 +164,11 @@ public class LevelUpWindow : MonoBehaviour
                 if (rewardParent.childCount > 0)
                 {
                     Transform rewardChild = rewardParent.GetChild(0);
-                    for (int j = 0; j < rewardChild.childCount; j++)
+                    while (rewardChild.childCount > 0)
                     {
                         // If an item has a child in a reward frame, bring it to the parent's parent
                         // and delete the frame.
-                        Transform child = rewardChild.GetChild(j);
+                        Transform child = rewardChild.GetChild(0);
                         child.parent = rewardParent;
                         child.transform.localScale = Vector3.one;
                         Destroy(rewardChild.gameObject);
