@@ -6,6 +6,7 @@ using System.Linq;
 
 using DG.Tweening;
 using DisableLogging;
+using Logger = DisableLogging.Logger;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DisableLogging;
+using Logger = DisableLogging.Logger;
 
 /// <summary>
 /// Swaps the background materials between lit and unlit Spine shaders and enables or disables the

@@ -49,7 +49,7 @@ public class LocationAsset : DatabaseAsset<LocationData>
 			{
 				// An unknown key is logged and skipped so one bad row does not stop the rest of
 				// the sheet.
-				Logger.LogError("LocationAsset::ParseServer did not find entry for key "+key);
+				DisableLogging.Logger.LogError("LocationAsset::ParseServer did not find entry for key "+key);
 			}
 		}
 

@@ -7,6 +7,7 @@ using System.Text;
 using System;
 using System.Collections.Generic;
 using DisableLogging;
+using Logger = DisableLogging.Logger;
 
 /// <summary>
 /// This object contains named, typed properties such as the values of a save state

@@ -2,6 +2,7 @@ using UnityEngine;
 
 using NORBERIO.Network;
 using DisableLogging;
+using Logger = DisableLogging.Logger;
 using DarkTonic.MasterAudio;
 
 public class UsernameWindow : MonoBehaviour
