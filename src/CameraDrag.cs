@@ -536,7 +536,11 @@ public class CameraDrag : MonoBehaviour
 		followOffset = offset;
 		// Stops any earlier follow or tween so two movements never drive the position at once.
 		StopCoroutine("FollowTarget");
-		DOTween.Kill("CameraTarget");
+		if(DOTween.Kill("CameraTarget") > 0)
+		{
+			Game.EnableInput(this);
+			UnlockCamera(this);
+		}
 		if(target != null)
 		{
 			if(UIElement.OnBaseUILayer)

@@ -13,12 +13,16 @@ public class MapCamera : CameraDrag
 		StopCoroutine("FollowTarget");
 		
 		// Kills any earlier glide so two tweens never drive the camera together.
-		DOTween.Kill("CameraTarget", false);
+		if (DOTween.Kill("CameraTarget", false) > 0)
+		{
+			Game.EnableInput(this);
+			UnlockCamera(this);
+		}
 		
 		if (target != null)
 		{
-			// Camera and input stay locked until the tween completes; killing the tween stops
-			// OnComplete from running and unlocking them.
+			// Camera and input stay locked until the tween completes, or until a later call kills
+			// it and unlocks them above.
 			LockCamera(this);
 			Game.DisableInput(this, true);
 			

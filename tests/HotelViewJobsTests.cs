@@ -160,6 +160,33 @@ public class HotelViewJobsTests
 		}
 	}
 
+	// A glide to a room is cut short by a target of none (a SetCamera action without target): the
+	// camera is let go, so a finger pans it again.
+	[Fact]
+	public void CameraDragLetsGoOfTheCameraWhenAGlideIsCutShort()
+	{
+		GameSession.Fresh();
+		BootGame();
+		BaseLayer();
+		{
+			CameraDrag drag = HotelCameraRig();
+			Engine.Step(0.1f);
+			GameObject room = new GameObject("Room");
+			room.transform.position = new Vector3(2, 3, 0);
+			Messenger.Broadcast<GameObject, Vector3, float, bool>("SetCameraTarget", room, Vector3.zero, 0.5f, false);
+			GameSession.Step(0.2f);
+			Messenger.Broadcast<GameObject, Vector3, float, bool>("SetCameraTarget", null, Vector3.zero, 0.5f, false);
+			GameSession.Step(0.7f);
+			float x = drag.transform.position.x;
+
+			Touches(Finger(0, TouchPhase.Began, 540, 960));
+			Touches(Finger(0, TouchPhase.Moved, 440, 960));
+			Assert.Equal(x + 1f, drag.transform.position.x, 3);
+			Touches(Finger(0, TouchPhase.Ended, 440, 960));
+			Touches();
+		}
+	}
+
 	static ConfirmWindow ConfirmRig(out UIButton confirm)
 	{
 		GameObject go = Window("Confirm");
