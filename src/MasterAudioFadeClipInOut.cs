@@ -42,15 +42,15 @@ public class MasterAudioFadeClipInOut : FsmStateAction
     public FsmString message;
     public FsmBool waitForFade;
     PlaylistController playlist;
+    string currentPlaylistName;
 
     public override void OnEnter()
     {
         // Always uses the first playlist controller, so at least one must exist when the state is
         // entered.
         playlist = PlaylistController.Instances[0];
-        // A null or empty name is replaced with the current playlist's name, and that name stays
-        // in the field for later entries.
-        if (playlistName == null || string.IsNullOrEmpty(playlistName.Value)) playlistName = playlist.PlaylistName;
+        // A null or empty name is replaced with the current playlist's name on each entry.
+        currentPlaylistName = (playlistName == null || string.IsNullOrEmpty(playlistName.Value)) ? playlist.PlaylistName : playlistName.Value;
         AttemptFadeSong();
         // With waitForFade set, the action stays active until a fade callback or the None branch
         // calls Finish.
@@ -70,7 +70,7 @@ public class MasterAudioFadeClipInOut : FsmStateAction
                 playlist.StopPlaylist(true);
                 // fadeTime is only passed on with the song change; duration drives the playlist
                 // volume fade.
-                Messenger.Broadcast("DGMChangeSong", playlistName.Value, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
+                Messenger.Broadcast("DGMChangeSong", currentPlaylistName, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
                 playlist.FadeToVolume(1f, duration.Value, () => { playlist.StartCoroutine(BroadcastMessage(message.Value, delay.Value)); });
                 break;
             case FadeType.InOut:
@@ -81,7 +81,7 @@ public class MasterAudioFadeClipInOut : FsmStateAction
             default:
                 // None switches songs at full volume with no fade and finishes immediately.
                 playlist.PlaylistVolume = 1f;
-                Messenger.Broadcast("DGMChangeSong", playlistName.Value, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
+                Messenger.Broadcast("DGMChangeSong", currentPlaylistName, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
                 Finish();
                 break;
         }
@@ -106,7 +106,7 @@ public class MasterAudioFadeClipInOut : FsmStateAction
     IEnumerator InOutCallback(string msg, float time)
     {
         yield return new WaitForSeconds(time);
-        Messenger.Broadcast("DGMChangeSong", playlistName.Value, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
+        Messenger.Broadcast("DGMChangeSong", currentPlaylistName, clipName.Value, playlist.gameObject.transform, fadeTime.Value);
         // The delay was already waited above, so the broadcast uses zero.
         playlist.StartCoroutine(BroadcastMessage(msg, 0));
         Finish();
