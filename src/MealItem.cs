@@ -54,6 +54,7 @@ public class MealItem : DragMenuItem
         icon.width = 80;
         rarity.text = Utils.Localize(meal.rarity);
         stockLabel.text = string.Format("{0} owned", meal.Quantity);
+        happinessIcon.spriteName = face;
         // A third-currency reward, when above zero, takes the place of the soft-currency one in
         // the display.
         if (meal.ThirdReward > 0)
