@@ -72,7 +72,7 @@ public class MenuTab : MonoBehaviour {
 				sprite.spriteName = selectedSprite.name;
 			}
 			else if ( UICamera.hoveredObject != gameObject &&
-					  selected[transform.parent] != this) {
+					  (!selected.ContainsKey(transform.parent) || selected[transform.parent] != this)) {
 				sprite.spriteName = deselectedSprite.name;
 			}
 		}
