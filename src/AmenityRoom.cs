@@ -581,7 +581,7 @@ public class AmenityRoom : BuildableServiceRoom {
         // Only as many tiers are read as the serialized array already holds; extra values in the
         // CSV are ignored.
         for (int i = 0; i < maintenanceTiers.Length; i++) {
-            maintenanceTiers[i] = float.Parse(tierString[i]);
+            maintenanceTiers[i] = float.Parse(tierString[i], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         tierString = row[3].Split(';');

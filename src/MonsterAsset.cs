@@ -177,7 +177,7 @@ public class MonsterAsset : BitmaskAsset<MonsterData>
 
 			if (string.IsNullOrEmpty(bits[5]) == false)
 			{
-				data.messChance = float.Parse(bits[5]);
+				data.messChance = float.Parse(bits[5], System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			if (string.IsNullOrEmpty(bits[6]) == false)

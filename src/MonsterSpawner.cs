@@ -282,31 +282,31 @@ public class MonsterSpawner : MonoBehaviour
                     maxSpawns = int.Parse(val);
                     break;
                 case "MinWaitTime":
-                    minWaitTime = float.Parse(val);
+                    minWaitTime = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "MaxWaitTime":
-                    maxWaitTime = float.Parse(val);
+                    maxWaitTime = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "MinWalkSpeed":
-                    minWalkSpeed = float.Parse(val);
+                    minWalkSpeed = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "MaxWalkSpeed":
-                    maxWalkSpeed = float.Parse(val);
+                    maxWalkSpeed = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "LureableSpawnChance":
-                    lureableSpawnChance = float.Parse(val);
+                    lureableSpawnChance = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "LureCostWeights":
                     for (int j = 0; j < lureCostWeights.Length; j++)
                     {
-                        lureCostWeights[j] = float.Parse(row[j + 1]);
+                        lureCostWeights[j] = float.Parse(row[j + 1], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     break;
                 case "GiftChance":
-                    giftChance = float.Parse(val);
+                    giftChance = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "PreferenceChance":
-                    preferenceChance = float.Parse(val);
+                    preferenceChance = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "FillQueueCost":
                     fillQueueCost = int.Parse(val);
