@@ -33,11 +33,11 @@ private void Awake() {
 
 void Start () {
 
+    posOnPath = 0f;
+
     if (autoStart) {
         TriggerEvent();
     }
-    
-    posOnPath = 0f;
 }
 
 public void TriggerEvent() {
@@ -111,8 +111,9 @@ void Update () {
 	target.transform.position = pos;
 
     if (rotate) {
-        // Only the z angle is kept, so the object turns within the 2D plane.
-        Vector3 localRotation = Quaternion.FromToRotation(Vector3.forward, dir.normalized).eulerAngles;
+        // Only the z angle is set, to the path's slope: FlipX above already faces the object left
+        // or right.
+        Vector3 localRotation = new Vector3(0f, 0f, Mathf.Atan2(dir.x < 0f ? -dir.y : dir.y, Mathf.Abs(dir.x)) * Mathf.Rad2Deg);
         localRotation.x = 0f;
         localRotation.y = 0f;
         target.transform.localRotation = Quaternion.Euler(localRotation);
