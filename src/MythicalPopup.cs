@@ -14,6 +14,11 @@ public class MythicalPopup : MonoBehaviour
         Messenger.AddListener<ConfirmInfo>("ConfirmMythicalPower", Open);
     }
 
+    void OnDestroy()
+    {
+        Messenger.RemoveListener<ConfirmInfo>("ConfirmMythicalPower", Open);
+    }
+
     /// <summary>
     /// Keeps the callback until Confirm; a later Open replaces it.
     /// </summary>
