@@ -319,6 +319,8 @@ public class OccupiableRoom : BuildableRoom
             Occupant.SetAnimation("mad", false);
         }
 
+        Comment(comment);
+
         // Spend it
         if (meal.Quantity > 0)
             meal.ModifyQuantity(-1);
