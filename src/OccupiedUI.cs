@@ -84,7 +84,7 @@ public class OccupiedUI : MonoBehaviour
             else
             {
                 Messenger.Broadcast("OpenFeed");
-                MealCategoryData d = DatabaseAsset<MealCategoryData>.Get(this.currentMonster.kitchenMenu);
+                MealCategoryData d = this.currentMonster != null ? DatabaseAsset<MealCategoryData>.Get(this.currentMonster.kitchenMenu) : null;
             }
         }
         else
