@@ -57,13 +57,13 @@ public class ParallaxManager : MonoBehaviour {
 			float currentMagnitude = distanceMoved.sqrMagnitude;
 			if (!Mathf.Approximately (distanceMoved.sqrMagnitude, 0)) {
 			
-			// Dividing by deltaTime and multiplying back leaves the same frame distance;
+			// The frame distance is used directly;
 			// camFrameMoved equals distanceMoved's x and y.
-			float totalDistX = Mathf.Sqrt (currentMagnitude) / Time.deltaTime;
+			float totalDistX = Mathf.Sqrt (currentMagnitude);
 			
 			Vector3 normalized = distanceMoved.normalized;
 
-			Vector2 camFrameMoved = normalized * totalDistX * Time.deltaTime;
+			Vector2 camFrameMoved = normalized * totalDistX;
 			
 			// Vertical movement uses one global factor for all layers; only horizontal speed
 			// differs per level.
@@ -74,6 +74,7 @@ public class ParallaxManager : MonoBehaviour {
 			//now apply this movement to each layer of the parallax with factoring in the speed for that level
 			
 			foreach (ParallaxLevel level in parallaxLevels) {
+				if (!level.useParallax) continue;
 				Vector3 prevPos = level.parallaxBackground.position;
 				
 				Vector3 newPos = prevPos + new Vector3 (camFrameMoved.x * level.XspeedFactor, ySpeedFactor);
@@ -94,6 +95,7 @@ public class ParallaxManager : MonoBehaviour {
 
 	void EnableParallax ()
 	{
+		previousCameraPos = cameraTransform.position;
 		parallaxEnabled = true;		
 	}
 }
