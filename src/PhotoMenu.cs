@@ -93,6 +93,7 @@ public class PhotoMenu : MonoBehaviour
 		else 
 		{
 			// Load texture from existing photo
+			currentPhotoID = photoIcon.photoID;
 			photoTexture.mainTexture = photoIcon.photoTexture;
 		}
 	}
