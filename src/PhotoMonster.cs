@@ -354,6 +354,7 @@ public class PhotoMonster : MonoBehaviour
         {
             DisableLogging.Logger.LogWarning("PhotoMonster::OnAssetLoaded bundle was not loaded.");
         }
+        EnableInput(true);
         // The pending action is cleared even when loading fails, so it never runs late for another
         // monster.
         SkeletonLoadedAction = null;
