@@ -120,6 +120,7 @@ public class PhotoViewer : MonoBehaviour
         // Sent before the download starts, so listeners react while frames are still hidden.
         Messenger.Broadcast("ViewPhoto");
 
+        StopAllCoroutines();
         StartCoroutine(FetchPhotos());
     }
 
