@@ -46,6 +46,10 @@ namespace Plinko
 			{
 				StopCoroutine(moveRoutine);
 			}
+			if(tween != null)
+			{
+				tween.Kill();
+			}
 			
 			moveRoutine = StartCoroutine(Move());
 		}
