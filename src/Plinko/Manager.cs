@@ -365,19 +365,19 @@ namespace Plinko {
                 ++outT;
                 if (t > 0)
                 {
-                    Vector3 prevPos = points[t - 1];
+                    Vector3 prevPos = points[t];
                     Vector3 dif = nextPos - prevPos;
                     float dist = dif.magnitude;
 
                     length += dist;
                     // The cast uses the ball's radius, so the line stops where the ball's edge
                     // would touch a collider, not where its centre would.
-                    RaycastHit2D hit = Physics2D.CircleCast(points[t - 1], ballRadius, dif, dist);
+                    RaycastHit2D hit = Physics2D.CircleCast(prevPos, ballRadius, dif, dist);
                     if (hit)
                     {
                         try
                         {
-                            Vector2 intersect = Utils.LineIntersectionPoint(points[t - 1], nextPos, hit.point, new Vector2(nextPos.x, hit.point.y));
+                            Vector2 intersect = Utils.LineIntersectionPoint(prevPos, nextPos, hit.point, new Vector2(nextPos.x, hit.point.y));
                             points[outT] = intersect;
                         }
                         catch (System.Exception)
@@ -744,16 +744,16 @@ namespace Plinko {
             else
             {
                 hitAnim.AnimationName = string.Format("blue_hit{0}", mul);
-                var floater = normalPrefab.Spawn<FloatingText>();
-                var dScore = UpdateScore(regularPoints);
-                Vector3 pos = peg.transform.position + (Vector3.up * 0.1f);
-                floater.Go(string.Empty, pos);
                 int coinLevel = Messenger.Request<int>("Get_Level");
                 // Each plain peg also adds a random coin amount between the player level and twice
                 // the level.
                 int coinBonus = NGUITools.RandomRange(coinLevel, coinLevel * 2);
                 coins += coinBonus;
             }
+            var floater = prefab.Spawn<FloatingText>();
+            var dScore = UpdateScore(add);
+            Vector3 pos = peg.transform.position + (Vector3.up * 0.1f);
+            floater.Go(dScore, pos);
             
             hitAnim.Reset();
             // The hit animation is recycled to its pool once its current track ends.
