@@ -55,7 +55,7 @@ public class PointOfInterest : MonoBehaviour
 
     void Start()
     {
-        // Only the first instance to run Start does the selection and starts the polling.
+        // Only the first instance to run Start does the selection.
         if (!initialized)
         {
             // Enable or disable the relevant POI's
@@ -67,10 +67,10 @@ public class PointOfInterest : MonoBehaviour
             }
 
             initialized = true;
-
-            // Only that first instance polls for overlaps.
-            InvokeRepeating("UpdateCollisions", 2, 2f);
         }
+
+        // Every started instance polls for overlaps.
+        InvokeRepeating("UpdateCollisions", 2, 2f);
     }
 	#endregion
 
@@ -83,6 +83,7 @@ public class PointOfInterest : MonoBehaviour
 			1 << LayerMask.NameToLayer("Default")
 		);
 
+		int blocking = totalCollisions;
 		for (int i = 0; i < totalCollisions; i++)
 		{
 			if (results[i] == this.collider)
@@ -110,10 +111,14 @@ public class PointOfInterest : MonoBehaviour
 			{
 				Hide();
 			}
+			else
+			{
+				blocking--;
+			}
 		}
 
-		// Under two means only this collider was found, so nothing else overlaps it.
-		if (!visible && totalCollisions < 2)
+		// Under two means only this collider (besides clouds) was found, so nothing else overlaps it.
+		if (!visible && blocking < 2)
 		{
 			Show();
 		}
