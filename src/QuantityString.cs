@@ -61,6 +61,11 @@ public class QuantityString
 		string hexQuantity = quantity.ToString("X4");
 		
 		int start = index * HEX_BITS;
+		
+		if(start + HEX_BITS >= text.Length)
+		{
+			Resize(index + 1);
+		}
 		for(int i = 0; i < HEX_BITS; i++)
 		{
 			text[start + i] = hexQuantity[i];
