@@ -32,6 +32,12 @@ public class RandomCollection : MonoBehaviour
 		
 		for(int i = 0; i < spawnRandom; i++)
 		{
+			if(activeList.Count == 0)
+			{
+				activeList.AddRange(usedList);
+				usedList.Clear();
+			}
+			
 			int index = Random.Range(0, activeList.Count);
 			
 			string key = activeList[index];
