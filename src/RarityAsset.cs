@@ -145,7 +145,7 @@ public class RarityAsset : DatabaseAsset<RarityData>
 			data.rate = int.Parse(bits[5]);
 			data.vipUnlockLevel = int.Parse(bits[6]);
 			data.minNights = int.Parse(bits[7]);
-			data.percentChance = float.Parse(bits[8]);
+			data.percentChance = float.Parse(bits[8], System.Globalization.CultureInfo.InvariantCulture);
 			data.matchingXp = int.Parse(bits[9]);
 			data.mealCost = int.Parse(bits[10]);
 			data.intensityMultiplier = int.Parse(bits[11]);
