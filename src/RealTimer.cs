@@ -223,9 +223,9 @@ public class RealTimer : MonoBehaviour
             var remaining = Remaining;
             sb.Length = 0;
 
-            if (remaining.Hours > 0)
+            if ((int)remaining.TotalHours > 0)
             {
-                sb.AppendFormat("{0}<size=-100>h</size>{1}<size=-100>m</size>", remaining.Hours, remaining.Minutes);
+                sb.AppendFormat("{0}<size=-100>h</size>{1}<size=-100>m</size>", (int)remaining.TotalHours, remaining.Minutes);
             }
             else
             {
