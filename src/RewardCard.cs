@@ -244,13 +244,21 @@ public class RewardCard : MonoBehaviour
             break;
 
             // uData is only set by Set(BaseData); if this type comes in through a Reward, uData
-            // may be null or left from an earlier card.
+            // is null and only the room data, if any, is shown.
             case "unlockable":
 
-                thumbnail.gameObject.SetActive(true);
-                thumbnail.spriteName = uData.Thumbnail;
-                icon.spriteName = uData.RewardTypeIcon;
-                title.text = Localization.Get(uData.Title);
+                if (uData != null)
+                {
+                    thumbnail.gameObject.SetActive(true);
+                    thumbnail.spriteName = uData.Thumbnail;
+                    icon.spriteName = uData.RewardTypeIcon;
+                    title.text = Localization.Get(uData.Title);
+                }
+                else
+                {
+                    icon.gameObject.SetActive(false);
+                    title.text = string.Empty;
+                }
 
                 RoomData room = DatabaseAsset<RoomData>.Get(key);
                 // A room key swaps the small thumbnail for the large room picture.
@@ -262,7 +270,10 @@ public class RewardCard : MonoBehaviour
                     furniture.mainTexture = tex;
                     furniture.MakePixelPerfect();
 
+                    icon.gameObject.SetActive(true);
                     icon.spriteName = room.icon;
+                    if (uData == null)
+                        title.text = Localization.Get(room.Title);
                     description.text = Utils.Localize(room.description);
                     tab.text = Localization.Get("Room");
                 }
@@ -495,6 +506,7 @@ public class RewardCard : MonoBehaviour
         key = r.key;
         type = r.type;
         quantity = q;
+        uData = null;
 
         Refresh();
     }
@@ -544,7 +556,7 @@ public class RewardCard : MonoBehaviour
         else
         {
             // Anything not found falls back to unlockable; if the data is not an UnlockableData,
-            // uData is null and Refresh will fail.
+            // uData is null and only the room data, if any, is shown.
             uData = data as UnlockableData;
             type = "unlockable";
         }
