@@ -16,7 +16,8 @@ public class RewardIcon : MonoBehaviour
         {
             // This only takes effect when no rarity is set, so rarity icons keep the title set in
             // Start.
-            if (string.IsNullOrEmpty(rarity))
+            description = value;
+            if (info != null && string.IsNullOrEmpty(rarity))
             {
                 info.title = string.Format("Chance for {0}", value.Localize());
                 info.desc = string.Empty;
