@@ -90,7 +90,9 @@ public class RoomLimitsAsset : ScriptableObject
 
 	public static int GetNextLimit(RoomData data)
 	{
-		return Instance.limits[data.index].GetCurrentLimit();
+		List<int> levelLimits = Instance.limits[data.index].levelLimits;
+		int level = Messenger.Request<int>("Get_Level") + 1;
+		return levelLimits[Mathf.Min(level, levelLimits.Count - 1)];
 	}
 
 	/// <summary>
