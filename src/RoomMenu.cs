@@ -182,6 +182,7 @@ public class RoomMenu : MonoBehaviour {
 		var menuRoom = menuItems.GetEnumerator();
 		// Only the first pooled item shows the fused room; the rest are hidden and renamed back.
 		menuRoom.MoveNext();
+		menuRoom.Current.isBoxed = false;
 		SpawnRoom(data, menuRoom.Current, false);
 		menuRoom.Current.name = key;
 		menuRoom.Current.gameObject.SetActive(true);
