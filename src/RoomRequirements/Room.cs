@@ -56,9 +56,9 @@ namespace RoomRequirements {
 				}
 				//otherwise, if the queued monster has a preference,
 				//then assign requirement to a random existing room
-				else if (rooms.Any() && Messenger.Request<bool>("QueuedMonsterHasPreference"))
+				else if (rooms.Any(r => !r.roomData.isamenity) && Messenger.Request<bool>("QueuedMonsterHasPreference"))
 				{
-					var roomList = rooms.Select(r => r.roomData).ToList();
+					var roomList = rooms.Where(r => !r.roomData.isamenity).Select(r => r.roomData).ToList();
 					roomData = roomList.GetRandom();
 
 				}else{
