@@ -16,7 +16,8 @@ public class RoomStyle : MonoBehaviour
     {
 		// Everything gets activated to make sure everything instantiates properly.
 		for (int i = 0; i < styles.Length; i ++)
-			styles[i].target.SetActive(true);
+			if(styles[i].target)
+				styles[i].target.SetActive(true);
 	}
 	
 	public void Start ()
