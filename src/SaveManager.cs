@@ -318,6 +318,10 @@ public class SaveManager : MonoSingleton<SaveManager>
                         break;
                 }
             }
+            else if (asset.isNetwork == false || Game.networkSavesEnabled == false)
+            {
+                SavePrefs(asset);
+            }
         }
     }
 

@@ -316,6 +316,17 @@ public class SocialJobsTests
 	}
 
 	[Fact]
+	public void WithNetworkSavesOffSaveDataKeepsTheSaveInLocalPrefs()
+	{
+		Session();
+		Messenger.Broadcast("Set_SoftCurrency", 4321);
+		Messenger.Broadcast("Set_HotelName", "Hotel Nocturne");
+		Messenger.Broadcast("SaveData");
+		Assert.Equal(4321, PlayerPrefs.GetInt("SoftCurrency"));
+		Assert.Equal("Hotel Nocturne", PlayerPrefs.GetString("HotelName"));
+	}
+
+	[Fact]
 	public void AnErrorLoggedInOneSessionIsMailedAsACrashReportAtTheNextLogin()
 	{
 		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mh-social-" + System.IO.Path.GetRandomFileName());
