@@ -464,8 +464,7 @@ public class BuildableServiceRoom : ServiceRoom {
 	}
 	protected override void OnLevelledUp(int value) {
 		if(!Locked && !Opened) {
-			notice.state.SetAnimation(0, "rip", false);
-			notice.state.Complete += delegate(Spine.AnimationState state, int trackIndex, int loopCount) {
+			Action<Spine.AnimationState, int, int> onRipComplete = delegate(Spine.AnimationState state, int trackIndex, int loopCount) {
 				lockIcon.gameObject.SetActive(true);
 				lockedRoot.SetActive(false);
 				unopenedRoot.SetActive(true);
@@ -476,6 +475,12 @@ public class BuildableServiceRoom : ServiceRoom {
 					Messenger.Broadcast<string>("UnlockedRoom", saveKey);
 				}
 			};
+			if(notice == null) {
+				onRipComplete(null, 0, 0);
+				return;
+			}
+			notice.state.SetAnimation(0, "rip", false);
+			notice.state.Complete += onRipComplete.Invoke;
 		}
 	}
 	protected virtual void CheckUpgradeAvailable(int playerLevel) {

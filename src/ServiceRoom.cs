@@ -230,6 +230,11 @@ public class ServiceRoom : BuildableRoom
 	
 	protected virtual void StartOpen()
 	{
+        if (notice == null)
+        {
+            OpenRoom();
+            return;
+        }
         notice.state.SetAnimation (0, "rip", false);
         // Collider is off until the rip ends so the room cannot be tapped to open twice.
         transform.GetComponent<BoxCollider2D>().enabled = false;

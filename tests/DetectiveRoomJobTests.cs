@@ -167,6 +167,20 @@ public class DetectiveRoomJobTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TappingAnUnopenedServiceRoomWithNoNoticeOpensIt()
+	{
+		Build(() => SaveManager.Instance.Set("Level", 6));
+		ServiceRoom terminal = Room<ServiceRoom>("Terminal", "terminal", null);
+		terminal.saveKey = "Terminal";
+		terminal.gameObject.SetActive(true);
+		GameSession.Step(0.5f);
+
+		Assert.Empty(Tap(terminal));
+		Assert.Equal(1, SaveManager.Instance.Get<int>("Terminal"));
+		Assert.False(terminal.lockedRoot.activeSelf);
+	}
+
+	[Fact]
 	public void WithNoClueFoundTheRoomOnlySaysSo()
 	{
 		DetectiveRoom room = Build();
