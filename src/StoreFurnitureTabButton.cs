@@ -10,7 +10,8 @@ public class StoreFurnitureTabButton : StoreTabButton
 		// The lowest unlock level among furniture with this tag decides when the tab opens.
 		all.AddRange(DatabaseAsset<FurnitureData>.All.Where(f => f.tag == tag).OrderBy(f => f.levelUnlocked).ToList());
 		
-		lowestLevel = all.FirstOrDefault().levelUnlocked;
+		if (all.Count > 0)
+			lowestLevel = all.FirstOrDefault().levelUnlocked;
 		
 		base.Start();
 	}
