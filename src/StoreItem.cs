@@ -142,6 +142,8 @@ public class StoreItem : MonoBehaviour
 		// Splits a localized price into symbol and number, e.g. "$4.99" becomes "$" and "4.99". A
 		// missing price falls back to "$0.00".
 		int costNumsStart = costStr.IndexOfAny("0123456789".ToCharArray());
+		if(costNumsStart < 0)
+			costNumsStart = 0;
 		
 		cost.gameObject.SetActive(true);
 		deluxeCost.SetActive(false);
