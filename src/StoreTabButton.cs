@@ -23,6 +23,11 @@ public class StoreTabButton : MonoBehaviour
 		OnLevelUp(currentLevel);
 	}
 	
+	private void OnDestroy ()
+	{
+		Messenger.RemoveListener<int>("LevelUp", OnLevelUp);
+	}
+	
 	private void OnLevelUp(int level)
 	{
 		currentLevel = level;
