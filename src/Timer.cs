@@ -41,6 +41,7 @@ public class Timer : MonoBehaviour {
 
     private void Run()
     {
+        StopCoroutine("Running");
         StartCoroutine("Running");
     }
 
