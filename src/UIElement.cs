@@ -244,9 +244,9 @@ public class UIElement : MonoBehaviour
 
         string prevLayer = CurrentLayer;
         layers[prevLayer][0].CloseLayer();
-        // Remove takes the first match, so a name that is on the stack twice loses its lower
+        // Only the top entry is removed, so a name that is on the stack twice keeps its lower
         // entry.
-        stack.Remove(prevLayer);
+        stack.RemoveAt(stack.Count - 1);
 
         layers[CurrentLayer][0].OpenLayer();
 
