@@ -106,7 +106,7 @@ public class UnlockableAsset<T> : DatabaseAsset<T> where T : UnlockableData, new
 				foreach (T entry in DatabaseAsset<T>.All)
 				{
 					int num2 = entry.index / 16;
-					int num3 = text[num2];
+					int num3 = (num2 < text.Length) ? text[num2] : 0;
 					int num4 = entry.index % 16;
 					entry.isNew = (num3 & (1 << num4)) != 0;
 					isNewSaveData.Set(entry.index, entry.isNew);
