@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 [Serializable]
 public class VipData : BaseData
@@ -63,8 +64,8 @@ public class VipAsset : DatabaseAsset<VipData>
 			vipData.hardTipLow = int.Parse(list2[4]);
 			vipData.hardTipHigh = int.Parse(list2[5]);
 			vipData.checkinType = (VipCheckInType)Enum.Parse(typeof(VipCheckInType), list2[6]);
-			vipData.waitTime = float.Parse(list2[7]);
-			vipData.hardChance = float.Parse(list2[8]);
+			vipData.waitTime = float.Parse(list2[7], CultureInfo.InvariantCulture);
+			vipData.hardChance = float.Parse(list2[8], CultureInfo.InvariantCulture);
 			vipData.bonusStays = int.Parse(list2[9]);
 			vipData.faveMeal = list2[10];
 			vipData.luggageComment = list2[11];
