@@ -56,6 +56,11 @@ public class VipInfo : MonoBehaviour
         Messenger.AddListener("DoVIPLevelUp", DoLevelUp);
     }
 
+    void OnDestroy()
+    {
+        Messenger.RemoveListener("DoVIPLevelUp", DoLevelUp);
+    }
+
 	/// <summary>
 	/// Static so other screens can draw the same favourite-need icons into their own grid; one grid
 	/// child per requirement.
@@ -175,16 +180,19 @@ public class VipInfo : MonoBehaviour
 		// When level-up is not available yet, cost shows what the next level will cost rather than
 		// the current one.
 		VipLevel infoLevel = vipLevel;
-		if (vipLevel.nextLevel != null && !levelUpButton.isEnabled)
+		if (vipLevel != null && vipLevel.nextLevel != null && !levelUpButton.isEnabled)
 		{
 			infoLevel = vipLevel.nextLevel;
 		}
 
 
-		currencyIcon.spriteName = infoLevel.levelUpCostType == CurrencyType.THIRD ? "Icon_third_currency" : "Icon_soft_currency";
-		currencyIcon.MakePixelPerfect();
+		if (infoLevel != null)
+		{
+			currencyIcon.spriteName = infoLevel.levelUpCostType == CurrencyType.THIRD ? "Icon_third_currency" : "Icon_soft_currency";
+			currencyIcon.MakePixelPerfect();
 
-		costLabel.text = infoLevel.levelUpCost.ToString();
+			costLabel.text = infoLevel.levelUpCost.ToString();
+		}
 		
 		VipLevel tipLevel = vipLevel;
 		int playerLevel = Messenger.Request<int>("Get_Level");
@@ -208,7 +216,7 @@ public class VipInfo : MonoBehaviour
 			nextLevelTipLabel.gameObject.SetActive(false);
 			// The button is hidden entirely at the last level or at the rarity's cap, not merely
 			// disabled.
-			if (vipLevel.nextLevel == null || vipLevel.IsMaxLevel(monsterData.rarity))
+			if (vipLevel != null && (vipLevel.nextLevel == null || vipLevel.IsMaxLevel(monsterData.rarity)))
 			{
 				levelUpButton.gameObject.SetActive(false);
 			}
