@@ -38,8 +38,8 @@ public class VipLevelProgress : MonoBehaviour {
 	{
 		checkins = progress.checkIns;
 		low =  vipLevel == null ? 0 : vipLevel.checkins;
-		// A non-null level is expected to have a nextLevel here.
-		high = vipLevel == null ? 1 : vipLevel.nextLevel.checkins;
+		// At the highest level there is no nextLevel, so the bar stays full.
+		high = vipLevel == null ? 1 : (vipLevel.nextLevel == null ? low : vipLevel.nextLevel.checkins);
 		label.text = string.Format("{0}/{1}", low, high);
 		progressBar.value = GetValue(checkins);
 	}
@@ -55,7 +55,7 @@ public class VipLevelProgress : MonoBehaviour {
 				{
 					vipLevel = Messenger.Request<VipLevel, string>("GetVipLevel", progress.monster.key);
 				}
-				else if (checkins + 1 == vipLevel.nextLevel.checkins)
+				else if (vipLevel.nextLevel != null && checkins + 1 == vipLevel.nextLevel.checkins)
 				{
 					vipLevel = vipLevel.nextLevel;
 				}
