@@ -107,7 +107,7 @@ public class VipLevelsAsset : ScriptableObject
 			}
 			levels.Add(vipLevel);
 			num++;
-			vipLevel.roomBoost = float.Parse(list[num][i]);
+			vipLevel.roomBoost = float.Parse(list[num][i], System.Globalization.CultureInfo.InvariantCulture);
 			num++;
 			vipLevel.tier = list[num][i];
 			num++;
