@@ -443,7 +443,7 @@ namespace Plinko
 			fillInProgress = false;
 		}
 
-		private void StopShit()
+		private void StopRunningFills()
 		{
 			foreach (Coroutine runningRoutine in runningRoutines)
 			{
@@ -480,7 +480,7 @@ namespace Plinko
 				yield return null;
 			}
 			// Stops any sub-routine a tap cut short, then snaps stars to their final state.
-			StopShit();
+			StopRunningFills();
 			int j = 0;
 			while (j < starLevel)
 			{
@@ -505,7 +505,7 @@ namespace Plinko
 				yield return null;
 			}
 			scoreLabel.text = amountSoft.ToString();
-			StopShit();
+			StopRunningFills();
 			Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.SoftCurrency, amountSoft, "Icon_soft_currency", ((Component)scoreLabel).gameObject);
 			// With no stars there is no gift, so the buttons come back now instead of after the
 			// gift opens.
@@ -528,7 +528,7 @@ namespace Plinko
 				Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.HardCurrency, amountHard, "Icon_hard_currency", ((Component)bestScoreLabel).gameObject);
 			}
 			bestScoreLabel.text = amountHard.ToString();
-			StopShit();
+			StopRunningFills();
 			((Collider)tapCollider).enabled = false;
 			if (starLevel > 0 && !inTutorial)
 			{
