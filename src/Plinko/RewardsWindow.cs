@@ -111,7 +111,7 @@ namespace Plinko
 			// A Set call made while the window was inactive deferred the fill to here.
 			if (fillOnEnable && fillRoutine == null)
 			{
-				fillRoutine = StartCoroutine(FillShit());
+				fillRoutine = StartCoroutine(RevealResults());
 			}
 			Messenger.Broadcast("SetFailedToPlayAdAlert", true);
 		}
@@ -237,7 +237,7 @@ namespace Plinko
 			if (((Component)this).gameObject.activeInHierarchy && fillRoutine == null)
 			{
 				fillOnEnable = false;
-				fillRoutine = StartCoroutine(FillShit());
+				fillRoutine = StartCoroutine(RevealResults());
 			}
 			else
 			{
@@ -461,7 +461,7 @@ namespace Plinko
 		/// Runs the results in stages: stars, coins, then gems; each waits for fillInProgress to
 		/// clear, by finishing or by a tap.
 		/// </summary>
-		private IEnumerator FillShit()
+		private IEnumerator RevealResults()
 		{
 			closeButton.SetActive(false);
 			((Component)playAgain).GetComponent<BoxCollider>().enabled = playAgain.isEnabled = false;
