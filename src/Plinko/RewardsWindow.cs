@@ -188,9 +188,9 @@ namespace Plinko
 		/// <summary>
 		/// Returns at once on the last flag, leaving the window's previous values in place.
 		/// </summary>
-		public void Set(BoardData board, int numStars, int coins, bool highScore, int hard, bool fucked)
+		public void Set(BoardData board, int numStars, int coins, bool highScore, int hard, bool skip)
 		{
-			if (fucked)
+			if (skip)
 			{
 				return;
 			}
