@@ -766,7 +766,7 @@ namespace Plinko {
             anim.Recycle();
         }
 
-        void StopShit()
+        void KillRunningTweens()
         {
             foreach(var tween in runningTweens)
             {
@@ -837,7 +837,7 @@ namespace Plinko {
             {
                 trailTween.OnComplete(() => {
                     trail.Recycle<Transform>();
-                    StopShit();
+                    KillRunningTweens();
                     whiteStars[fillStar].color = new Color(1f, 1f, 1f, 0f);
                     var white = DOTween.ToAlpha(() => whiteStars[fillStar].color, (Color c) => whiteStars[fillStar].color = c, 1f, 0.5f).SetEase(Ease.OutQuad);
                     runningTweens.Add(white);
@@ -848,7 +848,7 @@ namespace Plinko {
                         stars[fillStar].GetComponentInChildren<ParticleSystem>().Play();
                         stars[fillStar].transform.DOPunchScale(Vector3.one * 1.1f, 0.15f, 10, 1f);
                         FillStars();
-                        StopShit();
+                        KillRunningTweens();
                     });
                 });
             }
@@ -856,11 +856,11 @@ namespace Plinko {
             {
                 trailTween.OnComplete(() => {
                     trail.Recycle<Transform>();
-                    StopShit();
+                    KillRunningTweens();
                     whiteStars[fillStar].color = new Color(1f, 1f, 1f, 0f);
                     Tweener t = DOTween.ToAlpha(() => whiteStars[fillStar].color, (Color c) => whiteStars[fillStar].color = c, 1f, 0.1f).SetEase(Ease.OutQuad).SetLoops(2, LoopType.Yoyo).OnComplete(() =>
                         {
-                            StopShit();
+                            KillRunningTweens();
                         });
 
                     runningTweens.Add(t);
