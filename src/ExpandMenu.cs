@@ -45,7 +45,7 @@ public class ExpandMenu : MonoBehaviour {
 
         // Handlers are added on every load without removal, so repeated loads can count a
         // notification more than once.
-        Messenger.AddListener<int>("SeenShit", OnSeenShit);
+        Messenger.AddListener<int>("SeenShit", OnNotificationsSeen);
 
         Messenger.AddListener("FirstTravel", PulseTravel);
         Messenger.AddListener("UnlockSocial", UnlockSocial);
@@ -110,10 +110,10 @@ public class ExpandMenu : MonoBehaviour {
         RefreshNotifications();
     }
 
-    void OnSeenShit(int shit)
+    void OnNotificationsSeen(int count)
     {
         // The count may go negative; any value at or below zero just hides the badge.
-        notifications -= shit;
+        notifications -= count;
         RefreshNotifications();
     }
 
