@@ -110,7 +110,7 @@ public class KitchenWindow : UpgradableRoomWindow
         // objects query it early.
         Messenger.AddListener<string>("GetKitchenTime", GetTime);
         Messenger.AddListener<string>("GetKitchenCategory", GetCategory);
-        Messenger.AddListener("ClosedKitchen", GTFO);
+        Messenger.AddListener("ClosedKitchen", OnKitchenClosed);
     }
 
     void Start()
@@ -203,7 +203,7 @@ public class KitchenWindow : UpgradableRoomWindow
         }
     }
 
-    void GTFO()
+    void OnKitchenClosed()
     {
         Messenger.Broadcast("LeaveDialogue");
         Messenger.Broadcast<MonoBehaviour>("UnlockDrag", this);
