@@ -52,26 +52,26 @@ public class VipAsset : DatabaseAsset<VipData>
 	/// </summary>
 	public override bool ParseServer(params string[] serverData)
 	{
-		List<List<string>> list = CSVParser.Parse(serverData[0]);
-		for (int i = 1; i < list.Count; i++)
+		List<List<string>> rows = CSVParser.Parse(serverData[0]);
+		for (int i = 1; i < rows.Count; i++)
 		{
-			List<string> list2 = list[i];
-			string key = list2[0];
+			List<string> row = rows[i];
+			string key = row[0];
 			VipData vipData = DatabaseAsset<VipData>.Get(key);
-			vipData.levelUnlocked = int.Parse(list2[1]);
-			vipData.softTipLow = int.Parse(list2[2]);
-			vipData.softTipHigh = int.Parse(list2[3]);
-			vipData.hardTipLow = int.Parse(list2[4]);
-			vipData.hardTipHigh = int.Parse(list2[5]);
-			vipData.checkinType = (VipCheckInType)Enum.Parse(typeof(VipCheckInType), list2[6]);
-			vipData.waitTime = float.Parse(list2[7], CultureInfo.InvariantCulture);
-			vipData.hardChance = float.Parse(list2[8], CultureInfo.InvariantCulture);
-			vipData.bonusStays = int.Parse(list2[9]);
-			vipData.faveMeal = list2[10];
-			vipData.luggageComment = list2[11];
-			vipData.luggageThanks = list2[12];
-			vipData.tokens = int.Parse(list2[13]);
-			vipData.minTokenLevel = int.Parse(list2[14]);
+			vipData.levelUnlocked = int.Parse(row[1]);
+			vipData.softTipLow = int.Parse(row[2]);
+			vipData.softTipHigh = int.Parse(row[3]);
+			vipData.hardTipLow = int.Parse(row[4]);
+			vipData.hardTipHigh = int.Parse(row[5]);
+			vipData.checkinType = (VipCheckInType)Enum.Parse(typeof(VipCheckInType), row[6]);
+			vipData.waitTime = float.Parse(row[7], CultureInfo.InvariantCulture);
+			vipData.hardChance = float.Parse(row[8], CultureInfo.InvariantCulture);
+			vipData.bonusStays = int.Parse(row[9]);
+			vipData.faveMeal = row[10];
+			vipData.luggageComment = row[11];
+			vipData.luggageThanks = row[12];
+			vipData.tokens = int.Parse(row[13]);
+			vipData.minTokenLevel = int.Parse(row[14]);
 		}
 		return true;
 	}
