@@ -87,35 +87,35 @@ public class RoomAsset : UnlockableAsset<RoomData>
 	/// </summary>
 	public override bool ParseServer(params string[] serverData)
 	{
-		List<List<string>> list = CSVParser.Parse(serverData[0]);
-		for (int i = 1; i < list.Count; i++)
+		List<List<string>> rows = CSVParser.Parse(serverData[0]);
+		for (int i = 1; i < rows.Count; i++)
 		{
-			List<string> list2 = list[i];
-			string key = list2[0];
+			List<string> row = rows[i];
+			string key = row[0];
 			RoomData roomData = DatabaseAsset<RoomData>.Get(key);
-			roomData.levelUnlocked = int.Parse(list2[1]);
-			roomData.title = list2[2];
-			roomData.description = list2[3];
-			roomData.cost = int.Parse(list2[4]);
-			roomData.soap = int.Parse(list2[5]);
+			roomData.levelUnlocked = int.Parse(row[1]);
+			roomData.title = row[2];
+			roomData.description = row[3];
+			roomData.cost = int.Parse(row[4]);
+			roomData.soap = int.Parse(row[5]);
 			// The sheet gives a whole percent, so 150 becomes 1.5.
-			roomData.scalePercent = (float)int.Parse(list2[6]) / 100f;
-			roomData.xp = int.Parse(list2[7]);
-			roomData.checkoutXp = int.Parse(list2[8]);
-			roomData.happiness = int.Parse(list2[9]);
-			roomData.cleanXp = int.Parse(list2[10]);
-			roomData.buildTime = int.Parse(list2[11]);
-			roomData.stayTime = int.Parse(list2[12]);
-			roomData.maxRequests = int.Parse(list2[13]);
-			roomData.rateMultiplier = int.Parse(list2[14]);
+			roomData.scalePercent = (float)int.Parse(row[6]) / 100f;
+			roomData.xp = int.Parse(row[7]);
+			roomData.checkoutXp = int.Parse(row[8]);
+			roomData.happiness = int.Parse(row[9]);
+			roomData.cleanXp = int.Parse(row[10]);
+			roomData.buildTime = int.Parse(row[11]);
+			roomData.stayTime = int.Parse(row[12]);
+			roomData.maxRequests = int.Parse(row[13]);
+			roomData.rateMultiplier = int.Parse(row[14]);
 			roomData.intensity = new Intensity
 			{
-				baseIntensity = int.Parse(list2[15]),
-				awaitingClean = int.Parse(list2[16]),
-				awaitingUnwrap = int.Parse(list2[17])
+				baseIntensity = int.Parse(row[15]),
+				awaitingClean = int.Parse(row[16]),
+				awaitingUnwrap = int.Parse(row[17])
 			};
-			roomData.thirdPerDirt = int.Parse(list2[18]);
-			roomData.paintNeeded = int.Parse(list2[19]);
+			roomData.thirdPerDirt = int.Parse(row[18]);
+			roomData.paintNeeded = int.Parse(row[19]);
 		}
 		return true;
 	}
