@@ -165,27 +165,27 @@ public class ThemeAsset : DatabaseAsset<ThemeData>
 	/// </summary>
 	public override bool ParseServer(params string[] serverData)
 	{
-		List<List<string>> list = CSVParser.Parse(serverData[0]);
-		for (int i = 1; i < list.Count; i++)
+		List<List<string>> rows = CSVParser.Parse(serverData[0]);
+		for (int i = 1; i < rows.Count; i++)
 		{
-			List<string> list2 = list[i];
-			string key = list2[0];
+			List<string> row = rows[i];
+			string key = row[0];
 			ThemeData themeData = DatabaseAsset<ThemeData>.Get(key);
-			themeData.title = list2[1];
-			themeData.rarity = list2[2];
-			themeData.rateOffset = int.Parse(list2[3]);
-			themeData.furnitureCurrencyType = list2[4];
-			themeData.bedCost = int.Parse(list2[5]);
-			themeData.chairCost = int.Parse(list2[6]);
-			themeData.lampCost = int.Parse(list2[7]);
-			themeData.miscCost = int.Parse(list2[8]);
-			themeData.wallCost = int.Parse(list2[9]);
-			themeData.style = list2[10];
-			themeData.thirdBedCost = int.Parse(list2[11]);
-			themeData.thirdChairCost = int.Parse(list2[12]);
-			themeData.thirdLampCost = int.Parse(list2[13]);
-			themeData.thirdMiscCost = int.Parse(list2[14]);
-			themeData.thirdWallCost = int.Parse(list2[15]);
+			themeData.title = row[1];
+			themeData.rarity = row[2];
+			themeData.rateOffset = int.Parse(row[3]);
+			themeData.furnitureCurrencyType = row[4];
+			themeData.bedCost = int.Parse(row[5]);
+			themeData.chairCost = int.Parse(row[6]);
+			themeData.lampCost = int.Parse(row[7]);
+			themeData.miscCost = int.Parse(row[8]);
+			themeData.wallCost = int.Parse(row[9]);
+			themeData.style = row[10];
+			themeData.thirdBedCost = int.Parse(row[11]);
+			themeData.thirdChairCost = int.Parse(row[12]);
+			themeData.thirdLampCost = int.Parse(row[13]);
+			themeData.thirdMiscCost = int.Parse(row[14]);
+			themeData.thirdWallCost = int.Parse(row[15]);
 		}
 		return true;
 	}
