@@ -108,12 +108,12 @@ public class RoomPricesAsset : ScriptableObject
 	public void ParseServer(string serverData)
 	{
 		prices = new List<RoomPricesData>();
-		List<List<string>> list = CSVParser.Parse(serverData);
-		for (int i = 1; i < list.Count && list[i].Count > 0; i++)
+		List<List<string>> rows = CSVParser.Parse(serverData);
+		for (int i = 1; i < rows.Count && rows[i].Count > 0; i++)
 		{
-			List<string> list2 = list[i];
+			List<string> row = rows[i];
 			RoomPricesData roomPricesData = new RoomPricesData();
-			roomPricesData.key = list2[0];
+			roomPricesData.key = row[0];
 			// Six soft prices sit in columns 1 to 6 and six third prices in columns 7 to 12; an
 			// unparsable cell stays 0.
 			roomPricesData.soft = new int[6];
@@ -121,11 +121,11 @@ public class RoomPricesAsset : ScriptableObject
 			int result = 0;
 			for (int j = 1; j < 7; j++)
 			{
-				if (int.TryParse(list2[j], out result))
+				if (int.TryParse(row[j], out result))
 				{
 					roomPricesData.soft[j - 1] = result;
 				}
-				if (int.TryParse(list2[j + 6], out result))
+				if (int.TryParse(row[j + 6], out result))
 				{
 					roomPricesData.third[j - 1] = result;
 				}
