@@ -18,22 +18,22 @@ public class RoomPricesData
 	/// </summary>
 	public int GetSoftPrice()
 	{
-		int num = HotelManager.hotelRooms.Where((HotelRoom r) => r.roomData.key == key).Count();
-		if (num >= soft.Length)
+		int builtCount = HotelManager.hotelRooms.Where((HotelRoom r) => r.roomData.key == key).Count();
+		if (builtCount >= soft.Length)
 		{
 			return soft.Last();
 		}
-		return soft[num];
+		return soft[builtCount];
 	}
 
 	public int GetThirdPrice()
 	{
-		int num = HotelManager.hotelRooms.Where((HotelRoom r) => r.roomData.key == key).Count();
-		if (num >= third.Length)
+		int builtCount = HotelManager.hotelRooms.Where((HotelRoom r) => r.roomData.key == key).Count();
+		if (builtCount >= third.Length)
 		{
 			return third.Last();
 		}
-		return third[num];
+		return third[builtCount];
 	}
 }
 public class RoomPricesAsset : ScriptableObject
