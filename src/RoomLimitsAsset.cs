@@ -111,22 +111,22 @@ public class RoomLimitsAsset : ScriptableObject
 
 	public void ParseServer(string serverData)
 	{
-		List<List<string>> list = CSVParser.Parse(serverData);
-		for (int i = 1; i < list.Count; i++)
+		List<List<string>> rows = CSVParser.Parse(serverData);
+		for (int i = 1; i < rows.Count; i++)
 		{
-			List<string> list2 = list[i];
-			string key = list2[0];
+			List<string> row = rows[i];
+			string key = row[0];
 			RoomData data = DatabaseAsset<RoomData>.Get(key);
 			RoomLimitData roomLimitData = Instance.limits[data.index];
 			// A blank cell repeats the value before it, so the row "5,,7" gives 5,5,7 from column
 			// 1.
 			roomLimitData.levelLimits = new List<int>();
 			int num = 0;
-			for (int j = 1; j < list2.Count; j++)
+			for (int j = 1; j < row.Count; j++)
 			{
-				if (!string.IsNullOrEmpty(list2[j]))
+				if (!string.IsNullOrEmpty(row[j]))
 				{
-					num = int.Parse(list2[j]);
+					num = int.Parse(row[j]);
 				}
 				roomLimitData.levelLimits.Add(num);
 			}
