@@ -121,14 +121,14 @@ public class RoomLimitsAsset : ScriptableObject
 			// A blank cell repeats the value before it, so the row "5,,7" gives 5,5,7 from column
 			// 1.
 			roomLimitData.levelLimits = new List<int>();
-			int num = 0;
+			int limit = 0;
 			for (int j = 1; j < row.Count; j++)
 			{
 				if (!string.IsNullOrEmpty(row[j]))
 				{
-					num = int.Parse(row[j]);
+					limit = int.Parse(row[j]);
 				}
-				roomLimitData.levelLimits.Add(num);
+				roomLimitData.levelLimits.Add(limit);
 			}
 		}
 	}
