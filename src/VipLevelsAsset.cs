@@ -97,70 +97,70 @@ public class VipLevelsAsset : ScriptableObject
 		levels = new List<VipLevel>();
 		for (int i = 1; i < list[0].Count; i++)
 		{
-			int num = 0;
+			int row = 0;
 			VipLevel vipLevel = new VipLevel();
 			vipLevel.index = i - 1;
-			vipLevel.checkins = int.Parse(list[num][i]);
+			vipLevel.checkins = int.Parse(list[row][i]);
 			if (i > 1)
 			{
 				levels[vipLevel.index - 1].nextLevel = vipLevel;
 			}
 			levels.Add(vipLevel);
-			num++;
-			vipLevel.roomBoost = float.Parse(list[num][i], System.Globalization.CultureInfo.InvariantCulture);
-			num++;
-			vipLevel.tier = list[num][i];
-			num++;
+			row++;
+			vipLevel.roomBoost = float.Parse(list[row][i], System.Globalization.CultureInfo.InvariantCulture);
+			row++;
+			vipLevel.tier = list[row][i];
+			row++;
 			vipLevel.rarityInfo = new Dictionary<string, VipRarityInfo>();
 			// Three rarity rows take their key from column 0.
 			for (int j = 0; j < 3; j++)
 			{
-				string key = list[num][0];
+				string key = list[row][0];
 				vipLevel.rarityInfo.Add(key, new VipRarityInfo
 				{
-					xp = int.Parse(list[num][i]),
+					xp = int.Parse(list[row][i]),
 					roomRequirements = new List<string>(),
 					thirdRequirements = new List<string>(),
 					fourthRequirements = new List<string>()
 				});
-				num++;
+				row++;
 			}
-			vipLevel.levelUpCost = int.Parse(list[num][i]);
-			num++;
-			vipLevel.levelUpCostType = (CurrencyType)Enum.Parse(typeof(CurrencyType), list[num][i]);
-			num++;
+			vipLevel.levelUpCost = int.Parse(list[row][i]);
+			row++;
+			vipLevel.levelUpCostType = (CurrencyType)Enum.Parse(typeof(CurrencyType), list[row][i]);
+			row++;
 			for (int k = 0; k < 3; k++)
 			{
 				// A blank or missing low|high cell leaves low and high at 0.
-				if (i >= list[num].Count || list[num][i].Length == 0)
+				if (i >= list[row].Count || list[row][i].Length == 0)
 				{
-					num++;
+					row++;
 					continue;
 				}
-				string key2 = list[num][0];
+				string key2 = list[row][0];
 				VipRarityInfo vipRarityInfo = vipLevel.rarityInfo[key2];
-				string[] array = list[num][i].Split('|');
+				string[] array = list[row][i].Split('|');
 				vipRarityInfo.low = int.Parse(array[0]);
 				vipRarityInfo.high = int.Parse(array[1]);
-				num++;
+				row++;
 			}
-			num = ParseRequirements(vipLevel, list, i, num, delegate(VipRarityInfo info, string val)
+			row = ParseRequirements(vipLevel, list, i, row, delegate(VipRarityInfo info, string val)
 			{
 				info.roomRequirements.Add(val);
 			});
-			num = ParseRequirements(vipLevel, list, i, num, delegate(VipRarityInfo info, string val)
+			row = ParseRequirements(vipLevel, list, i, row, delegate(VipRarityInfo info, string val)
 			{
 				info.thirdRequirements.Add(val);
 			});
-			num = ParseRequirements(vipLevel, list, i, num, delegate(VipRarityInfo info, string val)
+			row = ParseRequirements(vipLevel, list, i, row, delegate(VipRarityInfo info, string val)
 			{
 				info.fourthRequirements.Add(val);
 			});
 			vipLevel.tips = new List<int>();
 			// Tips fill the remaining rows until the first blank cell.
-			for (; num < list.Count; num++)
+			for (; row < list.Count; row++)
 			{
-				string text = list[num][i];
+				string text = list[row][i];
 				if (!string.IsNullOrEmpty(text))
 				{
 					vipLevel.tips.Add(int.Parse(text));
