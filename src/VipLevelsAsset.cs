@@ -137,11 +137,11 @@ public class VipLevelsAsset : ScriptableObject
 					row++;
 					continue;
 				}
-				string key2 = list[row][0];
-				VipRarityInfo vipRarityInfo = vipLevel.rarityInfo[key2];
-				string[] array = list[row][i].Split('|');
-				vipRarityInfo.low = int.Parse(array[0]);
-				vipRarityInfo.high = int.Parse(array[1]);
+				string rarityKey = list[row][0];
+				VipRarityInfo vipRarityInfo = vipLevel.rarityInfo[rarityKey];
+				string[] lowHigh = list[row][i].Split('|');
+				vipRarityInfo.low = int.Parse(lowHigh[0]);
+				vipRarityInfo.high = int.Parse(lowHigh[1]);
 				row++;
 			}
 			row = ParseRequirements(vipLevel, list, i, row, delegate(VipRarityInfo info, string val)
