@@ -179,13 +179,13 @@ public class VipLevelsAsset : ScriptableObject
 	/// </summary>
 	private int ParseRequirements(VipLevel level, List<List<string>> lines, int i, int row, RequirementDelegate del)
 	{
-		string[] array = new string[3] { "basic", "deluxe", "rare" };
+		string[] rarities = new string[3] { "basic", "deluxe", "rare" };
 		for (int j = 0; j < 3; j++)
 		{
 			string text = lines[row][i];
 			if (!text.StartsWith("-"))
 			{
-				VipRarityInfo info = level.rarityInfo[array[j]];
+				VipRarityInfo info = level.rarityInfo[rarities[j]];
 				string[] array2 = text.Split('|');
 				string[] array3 = array2;
 				foreach (string val in array3)
