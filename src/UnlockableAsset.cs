@@ -91,7 +91,7 @@ public class UnlockableAsset<T> : DatabaseAsset<T> where T : UnlockableData, new
 			{
 				return isNewSaveData;
 			}
-			int num = DatabaseAsset<T>.instance.Values.Count();
+			int entryCount = DatabaseAsset<T>.instance.Values.Count();
 			string text = MonoSingleton<SaveManager>.Instance.Get<string>(isNewSaveKey);
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -102,20 +102,20 @@ public class UnlockableAsset<T> : DatabaseAsset<T> where T : UnlockableData, new
 					return isNewSaveData;
 				}
 				// Any other saved string packs 16 flags per char: index 20 reads bit 4 of char 1.
-				isNewSaveData = new BitmaskString(num);
+				isNewSaveData = new BitmaskString(entryCount);
 				foreach (T entry in DatabaseAsset<T>.All)
 				{
-					int num2 = entry.index / 16;
-					int num3 = (num2 < text.Length) ? text[num2] : 0;
-					int num4 = entry.index % 16;
-					entry.isNew = (num3 & (1 << num4)) != 0;
+					int charIndex = entry.index / 16;
+					int packedBits = (charIndex < text.Length) ? text[charIndex] : 0;
+					int bit = entry.index % 16;
+					entry.isNew = (packedBits & (1 << bit)) != 0;
 					isNewSaveData.Set(entry.index, entry.isNew);
 				}
 				return isNewSaveData;
 			}
 			// With no save, only level-1 entries start as new; these flags are not written into
 			// the bitmask here.
-			isNewSaveData = new BitmaskString(num);
+			isNewSaveData = new BitmaskString(entryCount);
 			foreach (T entry2 in DatabaseAsset<T>.All)
 			{
 				if (entry2.levelUnlocked == 1)
