@@ -116,15 +116,15 @@ public class UnlockableAsset<T> : DatabaseAsset<T> where T : UnlockableData, new
 			// With no save, only level-1 entries start as new; these flags are not written into
 			// the bitmask here.
 			isNewSaveData = new BitmaskString(entryCount);
-			foreach (T entry2 in DatabaseAsset<T>.All)
+			foreach (T entry in DatabaseAsset<T>.All)
 			{
-				if (entry2.levelUnlocked == 1)
+				if (entry.levelUnlocked == 1)
 				{
-					entry2.isNew = true;
+					entry.isNew = true;
 				}
 				else
 				{
-					entry2.isNew = false;
+					entry.isNew = false;
 				}
 			}
 			return isNewSaveData;
