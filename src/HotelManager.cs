@@ -266,15 +266,15 @@ public class HotelManager : MonoBehaviour
 		{
 			Messenger.Broadcast<string>("Set_ClientVersion", Game.ClientVersionString);
 		}
-		int num = Messenger.Request<int>("Get_Bootups");
+		int bootups = Messenger.Request<int>("Get_Bootups");
 		// Bit 0 of the bootup value is a flag that suppresses feedback; the remaining bits hold
 		// the count. For example 12 gives flag off and count 6, which reaches the default
 		// threshold of 5.
-		bool flag = (1 & num) != 0;
-		if (!flag)
+		bool feedbackSuppressed = (1 & bootups) != 0;
+		if (!feedbackSuppressed)
 		{
-			int num2 = num >> 1;
-			if (num2 >= this.bootupsUntilFeedback)
+			int bootupCount = bootups >> 1;
+			if (bootupCount >= this.bootupsUntilFeedback)
 			{
 				bool flag2 = Messenger.Request<bool>("GetFSMActive");
 				if (string.IsNullOrEmpty(Messenger.Request<string>("GetCurrentTutorial")))
