@@ -910,22 +910,22 @@ public class HotelManager : MonoBehaviour
 		// Each MoveNext must run before Current is read; the enumerator starts before the first
 		// element.
 		se.MoveNext();
-		int num = int.Parse((string)se.Current);
+		int roomIndex = int.Parse((string)se.Current);
 		se.MoveNext();
-		int num2 = int.Parse((string)se.Current);
+		int buildState = int.Parse((string)se.Current);
 		se.MoveNext();
 		x = int.Parse((string)se.Current);
 		se.MoveNext();
 		y = int.Parse((string)se.Current);
 		se.MoveNext();
 		string paintColour = (string)se.Current;
-		RoomData roomData = DatabaseAsset<RoomData>.Get(num);
+		RoomData roomData = DatabaseAsset<RoomData>.Get(roomIndex);
 		GameObject obj = UnityEngine.Object.Instantiate<GameObject>(roomData.Prefab);
 		BuildableRoom bRoom = obj.GetComponent<BuildableRoom>();
 		this.currentRoom = bRoom;
 		bRoom.transform.parent = roomParent;
 		bRoom.roomData = roomData;
-		bRoom.StartInState((BuildState)num2, paintColour);
+		bRoom.StartInState((BuildState)buildState, paintColour);
 		return bRoom;
 	}
 
