@@ -976,8 +976,8 @@ public class HotelManager : MonoBehaviour
 				currentMonster.duration = TimeSpan.MaxValue;
 			}
 			HungerState crude = new HungerState();
-			int num = int.Parse(state.Substring(2, 1));
-			MealCategoryData category = DatabaseAsset<MealCategoryData>.Get(num);
+			int mealCategoryIndex = int.Parse(state.Substring(2, 1));
+			MealCategoryData category = DatabaseAsset<MealCategoryData>.Get(mealCategoryIndex);
 			currentMonster.kitchenMenu = category.key;
 			crude.value = spentRequests;
 			crude.remainingMinutes = hungerValue;
