@@ -975,12 +975,12 @@ public class HotelManager : MonoBehaviour
 			{
 				currentMonster.duration = TimeSpan.MaxValue;
 			}
-			HungerState crude = new HungerState();
+			HungerState hunger = new HungerState();
 			int mealCategoryIndex = int.Parse(state.Substring(2, 1));
 			MealCategoryData category = DatabaseAsset<MealCategoryData>.Get(mealCategoryIndex);
 			currentMonster.kitchenMenu = category.key;
-			crude.value = spentRequests;
-			crude.remainingMinutes = hungerValue;
+			hunger.value = spentRequests;
+			hunger.remainingMinutes = hungerValue;
 			currentMonster.feedingFrenzy = (state[3] == 'y');
 			currentMonster.Happiness = happiness;
 			currentMonster.inPreferredRoom = (state[4] == 'y');
@@ -994,7 +994,7 @@ public class HotelManager : MonoBehaviour
 				RoomRequirements.Base toAdd = dataAsset.Create(parameter);
 				currentMonster.AddRequirement(toAdd);
 			}
-			currentMonster.CheckInto(spawnedRoom, false, crude);
+			currentMonster.CheckInto(spawnedRoom, false, hunger);
 		}
 		se.MoveNext();
 		int dirtiness = int.Parse((string)se.Current);
