@@ -1609,14 +1609,14 @@ public class HotelManager : MonoBehaviour
 				if (!alreadyRead && index == 0)
 				{
 					storyIndex = (storyIndex + 1) % story.stories.Count;
-					int num = monster.data.Visits & 1;
-					num |= 2;
-					num |= storyIndex << 2;
-					monster.data.Visits = num;
+					int visits = monster.data.Visits & 1;
+					visits |= 2;
+					visits |= storyIndex << 2;
+					monster.data.Visits = visits;
 					alreadyRead = true;
 					int vipStoryXp = Messenger.Request<int, string>("GetIntProperty", "VipStoryXp");
-					int num2 = Messenger.Request<int, string>("GetIntProperty", "VipThirdRewardLevel");
-					bool includeThird = Messenger.Request<int>("Get_Level") >= num2;
+					int thirdRewardLevel = Messenger.Request<int, string>("GetIntProperty", "VipThirdRewardLevel");
+					bool includeThird = Messenger.Request<int>("Get_Level") >= thirdRewardLevel;
 					this.vipStoryDropTable.Include(RewardType.ThirdCurrency, includeThird);
 					GameObject gameObj = this.GetCurrentHotelRoom().gameObject;
 					int amountXP = GeneralUtils.CalculateReward("VIPStoryXP", vipStoryXp);
