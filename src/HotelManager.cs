@@ -713,8 +713,8 @@ public class HotelManager : MonoBehaviour
 			this.RoomBoxCheck(hotelRoom);
 		}
 		this.allRooms.Add(bRoom);
-		int num = this.GetRoomCount();
-		Messenger.Broadcast<int>("RoomAdded", num);
+		int roomCount = this.GetRoomCount();
+		Messenger.Broadcast<int>("RoomAdded", roomCount);
 		this.lastRoomBuilt = bRoom.gameObject;
 		this.ConfirmRoomSnap();
 		Messenger.Broadcast("SaveData");
