@@ -1986,8 +1986,8 @@ public class HotelManager : MonoBehaviour
 
 	private void OnLouiePower()
 	{
-		int num = Messenger.Request<int, string>("GetIntProperty", "LouiePowerDirtLayers");
-		Messenger.Broadcast<int>("CleanDirtLayers", num);
+		int dirtLayers = Messenger.Request<int, string>("GetIntProperty", "LouiePowerDirtLayers");
+		Messenger.Broadcast<int>("CleanDirtLayers", dirtLayers);
 		Messenger.Broadcast("FinishedCleaning");
 		Messenger.Broadcast("SaveData");
 	}
