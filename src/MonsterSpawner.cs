@@ -1384,7 +1384,7 @@ public class MonsterSpawner : MonoBehaviour
     {
         List<HotelMonster> hList = new List<HotelMonster>();
         List<Transform> podiums = new List<Transform>();
-        int num = 0;
+        int queuedCount = 0;
         if (Messenger.Request<BuildState>("Get_LobbyBuildState") == BuildState.COMPLETE)
         {
             for (int i = lobbyQueue.childCount - 1; i >= 0; i--)
@@ -1398,7 +1398,7 @@ public class MonsterSpawner : MonoBehaviour
 
                 if (!string.IsNullOrEmpty(val))
                 {
-                    num++;
+                    queuedCount++;
                     HotelMonster monster = DeserializeMonster(val);
                     monster.transform.parent = podium;
                     monster.transform.localPosition = Vector3.zero;
@@ -1410,7 +1410,7 @@ public class MonsterSpawner : MonoBehaviour
         }
 
         bool showPhone = false;
-        int num2 = 0;
+        int vipQueuedCount = 0;
         if (Messenger.Request<BuildState>("Get_LobbyBuildState") == BuildState.COMPLETE)
         {
             for (int i = vipQueue.childCount - 1; i >= 0; i--)
@@ -1424,7 +1424,7 @@ public class MonsterSpawner : MonoBehaviour
 
                 if (!string.IsNullOrEmpty(val))
                 {
-                    num2++;
+                    vipQueuedCount++;
                     HotelMonster monster = DeserializeMonster(val);
                     monster.transform.parent = podium;
                     monster.transform.localPosition = Vector3.zero;
@@ -1445,7 +1445,7 @@ public class MonsterSpawner : MonoBehaviour
 
         if (HotelManager.isHome && queueEnabled)
         {
-            if (num2 < Messenger.Request<int>("Get_LobbyVipQueueSize") || num < Messenger.Request<int>("Get_LobbyQueueSize"))
+            if (vipQueuedCount < Messenger.Request<int>("Get_LobbyVipQueueSize") || queuedCount < Messenger.Request<int>("Get_LobbyQueueSize"))
             {
                 Invoke("EnableQueue", 0.1f);
             }
