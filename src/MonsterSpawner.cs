@@ -1366,9 +1366,9 @@ public class MonsterSpawner : MonoBehaviour
         // and each takes four characters.
         for (int i = 5; i < val.Length; i += 4)
         {
-            int data2 = int.Parse(val.Substring(i, 2));
+            int requirementIndex = int.Parse(val.Substring(i, 2));
             int param = int.Parse(val.Substring(i + 2, 2));
-            RequirementData rd = DatabaseAsset<RequirementData>.Get(data2);
+            RequirementData rd = DatabaseAsset<RequirementData>.Get(requirementIndex);
             RoomRequirements.Base rb = rd.Create(param);
             monster.AddRequirement(rb);
         }
