@@ -173,12 +173,12 @@ public class MonsterSpawner : MonoBehaviour
         int count = 0;
         for (int i=0; i<v.Count; i++)
         {
-            int num = v[i].playerLevel;
+            int weight = v[i].playerLevel;
 
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < weight; j++)
                 spawnLevelList.Add(i);
 
-            count += num;
+            count += weight;
             spawnLevelIndex[i] = count;
         }
 
