@@ -502,8 +502,8 @@ public class MonsterSpawner : MonoBehaviour
         if (rarity.rank > 2)
         {
             List<RequirementData> data = DatabaseAsset<RequirementData>.All.ToList();
-            int num = rarity.rank;
-            for (int i = 0; i < num; i++)
+            int requirementCount = rarity.rank;
+            for (int i = 0; i < requirementCount; i++)
             {
                 RequirementData r = data.GetRandom();
                 RoomRequirements.Base rb = r.Create(-1);
