@@ -78,49 +78,49 @@ public class CardColorizer : MonoBehaviour
 			}
 		}
 		// colour must hold at least four entries, since the table indexes up to 3.
-		int num2 = rarityData.rank - 1;
+		int rankIndex = rarityData.rank - 1;
 		Color[] colour = rarityData.colour;
 		for (int j = 0; j < this.gradientSprites.Length; j++)
 		{
-			this.gradientSprites[j].color = colour[array[num2, 0]];
+			this.gradientSprites[j].color = colour[array[rankIndex, 0]];
 		}
 		for (int k = 0; k < this.borders.Length; k++)
 		{
-			this.borders[k].color = colour[array[num2, 1]];
+			this.borders[k].color = colour[array[rankIndex, 1]];
 		}
 		for (int l = 0; l < this.outerTabFills.Length; l++)
 		{
-			this.outerTabFills[l].color = colour[array[num2, 7]];
+			this.outerTabFills[l].color = colour[array[rankIndex, 7]];
 		}
 		for (int m = 0; m < this.innerTabFills.Length; m++)
 		{
-			this.innerTabFills[m].color = colour[array[num2, 8]];
+			this.innerTabFills[m].color = colour[array[rankIndex, 8]];
 		}
-		this.title.color = colour[array[num2, 2]];
-		this.backgroundTop.color = colour[array[num2, 3]];
+		this.title.color = colour[array[rankIndex, 2]];
+		this.backgroundTop.color = colour[array[rankIndex, 3]];
 		for (int n = 0; n < this.backgroundBottom.Length; n++)
 		{
-			this.backgroundBottom[n].color = colour[array[num2, 4]];
+			this.backgroundBottom[n].color = colour[array[rankIndex, 4]];
 		}
 		for (int num3 = 0; num3 < this.backgroundTops.Length; num3++)
 		{
-			this.backgroundTops[num3].color = colour[array[num2, 3]];
+			this.backgroundTops[num3].color = colour[array[rankIndex, 3]];
 		}
 		if (this.nameFill != null)
 		{
-			this.nameFill.color = colour[array[num2, 5]];
+			this.nameFill.color = colour[array[rankIndex, 5]];
 		}
 		if (this.tabFill != null)
 		{
-			this.tabFill.color = colour[array[num2, 6]];
+			this.tabFill.color = colour[array[rankIndex, 6]];
 		}
 		if (this.tabFill2 != null)
 		{
-			this.tabFill2.color = colour[array[num2, 6]];
+			this.tabFill2.color = colour[array[rankIndex, 6]];
 		}
 		if (this.bottomText != null)
 		{
-			this.bottomText.color = colour[array[num2, 2]];
+			this.bottomText.color = colour[array[rankIndex, 2]];
 		}
 	}
 
