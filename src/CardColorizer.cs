@@ -102,9 +102,9 @@ public class CardColorizer : MonoBehaviour
 		{
 			this.backgroundBottom[n].color = colour[array[rankIndex, 4]];
 		}
-		for (int num3 = 0; num3 < this.backgroundTops.Length; num3++)
+		for (int t = 0; t < this.backgroundTops.Length; t++)
 		{
-			this.backgroundTops[num3].color = colour[array[rankIndex, 3]];
+			this.backgroundTops[t].color = colour[array[rankIndex, 3]];
 		}
 		if (this.nameFill != null)
 		{
