@@ -35,26 +35,26 @@ public class ClippedByCollider : MonoBehaviour
 		{
 			return;
 		}
-		Bounds bounds = other.bounds;
-		Bounds bounds2 = base.GetComponent<Collider2D>().bounds;
+		Bounds otherBounds = other.bounds;
+		Bounds ownBounds = base.GetComponent<Collider2D>().bounds;
 		// Fractions of this collider's size. Example: own x from 0 to 10, tool min x at 4 gives
 		// clip x 0.4; tool from -3 to 6 gives width 0.6.
 		Rect clipRect = new Rect(0f, 0f, 1f, 1f);
-		if (bounds.min.x < bounds2.min.x)
+		if (otherBounds.min.x < ownBounds.min.x)
 		{
-			clipRect.width = (bounds.max.x - bounds2.min.x) / bounds2.size.x;
+			clipRect.width = (otherBounds.max.x - ownBounds.min.x) / ownBounds.size.x;
 		}
 		else
 		{
-			clipRect.x = (bounds.min.x - bounds2.min.x) / bounds2.size.x;
+			clipRect.x = (otherBounds.min.x - ownBounds.min.x) / ownBounds.size.x;
 		}
-		if (bounds.min.y < bounds2.min.y)
+		if (otherBounds.min.y < ownBounds.min.y)
 		{
-			clipRect.height = (bounds.max.y - bounds2.min.y) / bounds2.size.y;
+			clipRect.height = (otherBounds.max.y - ownBounds.min.y) / ownBounds.size.y;
 		}
 		else
 		{
-			clipRect.y = (bounds.min.y - bounds2.min.y) / bounds2.size.y;
+			clipRect.y = (otherBounds.min.y - ownBounds.min.y) / ownBounds.size.y;
 		}
 		this.sprite.ClipRect = clipRect;
 	}
@@ -73,24 +73,24 @@ public class ClippedByCollider : MonoBehaviour
 		{
 			return;
 		}
-		Bounds bounds = other.bounds;
-		Bounds bounds2 = base.GetComponent<Collider>().bounds;
+		Bounds otherBounds = other.bounds;
+		Bounds ownBounds = base.GetComponent<Collider>().bounds;
 		Rect clipRect = new Rect(0f, 0f, 1f, 1f);
-		if (bounds.min.x < bounds2.min.x)
+		if (otherBounds.min.x < ownBounds.min.x)
 		{
-			clipRect.width = (bounds.max.x - bounds2.min.x) / bounds2.size.x;
+			clipRect.width = (otherBounds.max.x - ownBounds.min.x) / ownBounds.size.x;
 		}
 		else
 		{
-			clipRect.x = (bounds.min.x - bounds2.min.x) / bounds2.size.x;
+			clipRect.x = (otherBounds.min.x - ownBounds.min.x) / ownBounds.size.x;
 		}
-		if (bounds.min.y < bounds2.min.y)
+		if (otherBounds.min.y < ownBounds.min.y)
 		{
-			clipRect.height = (bounds.max.y - bounds2.min.y) / bounds2.size.y;
+			clipRect.height = (otherBounds.max.y - ownBounds.min.y) / ownBounds.size.y;
 		}
 		else
 		{
-			clipRect.y = (bounds.min.y - bounds2.min.y) / bounds2.size.y;
+			clipRect.y = (otherBounds.min.y - ownBounds.min.y) / ownBounds.size.y;
 		}
 		this.sprite.ClipRect = clipRect;
 	}
