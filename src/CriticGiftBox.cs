@@ -104,26 +104,26 @@ public class CriticGiftBox : MonoBehaviour {
             // Legendary draws from the mythical themes of cases whose IsSet is true, falling back
             // to deluxe furniture already unlocked at this level.
             if (drop.parameters[1] == "legendary") {
-                List<FurnitureData> data2 = new List<FurnitureData>();
+                List<FurnitureData> candidates = new List<FurnitureData>();
                 foreach (CaseData c in DatabaseAsset<CaseData>.Where((c) => { return c.IsSet; })) {
-                    data2.AddRange(DatabaseAsset<FurnitureData>.Where((f) => { return f.theme == c.mythicalTheme; }).ToList());
+                    candidates.AddRange(DatabaseAsset<FurnitureData>.Where((f) => { return f.theme == c.mythicalTheme; }).ToList());
                 }
-                if (data2.Any())
+                if (candidates.Any())
                 {
-                    furnitureData = Utils.GetRandom(data2);
+                    furnitureData = Utils.GetRandom(candidates);
                 }
                 else {                 
                     furnitureData = Utils.GetRandom(DatabaseAsset<FurnitureData>.Where((f) => { return f.rarity == "deluxe" && !(f.LevelUnlocked > level); }).ToList());
                 }
             }
             else {
-                List<FurnitureData> data2 = DatabaseAsset<FurnitureData>.Where((f) => { return f.rarity == drop.parameters[1] && f.LevelUnlocked <= level && !DatabaseAsset<ThemeData>.Get(f.theme).temp; }).ToList();
+                List<FurnitureData> candidates = DatabaseAsset<FurnitureData>.Where((f) => { return f.rarity == drop.parameters[1] && f.LevelUnlocked <= level && !DatabaseAsset<ThemeData>.Get(f.theme).temp; }).ToList();
                 // With nothing unlocked at this rarity, the level limit is dropped while temp
                 // themes stay excluded.
-                if(!data2.Any()) {
-                    data2 = DatabaseAsset<FurnitureData>.Where((f) => { return f.rarity == drop.parameters[1] && !DatabaseAsset<ThemeData>.Get(f.theme).temp; }).ToList();
+                if(!candidates.Any()) {
+                    candidates = DatabaseAsset<FurnitureData>.Where((f) => { return f.rarity == drop.parameters[1] && !DatabaseAsset<ThemeData>.Get(f.theme).temp; }).ToList();
                 }
-                furnitureData = Utils.GetRandom(data2);
+                furnitureData = Utils.GetRandom(candidates);
             }
             if(wasPicked) {  
                 furnitureData.ModifyQuantity(max);
