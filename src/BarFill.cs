@@ -35,13 +35,13 @@ public abstract class BarFill : MonoBehaviour
 	{
 		Messenger.AddListener<int>("Set_" + this.saveKey, new Callback<int>(this.MoveSlider));
 		Messenger.AddListener<int>("Set_" + this.levelKey, new Callback<int>(this.NextLevel));
-		int val = MonoSingleton<SaveManager>.Instance.Get<int>(this.levelKey);
-		this.NextLevel(val);
+		int level = MonoSingleton<SaveManager>.Instance.Get<int>(this.levelKey);
+		this.NextLevel(level);
 		this.overflowing = false;
 		if (!string.IsNullOrEmpty(this.overflowKey))
 		{
-			int val2 = MonoSingleton<SaveManager>.Instance.Get<int>(this.overflowKey);
-			this.overflowing = (val2 != 0);
+			int overflowFlag = MonoSingleton<SaveManager>.Instance.Get<int>(this.overflowKey);
+			this.overflowing = (overflowFlag != 0);
 		}
 		// An overflowing bar shows full with a zero count until the overflow flag is cleared.
 		if (this.overflowing)
