@@ -95,8 +95,8 @@ public class ClueTool : MonoBehaviour
 		this.scale = (float)Screen.height / (float)uiroot.activeHeight;
 		this.rect = new Rect(0f, 0f, this.cameraSize.x * this.scale, this.cameraSize.y * this.scale);
 		this.toolCamera.pixelRect = this.rect;
-		float num = UICamera.mainCamera.aspect * this.toolCamera.aspect;
-		this.toolCamera.orthographicSize = num / 10f * this.cameraScale;
+		float zoom = UICamera.mainCamera.aspect * this.toolCamera.aspect;
+		this.toolCamera.orthographicSize = zoom / 10f * this.cameraScale;
 	}
 
 	public virtual void Activate()
