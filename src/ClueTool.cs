@@ -162,12 +162,12 @@ public class ClueTool : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		float num = this.cameraSize.x * this.scale;
-		this.rect.width = num;
-		float width = num;
-		num = this.cameraSize.y * this.scale;
-		this.rect.height = num;
-		float height = num;
+		float scaledSize = this.cameraSize.x * this.scale;
+		this.rect.width = scaledSize;
+		float width = scaledSize;
+		scaledSize = this.cameraSize.y * this.scale;
+		this.rect.height = scaledSize;
+		float height = scaledSize;
 		if (!this.isActive)
 		{
 			return;
