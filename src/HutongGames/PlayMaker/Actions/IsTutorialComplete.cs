@@ -17,8 +17,8 @@ namespace HutongGames.PlayMaker.Actions
 		/// </summary>
 		public override void OnEnter()
 		{
-			bool flag = Messenger.Request<bool, FsmTemplate>("IsTutorialComplete", this.template);
-			if (flag)
+			bool complete = Messenger.Request<bool, FsmTemplate>("IsTutorialComplete", this.template);
+			if (complete)
 			{
 				base.Fsm.Event(this.completedEvent);
 			}
