@@ -333,9 +333,9 @@ public class CameraDrag : MonoBehaviour
 
 					// Speed in world units per second from this frame's shift, kept as the fling
 					// velocity for release.
-					float magnitude11 = moveDistance.magnitude / Time.deltaTime;
+					float speed = moveDistance.magnitude / Time.deltaTime;
 					moveDistance.Normalize();
-					DragVelocity = moveDistance * magnitude11;
+					DragVelocity = moveDistance * speed;
 				}
 				break;
 		}
