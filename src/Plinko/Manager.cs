@@ -406,12 +406,12 @@ namespace Plinko {
 
         void FireBall(GameObject _ball, float forceFactor = 1f)
         {
-            Rigidbody2D rigid2 = _ball.GetComponent<Rigidbody2D>();
-            rigid2.velocity = Vector2.zero;
+            Rigidbody2D body = _ball.GetComponent<Rigidbody2D>();
+            body.velocity = Vector2.zero;
             _ball.SetActive(true);
 
             Vector3 dir = -cannon.up;
-            rigid2.AddForce(new Vector2(dir.x, dir.y) * launchForce * forceFactor, ForceMode2D.Impulse);
+            body.AddForce(new Vector2(dir.x, dir.y) * launchForce * forceFactor, ForceMode2D.Impulse);
         }
 
         void ReturnBall()
