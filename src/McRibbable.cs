@@ -55,8 +55,8 @@ public class McRibbable : MonoBehaviour
             v.SetDirty();
         }
 
-        UIPanel[] children1 = GetComponentsInChildren<UIPanel>();
-        foreach (var v in children1)
+        UIPanel[] panels = GetComponentsInChildren<UIPanel>();
+        foreach (var v in panels)
         {
             v.SetDirty();
         }
