@@ -910,15 +910,15 @@ public class HotelManager : MonoBehaviour
 		// Each MoveNext must run before Current is read; the enumerator starts before the first
 		// element.
 		se.MoveNext();
-		int roomIndex = int.Parse((string)se.Current);
+		int roomIndex = int.Parse(se.Current);
 		se.MoveNext();
-		int buildState = int.Parse((string)se.Current);
+		int buildState = int.Parse(se.Current);
 		se.MoveNext();
-		x = int.Parse((string)se.Current);
+		x = int.Parse(se.Current);
 		se.MoveNext();
-		y = int.Parse((string)se.Current);
+		y = int.Parse(se.Current);
 		se.MoveNext();
-		string paintColour = (string)se.Current;
+		string paintColour = se.Current;
 		RoomData roomData = DatabaseAsset<RoomData>.Get(roomIndex);
 		GameObject obj = UnityEngine.Object.Instantiate<GameObject>(roomData.Prefab);
 		BuildableRoom bRoom = obj.GetComponent<BuildableRoom>();
@@ -939,19 +939,19 @@ public class HotelManager : MonoBehaviour
 		if (hasOccupant)
 		{
 			se.MoveNext();
-			string checkInTimestamp = (string)se.Current;
+			string checkInTimestamp = se.Current;
 			se.MoveNext();
-			int monsterId = int.Parse((string)se.Current);
+			int monsterId = int.Parse(se.Current);
 			se.MoveNext();
-			int happiness = int.Parse((string)se.Current);
+			int happiness = int.Parse(se.Current);
 			se.MoveNext();
-			int hungerValue = int.Parse((string)se.Current);
+			int hungerValue = int.Parse(se.Current);
 			se.MoveNext();
 			// Packed state string: char 0 is spent requests, char 1 requests made, char 2 a meal
 			// category id, char 3 and 4 'y' flags for feeding frenzy and preferred room, then
 			// 4-char groups from index 5. For example "2013yn0703" gives spent 2, made 0, category
 			// 1, frenzy on, not preferred, and one requirement with category 07 and parameter 03.
-			string state = (string)se.Current;
+			string state = se.Current;
 			DisableLogging.Logger.Log(state);
 			int spentRequests = int.Parse(state.Substring(0, 1));
 			int madeRequests = int.Parse(state.Substring(1, 1));
@@ -997,13 +997,13 @@ public class HotelManager : MonoBehaviour
 			currentMonster.CheckInto(spawnedRoom, false, hunger);
 		}
 		se.MoveNext();
-		int dirtiness = int.Parse((string)se.Current);
+		int dirtiness = int.Parse(se.Current);
 		spawnedRoom.dirtiness = dirtiness;
 		se.MoveNext();
 		// The bonus field may be empty or unparsable; the room then keeps its existing
 		// bonusPercent.
 		float bonus = 0f;
-		if (float.TryParse((string)se.Current, out bonus))
+		if (float.TryParse(se.Current, out bonus))
 		{
 			spawnedRoom.bonusPercent = bonus;
 		}
@@ -1092,21 +1092,21 @@ public class HotelManager : MonoBehaviour
 						se.MoveNext();
 					}
 					hotelRoom.name = key;
-					int collected = int.Parse((string)se.Current);
+					int collected = int.Parse(se.Current);
 					hotelRoom.collected = collected;
 					se.MoveNext();
-					bool vipReward = bool.Parse((string)se.Current);
+					bool vipReward = bool.Parse(se.Current);
 					hotelRoom.vipGiftActive = vipReward;
 					se.MoveNext();
-					int paintColourId = int.Parse((string)se.Current);
+					int paintColourId = int.Parse(se.Current);
 					PaintColourData paintColour = DatabaseAsset<PaintColourData>.Get(paintColourId);
 					hotelRoom.paintColour = paintColour.key;
 					se.MoveNext();
-					int roomStyle = int.Parse((string)se.Current);
+					int roomStyle = int.Parse(se.Current);
 					RoomStyle style = hotelRoom.GetComponent<RoomStyle>();
 					style.currentStyle = roomStyle;
 					se.MoveNext();
-					string rarityBonusState = (string)se.Current;
+					string rarityBonusState = se.Current;
 					// Exactly four rarity flags are read, so this field must hold at least four
 					// characters.
 					for (int j = 0; j < 4; j++)
@@ -1114,7 +1114,7 @@ public class HotelManager : MonoBehaviour
 						hotelRoom.rarityBonus[j] = (rarityBonusState[j] == 'y');
 					}
 					se.MoveNext();
-					string[] furnitureDatas = ((string)se.Current).Split(new char[]
+					string[] furnitureDatas = se.Current.Split(new char[]
 					{
 						'|'
 					});
