@@ -101,7 +101,7 @@ namespace Plinko
 		{
 			int playCost = Messenger.Request<int, string>("GetIntProperty", "ArcadePlayCost");
 			costLabel.text = playCost.ToString();
-			((Component)rewardCard).gameObject.SetActive(false);
+			rewardCard.gameObject.SetActive(false);
 			EnableAdPlay();
 			EnableFreePlay();
 			if (giftAnimation.state != null)
@@ -140,10 +140,10 @@ namespace Plinko
 			Messenger.Broadcast("SetAdType", AdsManager.AdType.PlinkoRewardsWindow);
 			if (string.IsNullOrEmpty(lastPlayedAd))
 			{
-				BoxCollider component = ((Component)playAd).GetComponent<BoxCollider>();
+				BoxCollider component = playAd.GetComponent<BoxCollider>();
 				bool adAvailable = true;
-				((Component)playAd).GetComponent<UIButton>().isEnabled = adAvailable;
-				((Collider)component).enabled = adAvailable;
+				playAd.GetComponent<UIButton>().isEnabled = adAvailable;
+				component.enabled = adAvailable;
 				playAdRemaining.text = $"x{1}";
 			}
 			else
@@ -153,18 +153,18 @@ namespace Plinko
 				// date a year later.
 				if (DateTimeOffset.Now.DayOfYear == lastAdDate.DayOfYear && DateTimeOffset.Now.Year == lastAdDate.Year)
 				{
-					BoxCollider usedCollider = ((Component)playAd).GetComponent<BoxCollider>();
+					BoxCollider usedCollider = playAd.GetComponent<BoxCollider>();
 					bool adAvailable = false;
-					((Component)playAd).GetComponent<UIButton>().isEnabled = adAvailable;
-					((Collider)usedCollider).enabled = adAvailable;
+					playAd.GetComponent<UIButton>().isEnabled = adAvailable;
+					usedCollider.enabled = adAvailable;
 					playAdRemaining.text = $"x{0}";
 				}
 				else
 				{
-					BoxCollider freshCollider = ((Component)playAd).GetComponent<BoxCollider>();
+					BoxCollider freshCollider = playAd.GetComponent<BoxCollider>();
 					bool adAvailable = true;
-					((Component)playAd).GetComponent<UIButton>().isEnabled = adAvailable;
-					((Collider)freshCollider).enabled = adAvailable;
+					playAd.GetComponent<UIButton>().isEnabled = adAvailable;
+					freshCollider.enabled = adAvailable;
 					playAdRemaining.text = $"x{1}";
 				}
 			}
@@ -178,7 +178,7 @@ namespace Plinko
 
 		private RewardCard CreateCard(string type, string key)
 		{
-			GameObject obj = NGUITools.AddChild(((Component)cardGrid).gameObject, rewardCardPrefab);
+			GameObject obj = NGUITools.AddChild(cardGrid.gameObject, rewardCardPrefab);
 			RewardCard component = obj.GetComponent<RewardCard>();
 			global::Reward reward = new global::Reward(type, key);
 			component.Set(reward, 1);
@@ -198,7 +198,7 @@ namespace Plinko
 			finalScore = coins;
 			hardEarned = hard;
 			bestScoreLabel.text = hardEarned.ToString();
-			((Component)bestScoreLabel).gameObject.SetActive(false);
+			bestScoreLabel.gameObject.SetActive(false);
 			// Three stars adds the AllStarsBonus to the coin total, but the tutorial branch below
 			// undoes it.
 			if (numStars == 3)
@@ -234,7 +234,7 @@ namespace Plinko
 			{
 				starLevel = numStars;
 			}
-			if (((Component)this).gameObject.activeInHierarchy && fillRoutine == null)
+			if (this.gameObject.activeInHierarchy && fillRoutine == null)
 			{
 				fillOnEnable = false;
 				fillRoutine = StartCoroutine(RevealResults());
@@ -244,7 +244,7 @@ namespace Plinko
 				fillOnEnable = true;
 			}
 			Messenger.Broadcast<float, float, Action>("DGFadeVolume", 0.1f, 1f, null);
-			((Component)((Component)giftAnimation).transform.parent).gameObject.SetActive(false);
+			giftAnimation.transform.parent.gameObject.SetActive(false);
 			if (numStars > 0)
 			{
 				Messenger.Broadcast("WonGame");
@@ -287,8 +287,8 @@ namespace Plinko
 				skeletonUtilityBone.DoUpdate();
 			}
 			giftAnimation.state.Event += BoxEvent;
-			((Component)((Component)giftAnimation).transform.parent).GetComponent<Collider>().enabled = false;
-			((Component)((Component)giftAnimation).transform.parent).gameObject.SetActive(true);
+			giftAnimation.transform.parent.GetComponent<Collider>().enabled = false;
+			giftAnimation.transform.parent.gameObject.SetActive(true);
 			string[] dropTableNames = new string[3] { "ArcadeBasic", "ArcadeRare", "ArcadeLegendary" };
 			// starLevel 1..3 picks Basic, Rare or Legendary; it must not be 0 here, and the gift
 			// is only shown when it is above 0.
@@ -343,18 +343,18 @@ namespace Plinko
 			// fires.
 			if (e.Data.Name == "appear")
 			{
-				((Component)rewardCard).gameObject.SetActive(true);
+				rewardCard.gameObject.SetActive(true);
 			}
 			else if (e.Data.Name == "particle")
 			{
 				Messenger.Broadcast("UnwrapRoom");
-				((Component)rewardCard).gameObject.SetActive(true);
+				rewardCard.gameObject.SetActive(true);
 				if (floaterType != FloatToUI.Type.Other)
 				{
-					Messenger.Broadcast("SpawnFloatToUI", floaterType, rewardValue, floaterIcon, ((Component)giftAnimation).gameObject);
+					Messenger.Broadcast("SpawnFloatToUI", floaterType, rewardValue, floaterIcon, giftAnimation.gameObject);
 				}
 				closeButton.SetActive(true);
-				((Component)playAgain).GetComponent<BoxCollider>().enabled = playAgain.isEnabled = true;
+				playAgain.GetComponent<BoxCollider>().enabled = playAgain.isEnabled = true;
 				EnableFreePlay();
 				EnableAdPlay();
 			}
@@ -420,9 +420,9 @@ namespace Plinko
 
 		private IEnumerator PointsRoutine(UILabel label, int target)
 		{
-			((Component)label).gameObject.SetActive(true);
-			((Component)label).transform.localScale = Vector3.zero;
-			((Component)label).transform.DOScale(1f, 0.25f).SetEase(Ease.OutBounce);
+			label.gameObject.SetActive(true);
+			label.transform.localScale = Vector3.zero;
+			label.transform.DOScale(1f, 0.25f).SetEase(Ease.OutBounce);
 			int startScore = 0;
 			float pitch = 1f;
 			float pitchStep = 0.1f;
@@ -464,13 +464,13 @@ namespace Plinko
 		private IEnumerator RevealResults()
 		{
 			closeButton.SetActive(false);
-			((Component)playAgain).GetComponent<BoxCollider>().enabled = playAgain.isEnabled = false;
-			((Component)playAd).GetComponent<BoxCollider>().enabled = playAd.isEnabled = false;
-			((Collider)tapCollider).enabled = true;
-			((Component)scoreLabel).gameObject.SetActive(false);
-			((Component)bestScoreLabel).gameObject.SetActive(false);
+			playAgain.GetComponent<BoxCollider>().enabled = playAgain.isEnabled = false;
+			playAd.GetComponent<BoxCollider>().enabled = playAd.isEnabled = false;
+			tapCollider.enabled = true;
+			scoreLabel.gameObject.SetActive(false);
+			bestScoreLabel.gameObject.SetActive(false);
 			prizes.SetActive(false);
-			((Component)highScoreTween).transform.localScale = Vector3.zero;
+			highScoreTween.transform.localScale = Vector3.zero;
 			runningRoutines = new List<Coroutine>();
 			runningTweens = new List<Tween>();
 			fillInProgress = true;
@@ -485,7 +485,7 @@ namespace Plinko
 			while (j < starLevel)
 			{
 				stars[j].fillAmount = 1f;
-				((Component)stars[j]).transform.localScale = Vector3.one;
+				stars[j].transform.localScale = Vector3.one;
 				j++;
 			}
 			if (starLevel < 3)
@@ -506,16 +506,16 @@ namespace Plinko
 			}
 			scoreLabel.text = amountSoft.ToString();
 			StopRunningFills();
-			Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.SoftCurrency, amountSoft, "Icon_soft_currency", ((Component)scoreLabel).gameObject);
+			Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.SoftCurrency, amountSoft, "Icon_soft_currency", scoreLabel.gameObject);
 			// With no stars there is no gift, so the buttons come back now instead of after the
 			// gift opens.
 			if (starLevel < 1)
 			{
 				closeButton.SetActive(true);
-				((Component)playAgain).GetComponent<BoxCollider>().enabled = playAgain.isEnabled = true;
+				playAgain.GetComponent<BoxCollider>().enabled = playAgain.isEnabled = true;
 				EnableAdPlay();
 			}
-			((Component)bestScoreLabel).gameObject.SetActive(true);
+			bestScoreLabel.gameObject.SetActive(true);
 			int amountHard = GeneralUtils.CalculateReward("ArcadeHard", hardEarned);
 			if (hardEarned > 0)
 			{
@@ -525,11 +525,11 @@ namespace Plinko
 				{
 					yield return null;
 				}
-				Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.HardCurrency, amountHard, "Icon_hard_currency", ((Component)bestScoreLabel).gameObject);
+				Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.HardCurrency, amountHard, "Icon_hard_currency", bestScoreLabel.gameObject);
 			}
 			bestScoreLabel.text = amountHard.ToString();
 			StopRunningFills();
-			((Collider)tapCollider).enabled = false;
+			tapCollider.enabled = false;
 			if (starLevel > 0 && !inTutorial)
 			{
 				string[] skins = new string[3] { "common", "rare", "legendary" };
@@ -537,12 +537,12 @@ namespace Plinko
 				prizes.transform.localScale = Vector3.zero;
 				prizes.transform.DOScale(1f, 0.25f).SetEase(Ease.OutBounce);
 				Messenger.Broadcast("NewHighscore");
-				((Component)((Component)giftAnimation).transform.parent).gameObject.SetActive(true);
+				giftAnimation.transform.parent.gameObject.SetActive(true);
 				giftAnimation.Reset();
 				giftAnimation.initialSkinName = skins[starLevel - 1];
 				giftAnimation.skeleton.SetSkin(skins[starLevel - 1]);
 				giftAnimation.state.SetAnimation(0, "gift_idle", true);
-				((Component)((Component)giftAnimation).transform.parent).GetComponent<Collider>().enabled = true;
+				giftAnimation.transform.parent.GetComponent<Collider>().enabled = true;
 			}
 		}
 
