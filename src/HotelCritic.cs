@@ -184,7 +184,7 @@ public class HotelCritic : MonoBehaviour
     void End(SpecialEvent e)
     {
         // Compares references, so only the exact event object that started the critic can end it.
-        if ((object)e == currentEvent)
+        if (e == currentEvent)
         {
             inProgress = false;
 
