@@ -208,9 +208,8 @@ public class RoomWalker : MonoBehaviour {
 	}
 
 	public void KillTween () {
-		// The object cast compares the reference directly. The callback is cleared before Kill so
-		// a killed walk does not chain the next move.
-		if ((object)walkTween != null) {
+		// The callback is cleared before Kill so a killed walk does not chain the next move.
+		if (walkTween != null) {
 			walkTween.OnComplete(null);
 			walkTween.Kill(false);
 		}
