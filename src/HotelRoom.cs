@@ -896,7 +896,7 @@ public class HotelRoom : OccupiableRoom
 			return;
 		}
 
-		Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.SoftCurrency, (int)collectAmount, "Icon_soft_currency", Occupant.gameObject);
+		Messenger.Broadcast("SpawnFloatToUI", FloatToUI.Type.SoftCurrency, collectAmount, "Icon_soft_currency", Occupant.gameObject);
 
 		Save(true);
 		Messenger.Broadcast("DeselectCurrentRoom");
