@@ -99,7 +99,7 @@ public class RoomAsset : UnlockableAsset<RoomData>
 			roomData.cost = int.Parse(row[4]);
 			roomData.soap = int.Parse(row[5]);
 			// The sheet gives a whole percent, so 150 becomes 1.5.
-			roomData.scalePercent = (float)int.Parse(row[6]) / 100f;
+			roomData.scalePercent = int.Parse(row[6]) / 100f;
 			roomData.xp = int.Parse(row[7]);
 			roomData.checkoutXp = int.Parse(row[8]);
 			roomData.happiness = int.Parse(row[9]);
