@@ -242,7 +242,7 @@ public class LockedGridSpace : ServiceRoom
 		if(hasBalloon)
 		{
 			balloon.transform.localPosition = new Vector3(0f, Mathf.CeilToInt(height/6f) * 1.34f, -0.2f);
-			yield return new WaitForSeconds((float)Random.Range(0, 6) * 0.1f);
+			yield return new WaitForSeconds(Random.Range(0, 6) * 0.1f);
 			balloon.state.SetAnimation(0, "idle", true);
 		}
 
