@@ -26,8 +26,7 @@ namespace TELVOZO.ExpressionParser
 
         public override string ToString()
         {
-            // Concatenation turns the double into its default string form.
-            return string.Empty + m_Value + string.Empty;
+            return m_Value.ToString();
         }
     }
 }
