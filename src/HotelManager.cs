@@ -248,12 +248,10 @@ public class HotelManager : MonoBehaviour
 	{
 		if (Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown)
 		{
-			bool flag = true;
-			Screen.autorotateToLandscapeRight = flag;
-			Screen.autorotateToLandscapeLeft = flag;
-			flag = false;
-			Screen.autorotateToPortraitUpsideDown = flag;
-			Screen.autorotateToPortrait = flag;
+			Screen.autorotateToLandscapeRight = true;
+			Screen.autorotateToLandscapeLeft = true;
+			Screen.autorotateToPortraitUpsideDown = false;
+			Screen.autorotateToPortrait = false;
 			Screen.orientation = ScreenOrientation.LandscapeLeft;
 			Messenger.Broadcast("SetAutoRotation");
 		}
