@@ -274,7 +274,7 @@ public class HotelManager : MonoBehaviour
 			int bootupCount = bootups >> 1;
 			if (bootupCount >= this.bootupsUntilFeedback)
 			{
-				bool flag2 = Messenger.Request<bool>("GetFSMActive");
+				Messenger.Request<bool>("GetFSMActive");
 				if (string.IsNullOrEmpty(Messenger.Request<string>("GetCurrentTutorial")))
 				{
 					Messenger.Broadcast("OpenFeedback");
