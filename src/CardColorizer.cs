@@ -63,12 +63,11 @@ public class CardColorizer : MonoBehaviour
 				1
 			}
 		};
-		int num = 0;
 		// Stars up to the rank are full, e.g. rank 3 with five stars gives three full and two
 		// empty.
 		for (int i = 0; i < this.stars.Length; i++)
 		{
-			if (i + num < rarityData.rank)
+			if (i < rarityData.rank)
 			{
 				this.stars[i].spriteName = "card_star_full";
 			}
