@@ -186,9 +186,7 @@ public class VipLevelsAsset : ScriptableObject
 			if (!text.StartsWith("-"))
 			{
 				VipRarityInfo info = level.rarityInfo[rarities[j]];
-				string[] array2 = text.Split('|');
-				string[] array3 = array2;
-				foreach (string val in array3)
+				foreach (string val in text.Split('|'))
 				{
 					del(info, val);
 				}
