@@ -206,7 +206,7 @@ public class LockedGridSpace : ServiceRoom
         // its neighbours.
         yield return new WaitForEndOfFrame();
         // Reading Opened here loads or extends the saved mask before it is used below.
-        var test = Opened;
+        _ = Opened;
 		// if no locks just unlock it
 		if (!Locked)
 		{
