@@ -36,7 +36,7 @@ public class Singleton<T> where T : Singleton<T>, new()
     public static void Poke()
     {
         // Need to access the singleton to initialize it
-        T test = Instance;
+        _ = Instance;
     }
 
 
