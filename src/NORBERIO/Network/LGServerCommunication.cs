@@ -228,8 +228,7 @@ namespace NORBERIO.Network
 		
 		private string GetPlatform()
 		{
-			string result = "android";			
-			return result;
+			return "android";
 		}
 		
 		public void FindLinkAccount(string secondaryID, LGServerCommunicationDelegate responseCallback)
