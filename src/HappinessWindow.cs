@@ -111,8 +111,7 @@ public class HappinessWindow : MonoBehaviour
       // Returns the icon of the first listed review whose shown amount is 3 or less. First throws
       // if none qualifies, and Parse throws on a non-numeric label.
       GameObject reviewGo = grid.GetChildList().First<Transform>((Transform t) => Int32.Parse(t.GetComponent<HappinessItem>().amount.text) <= 3).gameObject;
-      GameObject retGo= reviewGo.gameObject.GetComponent<HappinessItem>().icon.gameObject;
-      return retGo;
+      return reviewGo.GetComponent<HappinessItem>().icon.gameObject;
    }
 
     void RefreshGift()
