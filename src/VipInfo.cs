@@ -76,7 +76,7 @@ public class VipInfo : MonoBehaviour
 			// one.
 			if (string.IsNullOrEmpty(req.parameter))
 			{
-				helper = data.Create(-1);
+				helper = data.Create(RequirementData.NO_PARAM);
 			}
 			else
 			{
