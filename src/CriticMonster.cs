@@ -146,9 +146,9 @@ public class CriticMonster : HotelMonster {
 
 		requirements.Clear();
 		requirements.Add(DatabaseAsset<RequirementData>.Get("Room").Create(roomIndex));
-		requirements.Add(DatabaseAsset<RequirementData>.Get("Theme").Create(-1));
-		requirements.Add(DatabaseAsset<RequirementData>.Get("Paint").Create(-1));
-		requirements.Add(DatabaseAsset<RequirementData>.Get("Clean").Create(-1));
+		requirements.Add(DatabaseAsset<RequirementData>.Get("Theme").Create(RequirementData.NO_PARAM));
+		requirements.Add(DatabaseAsset<RequirementData>.Get("Paint").Create(RequirementData.NO_PARAM));
+		requirements.Add(DatabaseAsset<RequirementData>.Get("Clean").Create(RequirementData.NO_PARAM));
 
 		Messenger.Broadcast("SetCriticButtonCheckin", requirements);
 		Save();
