@@ -530,7 +530,7 @@ public class HotelMonster : RoomWalker
 		{
 			streetType = StreetType.LURE;
 			RequirementData reqData = DatabaseAsset<RequirementData>.Get("Room");
-			RoomRequirements.Base roomReq = reqData.Create(-1);
+			RoomRequirements.Base roomReq = reqData.Create(RequirementData.NO_PARAM);
 			AddRequirement(roomReq);
 			time = 60f;
 		}
