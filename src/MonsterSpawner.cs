@@ -491,7 +491,7 @@ public class MonsterSpawner : MonoBehaviour
                     break;
             }
 
-            RoomRequirements.Base rb = r.Create(-1);
+            RoomRequirements.Base rb = r.Create(RequirementData.NO_PARAM);
             monster.AddRequirement(rb);
             return;
         }
@@ -506,7 +506,7 @@ public class MonsterSpawner : MonoBehaviour
             for (int i = 0; i < requirementCount; i++)
             {
                 RequirementData r = data.GetRandom();
-                RoomRequirements.Base rb = r.Create(-1);
+                RoomRequirements.Base rb = r.Create(RequirementData.NO_PARAM);
                 monster.AddRequirement(rb);
 
                 for (int j = 0; j < data.Count; j++)
@@ -523,7 +523,7 @@ public class MonsterSpawner : MonoBehaviour
         else
         {
             RequirementData r = DatabaseAsset<RequirementData>.Get("Paint");
-            RoomRequirements.Base rb = r.Create(-1);
+            RoomRequirements.Base rb = r.Create(RequirementData.NO_PARAM);
             monster.AddRequirement(rb);
         }
     }
@@ -1078,7 +1078,7 @@ public class MonsterSpawner : MonoBehaviour
                 RequirementData rd = DatabaseAsset<RequirementData>.Get(req.type);
                 if (rd != null)
                 {
-                    RoomRequirements.Base newReq = req.random ? rd.Create(-1) : rd.Create(req.parameter);
+                    RoomRequirements.Base newReq = req.random ? rd.Create(RequirementData.NO_PARAM) : rd.Create(req.parameter);
                     monster.AddRequirement(newReq);
                 }
                 else
