@@ -62,7 +62,7 @@ namespace RoomRequirements {
 		/// <summary>
 		/// -1 until Init(int) sets a value.
 		/// </summary>
-		public int parameter = -1;
+		public int parameter = RequirementData.NO_PARAM;
 
 		public virtual string GenerateDescription {
 			get {
