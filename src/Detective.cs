@@ -681,7 +681,7 @@ public class Detective : MonoBehaviour
     {
         Messenger.Broadcast("OpenDetectiveBase");
         Messenger.Broadcast("OpenCases");
-        Messenger.Broadcast("DGMChangeSong", "General", "Rollin at 5", this.gameObject.transform, 5f);
+        Messenger.Broadcast("DGMChangeSong", DynamicMusicController.DEFAULT_PLAYLIST, DynamicMusicController.DETECTIVE_MUSIC, this.gameObject.transform, 5f);
 
         if (!Messenger.Request<bool, string>("IsTutorialNameComplete", "TutorialDetectiveIntro"))
         {
