@@ -99,7 +99,7 @@ public class MapManager : MonoSingleton<MapManager>
         
         if (SceneManager.Instance.PreviousScene != "Detective")
         {
-            Messenger.Broadcast("DGMChangeSong", "General", "Rollin at 5", gameObject.transform, 5f);
+            Messenger.Broadcast("DGMChangeSong", DynamicMusicController.DEFAULT_PLAYLIST, DynamicMusicController.DETECTIVE_MUSIC, gameObject.transform, 5f);
         }
     }
 
