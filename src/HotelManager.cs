@@ -175,7 +175,7 @@ public class HotelManager : MonoBehaviour
 		{
 			hotelDataHolder = this.otherHotel;
 			Messenger.Broadcast("BeginVisit");
-			Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", "General", "On the Ground", this.gameObject.transform, 5f);
+			Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", DynamicMusicController.DEFAULT_PLAYLIST, DynamicMusicController.HOTEL_AWAY_MUSIC, this.gameObject.transform, 5f);
 			Messenger.Broadcast<string>("SetHotelName", hotelDataHolder.Get<string>("HotelName"));
 		}
 
