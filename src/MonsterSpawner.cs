@@ -1436,7 +1436,7 @@ public class MonsterSpawner : MonoBehaviour
                     {
                         Messenger.Broadcast("LimoAtHotel");
                         Messenger.Broadcast<Transform>("DGMLockControl", this.gameObject.transform);
-                        Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", "General", "Fast Talkin", this.gameObject.transform, 5f);
+                        Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", DynamicMusicController.DEFAULT_PLAYLIST, DynamicMusicController.MYSTERY_MUSIC, this.gameObject.transform, 5f);
                     }
                     hList.Add(monster);
                 }
