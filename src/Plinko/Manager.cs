@@ -292,7 +292,7 @@ namespace Plinko {
                 bestScore = highScores[CurrentBoard];
             }
 
-            Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", "General", "daytime_intense1", gameObject.transform, 0f);
+            Messenger.Broadcast<string, string, Transform, float>("DGMChangeSong", DynamicMusicController.DEFAULT_PLAYLIST, "daytime_intense1", gameObject.transform, 0f);
             scoreLabel.text = "0";
             EventDelegate.Add(boardInfo.closeButton.onClick, HideInfo);
             Messenger.AddListener("ResetPlinkoFromAd", Reset);
