@@ -1143,7 +1143,7 @@ public class HotelManager : MonoBehaviour
 						hotelRoom.BeginGeneration();
 					}
 					// A dirtiness of exactly 5 brings back the possum on load.
-					if (hotelRoom.dirtiness == 5)
+					if (hotelRoom.dirtiness == OccupiableRoom.MAX_DIRTINESS)
 					{
 						this.SpawnPossum(hotelRoom);
 					}
