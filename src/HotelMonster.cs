@@ -814,7 +814,7 @@ public class HotelMonster : RoomWalker
 			{
 				possibleVoiceLines.Add("DirtLow");
 			}
-			else if(room.dirtiness < 5)
+			else if(room.dirtiness < OccupiableRoom.MAX_DIRTINESS)
 			{
 				possibleVoiceLines.Add("DirtMedium");
 			}
