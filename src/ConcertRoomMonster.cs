@@ -201,7 +201,7 @@ public class ConcertRoomMonster : MonoBehaviour {
 					GameObject note = musicNotes [i];
 					note.transform.GetChild (1).gameObject.SetActive (note == musicNotes.Last ());
 					Transform shownChild = note.transform.GetChild (1);
-					Transform ringChild = note.transform.GetChild (0);
+					Transform ring = note.transform.GetChild (0);
 					// Earlier notes in the list travel longer; with 3 notes, note 0 takes 3.6 s
 					// after a 0.8 s delay.
 					Tweener doTween = note.transform.DOMove (lastRoom.transform.position, 3f + 0.2f * (musicNotes.Count - i)).SetEase (Ease.InOutQuad).SetDelay(0.5f + 0.1f * (musicNotes.Count - i)).OnComplete (() => {
@@ -209,7 +209,7 @@ public class ConcertRoomMonster : MonoBehaviour {
 							FinishPower ();
 							Destroy (note.gameObject, 3f);
 							shownChild.gameObject.SetActive (true);
-							if (ringChild != null) ringChild.gameObject.SetActive (false);
+							if (ring != null) ring.gameObject.SetActive (false);
 						} else {
 							Destroy (note.gameObject);
 						}
@@ -218,7 +218,6 @@ public class ConcertRoomMonster : MonoBehaviour {
 					// Fade starts 0.1 s before the move ends, using the move's full duration
 					// including delay.
 					DOTween.ToAlpha (() => sprite.color, ( Color c ) => sprite.color = c, 0f, 0.1f).SetDelay (0.5f + 0.1f * (musicNotes.Count - i) + doTween.Duration (true) - 0.1f);
-					Transform ring = note.transform.GetChild (0);
 					// The ring is detached so it stays where it is and is removed after 3 s.
 					ring.SetParent (null);
 					Destroy (ring.gameObject, 3f);

@@ -703,12 +703,7 @@ public class FacadeManager : MonoSingleton<FacadeManager> {
 				yOffset = 0;
 			}
 
-			if(currentFacade.gridX < 2) {
-				xOffset = -1;
-			}
-			else {
-				xOffset = -1;
-			}
+			xOffset = -1;
 
 			for(int y = currentFacade.gridY + yOffset ; y < hotelGrid.height ; y+=currentFacade.height) {
 				if(facadeGrid[currentFacade.gridX, y] == null) break;

@@ -78,10 +78,6 @@ public class HotelVehicle : MonoBehaviour {
 		
 			Go();
 		}
-		else {
-		
-			sceneFadedIn = true;
-		}
 
 		sceneFadedIn = true;
 		waitingForFadeIn = false;

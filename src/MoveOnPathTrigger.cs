@@ -114,8 +114,6 @@ void Update () {
         // Only the z angle is set, to the path's slope: FlipX above already faces the object left
         // or right.
         Vector3 localRotation = new Vector3(0f, 0f, Mathf.Atan2(dir.x < 0f ? -dir.y : dir.y, Mathf.Abs(dir.x)) * Mathf.Rad2Deg);
-        localRotation.x = 0f;
-        localRotation.y = 0f;
         target.transform.localRotation = Quaternion.Euler(localRotation);
     }
 }
