@@ -447,8 +447,11 @@ public class SocialJobsTests
 		using (StartScene start = Boot())
 		{
 			GameServer.Account own = start.server.FindAccount(LGServerCommunication.Instance.AccountID);
+			// Read when saving goes off, as the server's answer may already be in by the broadcast's end.
+			bool savingOff = false;
+			Messenger.AddListener("DisableSaving", () => { savingOff = !Game.networkSavesEnabled; });
 			Messenger.Broadcast("VisitHotel", own.AccountId + 1000, "Nobody");
-			Assert.False(Game.networkSavesEnabled);
+			Assert.True(savingOff);
 
 			Assert.True(StepUntil(() => Game.networkSavesEnabled));
 			Assert.True(start.game.isHome);
