@@ -665,7 +665,7 @@ public class Guestbook : MonoBehaviour
     {
         VipLevel level = null;
         Progress p;
-        if (progress.TryGetValue(monster.data.key, out p))
+        if (ProgressDict.TryGetValue(monster.data.key, out p))
         {
             string vipKey = p.monster.key;
 
@@ -674,6 +674,7 @@ public class Guestbook : MonoBehaviour
             // the card just closes.
             if (level != null && level.nextLevel == null || (p.checkIns == level.checkins && !p.paidToLevelUp) || level.IsMaxLevel(monster.data.rarity))
             {
+                checkinMonsters.Remove(monster);
                 StartCoroutine(CloseRoutine());
                 return;
             }
@@ -732,7 +733,7 @@ public class Guestbook : MonoBehaviour
         }
 
         Progress prog;
-        if (progress.TryGetValue(currentMonster.data.key, out prog))
+        if (ProgressDict.TryGetValue(currentMonster.data.key, out prog))
         {
             string vk = prog.monster.key;
             checkinMonsters.Remove(currentMonster);
@@ -857,9 +858,13 @@ public class Guestbook : MonoBehaviour
                         string vkey = info[0];
                         string smask = info[1];
 
-                        // The lookup throws if a saved key no longer matches a non-custom monster
-                        // with tokens, because the dictionary only holds those.
-                        var prog = progress[vkey];
+                        // A saved key that no longer matches a non-custom monster with tokens is
+                        // skipped, because the dictionary only holds those.
+                        Progress prog;
+                        if (!progress.TryGetValue(vkey, out prog))
+                        {
+                            continue;
+                        }
                         // The mask is read back as hex, matching the "X" format Save writes, so a
                         // mask of 0x2D comes back as 45.
                         prog.mask = int.Parse(smask, System.Globalization.NumberStyles.HexNumber);
@@ -891,12 +896,12 @@ public class Guestbook : MonoBehaviour
                             prog.paidToLevelUp = true;
                         }
 
-                        // A field 5 that is empty, saved for a guest with no requirements, has no
-                        // "-", so rinfo[1] would be out of range.
+                        // A field 5 that is empty, saved for a guest with no requirements, loads
+                        // as an empty list.
                         if (info.Length > 5)
                         {
                             List<RequirementsData> reqs = new List<RequirementsData>();
-                            var rs = info[5].Split('&');
+                            var rs = info[5].Split(new[] { '&' }, System.StringSplitOptions.RemoveEmptyEntries);
                             foreach (var r in rs)
                             {
                                 var rinfo = r.Split('-');

@@ -234,4 +234,44 @@ public class GuestbookJobTests
 		Assert.True(book.GetProgress("buddy").IsComplete);
 		Assert.Equal(0, spawned);
 	}
+
+	// A save from before a data update still loads: an entry for a guest the book no longer holds is passed over, and an
+	// empty requirement list comes back empty.
+	[Fact]
+	public void ProgressLoadsPastAGuestNoLongerInTheBookAndKeepsAnEmptyRequirementList()
+	{
+		SaveManager save = Fresh();
+		save.Set("Guestbook", "blob|1|2|0|Y|Room-room1x1||N,buddy|1|4|0|Y|Room-room1x1||N");
+		Guestbook book = Book(Scene());
+		GameSession.Step(0.1f);
+
+		Assert.Equal(4, book.GetProgress("buddy").checkIns);
+		book.GetProgress("jack").Requirements = new List<RequirementsData>();
+		book.Save();
+		Messenger.Broadcast("Reconnecting");
+		Assert.Empty(book.GetProgress("jack").Requirements);
+	}
+
+	// After a reconnect, a VIP whose level-up waits for payment checks in without a bell, and the next VIP's check-in
+	// counts for that next VIP.
+	[Fact]
+	public void EachCheckInCountsForItsOwnVip()
+	{
+		SaveManager save = Fresh();
+		save.Set("Guestbook", "buddy|1|3|0|N|Room-room1x1|stew|N,jack|1|1|0|Y|Room-room1x1|stew|N");
+		Guestbook book = Book(Scene());
+		GameSession.Step(0.1f);
+		Messenger.Broadcast("Reconnecting");
+
+		foreach (string key in new[] { "buddy", "jack" })
+		{
+			HotelMonster vip = UnityEngine.Object.Instantiate(Resources.Load<HotelMonster>("Guests/HotelMonster"));
+			vip.data = DatabaseAsset<MonsterData>.Get(key);
+			Messenger.Broadcast("VipLuggageCheckedIn", vip);
+			GameSession.Step(5f);
+		}
+
+		Assert.Equal(3, book.GetProgress("buddy").checkIns);
+		Assert.Equal(2, book.GetProgress("jack").checkIns);
+	}
 }
