@@ -74,9 +74,9 @@ public class ConsumableAsset<T> : UnlockableAsset<T> where T : ConsumableData, n
 				quantityString = new QuantityString(saveString.Substring(0, quantityLength));
 			}
 			int actualQuantityLength = quantityString.Text.Length;
-			// The bitmask is built from the quantity text length, not read back from the save
-			// string.
-			unlockString = new BitmaskString(actualQuantityLength);
+			// The bitmask is read back from the save string after the quantities; a save without
+			// one gets an empty bitmask sized from the quantity text length.
+			unlockString = saveString.Length > actualQuantityLength ? new BitmaskString(saveString.Substring(actualQuantityLength)) : new BitmaskString(actualQuantityLength);
 			//END LOADING SAVE DATA
 			foreach (var consumable in instance.Values)
 			{

@@ -184,6 +184,13 @@ public class StoreJobsTests
 
 		Assert.Equal(920, save.Get<int>("SoftCurrency"));
 		Assert.Equal(1, DatabaseAsset<FurnitureData>.Get("spookyBed").Quantity);
+
+		// Placed in a room, the bed stays unlocked when the save is loaded again.
+		DatabaseAsset<FurnitureData>.Get("spookyBed").Quantity = 0;
+		Messenger.Broadcast("Reconnecting");
+		Application.LoadLevel("Hotel");
+		Engine.Step(0.02f);
+		Assert.True(DatabaseAsset<FurnitureData>.Get("spookyBed").unlocked);
 	}
 
 	[Fact]
