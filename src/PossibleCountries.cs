@@ -35,7 +35,7 @@ public class PossibleCountries : MonoBehaviour
 
         ClueData data = status.clue;
 
-        List<LocationData> locations = new List<LocationData>();
+        List<LocationData> locations = data.countries.Select(k => DatabaseAsset<LocationData>.Get(k)).ToList();
 
         List<string> exclude = new List<string>();
 

@@ -61,7 +61,7 @@ public class RobotTool : ClueTool
 
     IEnumerator Point()
     {
-        while (true)
+        while (target != null)
         {
             Vector3 diff = directionIndicator.position - target.position;
             diff.Normalize();
@@ -87,6 +87,8 @@ public class RobotTool : ClueTool
             yield return null;
         }
 
+        // The target is gone, so the search starts again for the next one.
+        StartCoroutine(SearchForTarget());
     }
 
 

@@ -279,12 +279,12 @@ public class SceneManager : MonoSingleton<SceneManager>
     }
 
     /// <summary>
-    /// Pops only when the target is the scene just left. Otherwise it does a plain switch and
-    /// leaves the stack unchanged.
+    /// Pops only when the target is the scene on top of the stack. Otherwise it does a plain
+    /// switch and leaves the stack unchanged.
     /// </summary>
     public void PopTo(string scene)
     {
-        if (PreviousScene == scene)
+        if (sceneStack.Count > 0 && sceneStack.Peek() == scene)
         {
             PopScene();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Spine.Unity;
 using UnityEngine;
 using Xunit;
@@ -477,6 +478,13 @@ public class DetectiveJobsTests
 			lead.AddComponent<BoxCollider2D>();
 			lead.transform.position = new Vector3(1f, 1f, 0f);
 			clue.leadsList.Add(new Clue.Lead { type = Clue.LeadType.Magnify, obj = lead, excludeCountries = new[] { "japan" } });
+			PossibleCountries countries = Add<PossibleCountries>(scene.detective.gameObject, "PossibleCountries");
+			countries.grid = Add<UIGrid>(countries.gameObject, "Grid");
+			Add<UILabel>(countries.grid.gameObject, "Country");
+			Engine.Step(StartScene.FrameSeconds);
+			Messenger.Broadcast("SetPossibleCountries", yeti.GetStatus()[0], clue);
+			UILabel[] rows = countries.grid.GetComponentsInChildren<UILabel>();
+			Assert.Equal(new[] { "canada", "norway", "japan" }.Select(k => Utils.Localize(DatabaseAsset<LocationData>.Get(k).title)), rows.Select(r => r.text));
 			List<string> said = new List<string>();
 			Messenger.AddListener<DialogueCharacter.Options>("Dialogue+", o => said.AddRange(o.messages));
 			Drag(scene.magnify, new Vector3(-3f, -3f, 0f));
@@ -484,10 +492,58 @@ public class DetectiveJobsTests
 			Assert.Equal(1, SaveManager.Instance.Get<int>("CaseYeti"));
 			Drag(scene.magnify, lead.transform.position);
 			Assert.True(yeti.GetStatus()[0].magnifyLead);
+			Assert.Equal(new[] { 1f, 1f, 0.35f }, rows.Select(r => r.alpha));
 			Assert.Equal(3, SaveManager.Instance.Get<int>("CaseYeti"));
 			GameSession.Step(0.5f, StartScene.FrameSeconds);
 			Assert.Equal(new[] { Utils.Localize("YetiClue1MagnifyFail"), Utils.Localize("Footprint") }, said);
 		}
+	}
+
+	// PopTo goes back down the scene stack only to the scene on its top; the scene a plain switch left is switched to.
+	[Fact]
+	public void PopToASceneLeftByAPlainSwitchLoadsThatScene()
+	{
+		using (StartScene start = LogIn())
+		{
+			Load("Detective", () => { }, () => Messenger.Broadcast("PushScene", "Detective"));
+			Load("Travel", () => { });
+			Load("Detective", () => { }, () => SceneManager.Instance.PopTo("Detective"));
+		}
+	}
+
+	// The robot's pointer finds a lead tagged for it, and when that lead is gone it turns to the next one.
+	[Fact]
+	public void TheRobotPointsAtTheNextLeadWhenItsLeadIsGone()
+	{
+		GameSession.Fresh();
+		GameObject root = new GameObject("Detective");
+		Camera main = Add<Camera>(root, "Main Camera");
+		main.tag = "MainCamera";
+		main.gameObject.AddComponent<UICamera>();
+		Add<UIRoot>(root, "UI Root");
+		GameObject go = Child(root, "Robot", false);
+		RobotTool robot = go.AddComponent<RobotTool>();
+		robot.toolCamera = Add<Camera>(go, "ToolCamera");
+		robot.directionIndicator = Child(go, "Arrow").transform;
+		robot.leadBlip = Child(go, "Blip").transform;
+		robot.full = Child(go, "Full");
+		go.SetActive(true);
+		// Start hides the tool until it is picked up.
+		Engine.Step(0.1f);
+		GameObject first = Child(root, "Lead");
+		first.tag = "RobotClue";
+		first.transform.position = new Vector3(1f, 1f, 0f);
+
+		go.SetActive(true);
+		Engine.Step(0.1f);
+		Assert.Equal(first.transform.position, robot.leadBlip.position);
+		GameObject next = Child(root, "NextLead");
+		next.tag = "RobotClue";
+		next.transform.position = new Vector3(-2f, 3f, 0f);
+		Object.Destroy(first);
+		Engine.Step(0.1f);
+		Engine.Step(0.1f);
+		Assert.Equal(next.transform.position, robot.leadBlip.position);
 	}
 
 	// Saving a case's clue bits keeps the first-lead flags that the story and the detective set.
