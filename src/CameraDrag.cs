@@ -602,7 +602,11 @@ public class CameraDrag : MonoBehaviour
 	public void SetZoom( float zoom, float time = 0 )
 	{
 		zoom = Mathf.Clamp(zoom, MinZoom, MaxZoom );
-		DOTween.Kill("CameraZoom");
+		if(DOTween.Kill("CameraZoom") > 0)
+		{
+			Game.EnableInput(this);
+			UnlockCamera(this);
+		}
 		if(time > 0)
 		{
 			if(UIElement.OnBaseUILayer)

@@ -187,6 +187,30 @@ public class HotelViewJobsTests
 		}
 	}
 
+	[Fact]
+	public void CameraDragLetsGoOfTheCameraWhenATimedZoomIsCutShort()
+	{
+		GameSession.Fresh();
+		BootGame();
+		BaseLayer();
+		{
+			CameraDrag drag = HotelCameraRig();
+			Engine.Step(0.1f);
+			float zoom = drag.mainCamera.ZoomFactor;
+			Messenger.Broadcast<float, float>("SetCameraZoom", zoom, 0.5f);
+			GameSession.Step(0.2f);
+			Messenger.Broadcast<float, float>("SetCameraZoom", zoom, 0f);
+			GameSession.Step(0.7f);
+			float x = drag.transform.position.x;
+
+			Touches(Finger(0, TouchPhase.Began, 540, 960));
+			Touches(Finger(0, TouchPhase.Moved, 440, 960));
+			Assert.Equal(x + 1f, drag.transform.position.x, 3);
+			Touches(Finger(0, TouchPhase.Ended, 440, 960));
+			Touches();
+		}
+	}
+
 	static ConfirmWindow ConfirmRig(out UIButton confirm)
 	{
 		GameObject go = Window("Confirm");
