@@ -190,12 +190,12 @@ public abstract class BarFill : MonoBehaviour
 		// While a slide runs, only latestXp is refreshed, so only one coroutine runs at a time.
 		if (!this.sliding)
 		{
-			this.sliding = true;
 			// The object is activated first because StartCoroutine needs it active in the
 			// hierarchy.
 			base.gameObject.SetActive(true);
 			if (base.gameObject.activeInHierarchy)
 			{
+				this.sliding = true;
 				base.StartCoroutine(this.Slide());
 			}
 		}

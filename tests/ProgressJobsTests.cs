@@ -589,6 +589,25 @@ public class ProgressJobsTests
 		Assert.Equal(soft, save.Get<int>("SoftCurrency"));
 	}
 
+	// XP earned while the HUD is hidden does not stop the bar: the next XP slides it to the whole amount.
+	[Fact]
+	public void LevelUp_XpEarnedWhileTheHudIsHiddenStillFillsTheBarLater()
+	{
+		Fresh();
+		LevelUpWindow window;
+		LevelBar bar = BuildLevelUp(out window);
+		GameObject hud = new GameObject("Hud");
+		bar.transform.parent = hud.transform;
+
+		hud.SetActive(false);
+		Messenger.Broadcast("Mod_XP", 30);
+		hud.SetActive(true);
+		Messenger.Broadcast("Mod_XP", 30);
+		GameSession.Step(2f);
+
+		Assert.Equal(0.5f, bar.Value, 2);
+	}
+
 	[Fact]
 	public void Goals_ProgressCountsOnlyForAddedGoalsAndByTheirCondition()
 	{
