@@ -120,9 +120,8 @@ public class BuildableServiceRoom : ServiceRoom {
 				realTimer.Initialize(ResourceBuildSeconds, EndResourceBuild, timestamp);
 
 				string mainMsg = string.Format(Utils.Localize("NotificationResourceBuilt"), Utils.Localize(roomData.Title), buildingBundle.LocalizedTitle);
-				// The notification is scheduled for the full bundle duration, not the time left
-				// after resuming.
-				notificationKey = Messenger.Request<int, string, float, bool>("ScheduleLocalNotification", mainMsg, (float)ResourceBuildSeconds.TotalSeconds, false);
+				// The notification is scheduled for the time left after resuming.
+				notificationKey = Messenger.Request<int, string, float, bool>("ScheduleLocalNotification", mainMsg, (float)realTimer.Remaining.TotalSeconds, false);
 
 				InitResourceBuilding();
 			} else if(resourceState == ResourceState.Complete) {

@@ -97,10 +97,10 @@ public class KitchenRoom : BuildableServiceRoom
 		{
 			case ResourceState.Building:
 				string itemName = string.Format(Utils.Localize("NotificationResourceBuilt"), Utils.Localize(roomData.Title), Utils.Localize(category.Title));
-				notificationKey = Messenger.Request<int, string, float, bool>("ScheduleLocalNotification", itemName, currentMake.time, false);
 			    // Passing the saved timestamp lets the timer count the time that passed while the
 			    // game was closed.
 			    realTimer.Initialize(TimeSpan.FromSeconds(currentMake.time), EndResourceBuild, timestamp, true);
+				notificationKey = Messenger.Request<int, string, float, bool>("ScheduleLocalNotification", itemName, (float)realTimer.Remaining.TotalSeconds, false);
 				InitResourceBuilding();				
 				jimmy.KillTween();
 				jimmy.SetAnimation("cooking", true);				

@@ -47,8 +47,8 @@ public abstract class UpgradableRoomWindow : MonoBehaviour {
 
 	protected virtual void OnOpen()
 	{
-		// Cost colour compares against whichever currency usesHardCurrency selects, yet the
-		// confirm popup in TryUpgrade always passes the cost as soft.
+		// Cost colour compares against whichever currency usesHardCurrency selects, as the
+		// confirm popup in TryUpgrade charges it.
 		int resource = Messenger.Request<int>(usesHardCurrency ? "Get_HardCurrency" : "Get_SoftCurrency");
 		
 		headerLabel.text = Utils.Localize(room.roomData.Title);
@@ -123,7 +123,8 @@ public abstract class UpgradableRoomWindow : MonoBehaviour {
 		if (Messenger.Request<int>("Get_Level") >= UpgradePlayerLvReq) {
 			Messenger.Broadcast("ConfirmPopup", new ConfirmInfo {
 				buildTime = UpgradeSec,
-				soft = UpgradeCost,
+				soft = usesHardCurrency ? 0 : UpgradeCost,
+				hard = usesHardCurrency ? UpgradeCost : 0,
 				title = Utils.Localize("StartConstructionHard"),
 				desc = string.Format(Utils.Localize("StartConstructionHardDesc"), Utils.Localize(room.roomData.Title)),
 				checkConstruction = true,

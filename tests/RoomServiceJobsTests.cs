@@ -660,14 +660,19 @@ public class RoomServiceJobsTests
 		window.SelectMake(window.makeCosts[0]);
 		Messenger.Broadcast("DropMeal", pancakes);
 		Assert.Equal(1000 - 50, h.save.Get<int>("SoftCurrency"));
+		Messenger.Broadcast("SkipAhead", 60);
 
 		h.Reload();
+		List<float> due = new List<float>();
+		Messenger.AddListener<int, string, float, bool>("ScheduleLocalNotification", (text, s, always) => { due.Add(s); return 0; });
 		KitchenRoom kitchen = Hotel.KitchenOrders().kitchen;
 		MealMenu menu = h.Kitchen(1);
 
 		Assert.True(kitchen.IsBuildingResource());
 		Assert.Equal("lunch", kitchen.category.key);
 		Assert.Equal(3, kitchen.currentMake.amount);
+		// The lunches' ready notification counts the minute they cooked before the reload.
+		Assert.InRange(Assert.Single(due), kitchen.currentMake.time - 62f, kitchen.currentMake.time - 60f);
 		Assert.True(menu.slots[0].TestState(CookState.COOKING));
 		Assert.Same(pancakes, menu.slots[0].meal);
 	}
@@ -816,6 +821,44 @@ public class RoomServiceJobsTests
 
 		Assert.Equal(10 + 10, soap.Quantity);
 		Assert.False(room.IsBuildingResource());
+	}
+
+	// After a restart partway through a soap order, its ready notification is due when the order is.
+	[Fact]
+	public void Housekeeping_ASoapOrderRestartedHalfwayIsNotifiedWhenItIsReady()
+	{
+		Hotel h = Hotel.Start("Rarities", "AmenityResources");
+		int seconds = DatabaseAsset<AmenityResourceData>.Get("soap").bundles[0].seconds;
+		h.save.Set("HouseKeeping", "1,4,y," + DateTimeOffset.Now.AddSeconds(-seconds / 2) + ",0");
+		List<float> due = new List<float>();
+		Messenger.AddListener<int, string, float, bool>("ScheduleLocalNotification", (text, s, always) => { due.Add(s); return 0; });
+
+		HouseKeepingRoom room = Hotel.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
+
+		Assert.True(room.IsBuildingResource());
+		// The saved start is in whole seconds.
+		Assert.InRange(Assert.Single(due), seconds / 2f - 2f, seconds / 2f);
+	}
+
+	// Set to charge gems, the upgrade's confirm takes gems and no coins.
+	[Fact]
+	public void Housekeeping_AnUpgradeOnAGemWindowIsPaidInGems()
+	{
+		Hotel h = Hotel.Start("Rarities", "AmenityResources");
+		h.save.Set("Level", 3);
+		h.save.Set("HardCurrency", 500);
+		h.save.Set("HouseKeeping", "1,2,y,_,-1");
+		HouseKeepingRoom room = Hotel.Service<HouseKeepingRoom>("houseKeeping", "HouseKeeping");
+		ResourceWindow window = Hotel.Supplies();
+		window.usesHardCurrency = true;
+		ConfirmWindow confirm = Hotel.Confirm();
+
+		Messenger.Broadcast("SetResourceWindow", (BuildableServiceRoom)room);
+		window.TryUpgrade();
+		confirm.Confirm();
+
+		Assert.Equal(1000, h.save.Get<int>("SoftCurrency"));
+		Assert.Equal(500 - 200, h.save.Get<int>("HardCurrency"));
 	}
 
 	[Fact]
