@@ -248,7 +248,7 @@ public class IntensityCalculator : MonoBehaviour
 
 	/// <summary>
 	/// Monsters whose custom flag is set go to the plain queue and the rest to the VIP queue;
-	/// MonsterCheckedIn only subtracts from the plain queue.
+	/// MonsterCheckedIn subtracts from the same queue.
 	/// </summary>
 	private void AddQueuedMonster(MonsterData data)
 	{
@@ -305,9 +305,14 @@ public class IntensityCalculator : MonoBehaviour
 	
 	private void MonsterCheckedIn(MonsterData data)
 	{
-		queuedMonsterIntensity -= data.intensity.awaitingCheckIn;
+		if(data.custom)
+			queuedMonsterIntensity -= data.intensity.awaitingCheckIn;
+		else
+			vipQueuedMonsterIntensity -= data.intensity.awaitingCheckIn;
 		if(queuedMonsterIntensity < 0)
 			queuedMonsterIntensity = 0;
+		if(vipQueuedMonsterIntensity < 0)
+			vipQueuedMonsterIntensity = 0;
 		Calculate();
 	}
 	

@@ -360,6 +360,22 @@ public class GuestJobsTests : IDisposable
 		Assert.True(save.Get<string>("Room0").Split(',').Length < occupied.Length);
 	}
 
+	// A VIP's wait in the VIP queue stops counting toward the hotel's intensity once it checks in, as a plain guest's does.
+	[Fact]
+	public void AVipsCheckInTakesItsQueueIntensityAway()
+	{
+		Fresh();
+		IntensityCalculator intensity = Hotel.Add<IntensityCalculator>("IntensityCalculator", null);
+		MonsterData vip = DatabaseAsset<MonsterData>.Get("buddy");
+		Messenger.Broadcast("SetMonsterIntensity", vip);
+		Messenger.Broadcast("AddQueuedMonsterIntensity", vip);
+		Assert.True(intensity.vipQueuedMonsterIntensity > 0);
+
+		Messenger.Broadcast("CheckInIntensity", vip);
+
+		Assert.Equal(0, intensity.vipQueuedMonsterIntensity);
+	}
+
 	// Back at its bed, a guest's next wander steps one waypoint either way at random; each way must stay in the room.
 	[Fact]
 	public void AGuestAtItsBedWandersOnlyToItsRoomsWaypoints()
